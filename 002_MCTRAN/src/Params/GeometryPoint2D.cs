@@ -1,0 +1,16 @@
+namespace Params {
+    public class GeometryPoint2D {
+        public bool Visited { get; set; }
+        public DrawLine2D VisitingLine { get; set; }
+        public string Key { get; set; }
+        public double? s { get; set; }
+        public double? t { get; set; }
+        /// <summary>
+        /// Equality uses only the exact s and t values. Key, Visited and VisitingLine are ignored.
+        /// </summary>
+        public override bool Equals(object obj) {
+            GeometryPoint2D other = obj as GeometryPoint2D;
+            return other.s.Value == this.s.Value && other.t.Value == this.t.Value;
+        }
+    }
+}
