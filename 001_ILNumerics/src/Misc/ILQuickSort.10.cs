@@ -75,9 +75,8 @@ namespace ILNumerics.Misc {
             // same data; the loop reads vec and inc through it as well.
             var ___ww = new ww() { vec = vec, inc = inc };
             #endregion
-            // Resets the stack shared by all sorts in the class. This runs again at the start of
-            // every call, including calls on pool threads, so a second sort running at the same
-            // time resets and overwrites the same position and array.
+            // Resets this thread's stack. This runs again at the start of every call, including
+            // calls on pool threads, each of which has its own stack.
             s_quickSortStackPos = -1;
             while (true) {
                 // Parts with fewer than s_minimumQuicksortLength strided elements go to insertion
@@ -110,8 +109,6 @@ namespace ILNumerics.Misc {
                     // The stack holds pairs pushed as hi first, then lo, so they pop as lo first,
                     // then hi.
                     lo = s_quickSortStackMT[s_quickSortStackPos--];
-                    // The popped part came from this call or from another sort sharing the static
-                    // stack; nothing ties a pair to the vec in use here.
                     hi = s_quickSortStackMT[s_quickSortStackPos--];
                 } else {
                     // more than minimum elements:
@@ -234,8 +231,7 @@ namespace ILNumerics.Misc {
                             // s_minParallelElement2Count.
                             ThreadPool.QueueUserWorkItem(pWC1, w);
                         } else { // push it, big hammer style (stack may fail, sorry)
-                            // The stack array is created on first use and shared by all sorts in
-                            // the class.
+                            // The stack array is created on first use in each thread.
                             if (s_quickSortStackMT == null)
                                 s_quickSortStackMT = new int[100]; 
                             // Pushes hi first so the pair pops as lo, then hi. The array has 100
@@ -296,8 +292,7 @@ namespace ILNumerics.Misc {
             // The wrapper holds vec and inc for the pool callbacks.
             var ___wx = new wx() { vec = vec, inc = inc };
             #endregion
-            // Resets the shared static stack, with the same effect on any other sort running at
-            // the same time.
+            // Resets this thread's static stack.
             s_quickSortStackPos = -1;
             while (true) {
                 // Short parts are finished by insertion sort; the threshold scales with inc.

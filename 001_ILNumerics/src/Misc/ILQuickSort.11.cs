@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Runtime.CompilerServices;
-using ILNumerics.Core;
 using ILNumerics;
 
 namespace ILNumerics.Misc {

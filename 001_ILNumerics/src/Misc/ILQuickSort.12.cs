@@ -1,4 +1,3 @@
-using ILNumerics.Common;
 
 
 namespace ILNumerics.Misc
@@ -6,7 +5,6 @@ namespace ILNumerics.Misc
     using System.Diagnostics;
     using System.Security;
     using System.Threading;
-    using ILNumerics.Core;
 
     using fcomplex = ILNumerics.fcomplex;
 
@@ -818,6 +816,162 @@ namespace ILNumerics.Misc
                             });
 					        ThreadPool.QueueUserWorkItem(qs_callback2, new_segment);
                         } else
+				        {
+					        if (s_quickSortStackMT == null) 
+						        s_quickSortStackMT = new int[100];
+					        s_quickSortStackMT[++s_quickSortStackPos] = j - inc;
+					        s_quickSortStackMT[++s_quickSortStackPos] = lo;                                
+				        }
+				        lo = i;
+                    }
+		        }
+	        }
+        }
+
+        unsafe static void QuickSortDescIDX_ITMT_noNaN(complex* vec, int* vecIdx, int lo, int hi, int inc) {
+	        complex v, tmp;
+            int i, j, _tmpiI;
+            int vtmpi, tmpi;
+            complex vi_, vj_, vk_;
+            int ri_, rj_, rk_;
+            ILQuickSortQueueItemData new_segment;
+            WaitCallback qs_callback = null, qs_callback2 = null;
+	        s_quickSortStackPos = -1;
+	        while (true) {
+                if (unchecked((int)(hi - lo)) < unchecked(Settings.s_minimumQuicksortLength * inc) ){
+		            for (int pos = lo + inc; pos <= hi; pos += inc) {
+				        tmp = vec[pos];
+                        vtmpi = *(vecIdx + pos);
+				        int beg = pos - inc;
+				        for (; beg >= lo; beg -= inc) {
+					        v = vec[beg];
+					        if (v >= tmp) break;
+					        (vec + beg)[inc] = v;
+                            (vecIdx + beg)[inc] = *(vecIdx + beg);
+				        }
+				        (vec + beg)[inc] = tmp;
+                        (vecIdx + beg)[inc] = vtmpi;
+			        }
+			        if (s_quickSortStackPos < 0) break;
+			        lo = s_quickSortStackMT[s_quickSortStackPos--];
+			        hi = s_quickSortStackMT[s_quickSortStackPos--];
+		        }
+		        else { 
+			        _tmpiI = lo + unchecked( unchecked((int)(hi - lo) / inc / 2) * inc);
+            
+                    // Median of three
+                    vi_ = vec[lo];
+                    vj_ = vec[_tmpiI];
+                    vk_ = vec[hi];
+                    ri_ = *(vecIdx + lo);
+                    rj_ = *(vecIdx + _tmpiI);
+                    rk_ = *(vecIdx + hi);
+                    vec[_tmpiI] = (vec + lo)[inc];
+                    *(vecIdx + _tmpiI) = (vecIdx + lo)[inc];
+
+			        if(vi_ < vj_) {
+
+				        if (vi_ < vk_) {
+					        if (vk_ < vj_) {
+						        vec[hi] = vi_;
+						        vec[lo] = vj_;
+						        (vec + lo)[inc] = vk_;
+						        *(vecIdx + hi) = ri_;
+                                *(vecIdx + lo) = rj_;
+                                *(vecIdx + lo + inc) = rk_;
+					        }
+					        else {
+						        vec[hi] = vi_;
+						        vec[lo] = vk_;
+						        (vec + lo)[inc] = vj_;
+						        *(vecIdx + hi) = ri_;
+                                *(vecIdx + lo) = rk_;
+                                *(vecIdx + lo + inc) = rj_;
+					        }
+				        }
+				        else {
+					        vec[lo] = vj_;
+					        (vec + lo)[inc] = vi_;
+					        *(vecIdx + lo) = rj_;
+                            *(vecIdx + lo + inc) = ri_;
+				        }
+			        }
+			        else {
+				        if (vj_ < vk_) {
+					        vec[hi] = vj_;
+					        *(vecIdx + hi) = rj_;
+					        if (vk_ < vi_) {
+						        (vec + lo)[inc] = vk_;
+                                *(vecIdx + lo + inc) = rk_;
+					        }
+					        else {
+						        (vec + lo)[inc] = vi_;
+						        vec[lo] = vk_;
+                                *(vecIdx + lo + inc) = ri_;
+                                *(vecIdx + lo) = rk_;
+					        }
+				        }
+				        else {
+					        (vec + lo)[inc] = vj_;
+                            *(vecIdx + lo + inc) = rj_;
+				        }
+			        }
+
+                    /////
+                    // Standard pivoted quick sort implementation
+                    i = lo + inc;
+                    j = hi;
+                    v = (vec + lo)[inc];
+                    vtmpi = (vecIdx + lo)[inc];
+					for(;;) { 
+                        do { i += inc; } while(vec[i] > v); 
+                        do { j -= inc; } while(vec[j] < v);
+                        if (j < i) break; 
+                        tmp = vec[i]; tmpi = vecIdx[i];
+                        vec[i] = vec[j]; vec[j] = tmp;
+                        vecIdx[i] = vecIdx[j]; vecIdx[j] = tmpi;
+					}
+					(vec + lo)[inc] = vec[j];
+					vec[j] = v;
+                    (vecIdx + lo)[inc] = vecIdx[j];
+                    vecIdx[j] = vtmpi;
+
+                    if (unchecked((int) (hi - i + inc) ) < unchecked((int)(j - lo))){
+
+                        if ((s_threadCount < 100) && unchecked((int)((j - lo) / inc)) > Settings.s_minParallelElement2Count) {
+                            Interlocked.Increment(ref s_threadCount);
+
+                            new_segment.lo=i;
+                            new_segment.hi=hi;
+				            if (qs_callback == null) qs_callback = new WaitCallback(data => {
+                                ILQuickSortQueueItemData segment = (ILQuickSortQueueItemData)data;
+                                QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, segment.lo, segment.hi, inc);
+                                Interlocked.Decrement(ref s_threadCount);
+                            });
+					        ThreadPool.QueueUserWorkItem(qs_callback, new_segment);			
+				        } else
+				        {
+					        if (s_quickSortStackMT == null) 
+						        s_quickSortStackMT = new int[100];
+					        s_quickSortStackMT[++s_quickSortStackPos] = hi;
+					        s_quickSortStackMT[++s_quickSortStackPos] = i;                                  
+				        }
+				        hi = j - inc;
+                    }
+                    else {
+                        if ((s_threadCount < 100) && unchecked((int)((hi - i + inc) / inc)) > Settings.s_minParallelElement2Count) {
+				            
+                            Interlocked.Increment(ref s_threadCount);
+                            new_segment.lo=lo;
+                            new_segment.hi=j-inc;
+				            if (qs_callback2 == null) qs_callback2 = new WaitCallback(data => {
+                                ILQuickSortQueueItemData segment = (ILQuickSortQueueItemData)data;
+                                QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, segment.lo, segment.hi, inc);
+                                Interlocked.Decrement(ref s_threadCount);
+                            });
+					        ThreadPool.QueueUserWorkItem(qs_callback2, new_segment);
+                            
+				        } else
 				        {
 					        if (s_quickSortStackMT == null) 
 						        s_quickSortStackMT = new int[100];

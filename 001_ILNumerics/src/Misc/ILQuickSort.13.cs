@@ -4,7 +4,6 @@ using System.Threading;
 using System.Security;
 using System.Runtime.CompilerServices;
 using ILNumerics;
-using ILNumerics.Core;
 
 namespace ILNumerics.Misc {
     public unsafe partial class ILQuickSort {
@@ -133,7 +132,7 @@ namespace ILNumerics.Misc {
                             itemData.lo = iter;
                             itemData.hi = hi;
                             if (ppsort_callback == null)
-                                ppsort_callback = new WaitCallback(ppsort_thread_asc);
+                                ppsort_callback = worker((l, h) => QuickSortAsc_ITMT_noNaN(vec, l, h, inc));
                             ThreadPool.QueueUserWorkItem(ppsort_callback, itemData);
                             #endregion
                         } else {
@@ -150,7 +149,7 @@ namespace ILNumerics.Misc {
                             itemData.lo = lo;
                             itemData.hi = iiter - inc;
                             if (msort_callback == null)
-                                msort_callback = new WaitCallback(msort_thread_asc);
+                                msort_callback = worker((l, h) => QuickSortAsc_ITMT_noNaN(vec, l, h, inc));
                             ThreadPool.QueueUserWorkItem(msort_callback, itemData);
                             #endregion
                         } else {
@@ -260,7 +259,7 @@ namespace ILNumerics.Misc {
                             itemData.lo = iter;
                             itemData.hi = hi;
                             if (ppsort_callback == null)
-                                ppsort_callback = new WaitCallback(ppsort_thread_desc);
+                                ppsort_callback = worker((l, h) => QuickSortDesc_ITMT_noNaN(vec, l, h, inc));
                             ThreadPool.QueueUserWorkItem(ppsort_callback, itemData);
                             #endregion
                         } else {
@@ -277,7 +276,7 @@ namespace ILNumerics.Misc {
                             itemData.lo = lo;
                             itemData.hi = iiter - inc;
                             if (msort_callback == null)
-                                msort_callback = new WaitCallback(msort_thread_desc);
+                                msort_callback = worker((l, h) => QuickSortDesc_ITMT_noNaN(vec, l, h, inc));
                             ThreadPool.QueueUserWorkItem(msort_callback, itemData);
                             #endregion
                         } else {
@@ -424,7 +423,7 @@ namespace ILNumerics.Misc {
                         itemData.lo = iter;
                         itemData.hi = hi;
                         if (ppsort_callback == null)
-                            ppsort_callback = new WaitCallback(ppsort_thread_asc_IDX);
+                            ppsort_callback = worker((l, h) => QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, l, h, inc));
                         ThreadPool.QueueUserWorkItem(ppsort_callback, itemData);
                         #endregion
                     } else {
@@ -441,7 +440,7 @@ namespace ILNumerics.Misc {
                         itemData.lo = lo;
                         itemData.hi = iiter - inc;
                         if (msort_callback == null)
-                            msort_callback = new WaitCallback(msort_thread_asc_IDX);
+                            msort_callback = worker((l, h) => QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, l, h, inc));
                         ThreadPool.QueueUserWorkItem(msort_callback, itemData);
                         #endregion
                     } else {
@@ -586,7 +585,7 @@ namespace ILNumerics.Misc {
                         itemData.lo = iter;
                         itemData.hi = hi;
                         if (ppsort_callback == null)
-                            ppsort_callback = new WaitCallback(ppsort_thread_desc_IDX);
+                            ppsort_callback = worker((l, h) => QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, l, h, inc));
                         ThreadPool.QueueUserWorkItem(ppsort_callback, itemData);
                         #endregion
                     } else {
@@ -603,7 +602,7 @@ namespace ILNumerics.Misc {
                         itemData.lo = lo;
                         itemData.hi = iiter - inc;
                         if (msort_callback == null)
-                            msort_callback = new WaitCallback(msort_thread_desc_IDX);
+                            msort_callback = worker((l, h) => QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, l, h, inc));
                         ThreadPool.QueueUserWorkItem(msort_callback, itemData);
                         #endregion
                     } else {
@@ -641,6 +640,7 @@ namespace ILNumerics.Misc {
                     vecIdx[hi] = vecIdx[j];
                     vecIdx[j] = tmpIdx;
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -679,6 +679,7 @@ namespace ILNumerics.Misc {
                     vecIdx[hi] = vecIdx[j];
                     vecIdx[j] = tmpIdx;
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -712,6 +713,7 @@ namespace ILNumerics.Misc {
                     vec[j] = vec[hi];
                     vec[hi] = double.NaN; 
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -745,6 +747,7 @@ namespace ILNumerics.Misc {
                     vec[j] = vec[hi];
                     vec[hi] = double.NaN; 
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -783,6 +786,7 @@ namespace ILNumerics.Misc {
                     vecIdx[hi] = vecIdx[j];
                     vecIdx[j] = tmpIdx;
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -821,6 +825,7 @@ namespace ILNumerics.Misc {
                     vecIdx[hi] = vecIdx[j];
                     vecIdx[j] = tmpIdx;
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -854,6 +859,7 @@ namespace ILNumerics.Misc {
                     vec[j] = vec[hi];
                     vec[hi] = float.NaN; 
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -887,6 +893,7 @@ namespace ILNumerics.Misc {
                     vec[j] = vec[hi];
                     vec[hi] = float.NaN; 
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -925,6 +932,7 @@ namespace ILNumerics.Misc {
                     vecIdx[hi] = vecIdx[j];
                     vecIdx[j] = tmpIdx;
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -965,6 +973,7 @@ namespace ILNumerics.Misc {
                     vecIdx[hi] = vecIdx[j];
                     vecIdx[j] = tmpIdx;
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -1000,6 +1009,7 @@ namespace ILNumerics.Misc {
                     vec[j] = vec[hi];
                     vec[hi] = fcomplex.NaN; 
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -1033,6 +1043,7 @@ namespace ILNumerics.Misc {
                     vec[j] = vec[hi];
                     vec[hi] = fcomplex.NaN; 
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -1072,6 +1083,7 @@ namespace ILNumerics.Misc {
                     vecIdx[hi] = vecIdx[j];
                     vecIdx[j] = tmpIdx;
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element
@@ -1112,6 +1124,7 @@ namespace ILNumerics.Misc {
                     vecIdx[hi] = vecIdx[j];
                     vecIdx[j] = tmpIdx;
                     hi -= inc;
+                    isSorted = false;
                 } else {
                     // no swap performed above - check if we should still do the sorting
                     // for this element

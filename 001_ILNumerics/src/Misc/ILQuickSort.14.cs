@@ -10,7 +10,8 @@ namespace ILNumerics.Misc {
         #region helpers
         /// <summary>
         /// Moves NaN entries of the strided range to its end and lowers hi to the last non-NaN
-        /// index. Returns whether the remaining values are already ascending. If every entry is
+        /// index. Returns whether the remaining values are already ascending (false once a NaN was
+        /// moved, since the swapped-in value is not checked). If every entry is
         /// NaN, hi ends below lo and the result is true.
         /// </summary>
         static unsafe bool checkNaNAsc(int lo, ref int hi, int inc, complex* vec)
@@ -35,6 +36,7 @@ namespace ILNumerics.Misc {
                         vec[i] = vec[hi];
                         vec[hi] = complex.NaN;
                         hi -= inc;
+                        preAscending = false;
                     }
                     else if (preAscending)
                     {
@@ -69,6 +71,7 @@ namespace ILNumerics.Misc {
                         vec[i] = vec[hi];
                         vec[hi] = complex.NaN;
                         hi -= inc;
+                        preDescending = false;
                     }
                     else if (preDescending)
                     {

@@ -17,8 +17,8 @@ namespace ILNumerics.Misc {
             ILQuickSortQueueItemData qItem;
             System.Threading.WaitCallback wcLo = null;
             System.Threading.WaitCallback wcHi = null;
-            // Resets the shared stack pointer at every entry, including entries from worker
-            // callbacks, because all invocations use the same static stack and position.
+            // Resets the stack pointer at every entry, including entries from worker
+            // callbacks; each thread has its own static stack and position.
             s_quickSortStackPos = -1;
 
             #region Subroutine
@@ -185,7 +185,7 @@ namespace ILNumerics.Misc {
                         // One delegate is created lazily and reused for every later hand-off in
                         // this call.
                         if (wcLo == null)
-                            wcLo = new System.Threading.WaitCallback(worker);
+                            wcLo = worker((l, h) => QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, l, h, inc));
                         System.Threading.ThreadPool.QueueUserWorkItem(wcLo, qItem); // start new worker thread
                     }
                     else // single threaded, manage stack
@@ -211,7 +211,7 @@ namespace ILNumerics.Misc {
                         // continues with the right part starting at i.
                         qItem.lo = lo; qItem.hi = j - inc;
                         if (wcHi == null)
-                            wcHi = new System.Threading.WaitCallback(worker);
+                            wcHi = worker((l, h) => QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, l, h, inc));
                         System.Threading.ThreadPool.QueueUserWorkItem(wcHi, qItem); // start new worker thread
                     }
                     else // single threaded, manage stack
@@ -523,7 +523,7 @@ namespace ILNumerics.Misc {
                         System.Threading.Interlocked.Increment(ref s_threadCount);
                         qItem.lo = i; qItem.hi = hi;
                         if (wcLo == null)
-                            wcLo = new System.Threading.WaitCallback(worker);
+                            wcLo = worker((l, h) => QuickSortAsc_ITMT_noNaN(vec, l, h, inc));
                         System.Threading.ThreadPool.QueueUserWorkItem(wcLo, qItem); // start new worker thread
                     }
                     else // single threaded, manage stack
@@ -544,7 +544,7 @@ namespace ILNumerics.Misc {
                         System.Threading.Interlocked.Increment(ref s_threadCount);
                         qItem.lo = lo; qItem.hi = j - inc;
                         if (wcHi == null)
-                            wcHi = new System.Threading.WaitCallback(worker);
+                            wcHi = worker((l, h) => QuickSortAsc_ITMT_noNaN(vec, l, h, inc));
                         System.Threading.ThreadPool.QueueUserWorkItem(wcHi, qItem); // start new worker thread
                     }
                     else // single threaded, manage stack
@@ -701,7 +701,7 @@ namespace ILNumerics.Misc {
                         System.Threading.Interlocked.Increment(ref s_threadCount);
                         qItem.lo = i; qItem.hi = hi;
                         if (wcLo == null)
-                            wcLo = new System.Threading.WaitCallback(worker);
+                            wcLo = worker((l, h) => QuickSortDesc_ITMT_noNaN(vec, l, h, inc));
                         System.Threading.ThreadPool.QueueUserWorkItem(wcLo, qItem); // start new worker thread
                     }
                     else // single threaded, manage stack
@@ -721,7 +721,7 @@ namespace ILNumerics.Misc {
                         System.Threading.Interlocked.Increment(ref s_threadCount);
                         qItem.lo = lo; qItem.hi = j - inc;
                         if (wcHi == null)
-                            wcHi = new System.Threading.WaitCallback(worker);
+                            wcHi = worker((l, h) => QuickSortDesc_ITMT_noNaN(vec, l, h, inc));
                         System.Threading.ThreadPool.QueueUserWorkItem(wcHi, qItem); // start new worker thread
                     }
                     else // single threaded, manage stack
@@ -907,7 +907,7 @@ namespace ILNumerics.Misc {
                         System.Threading.Interlocked.Increment(ref s_threadCount);
                         qItem.lo = i; qItem.hi = hi;
                         if (wcLo == null)
-                            wcLo = new System.Threading.WaitCallback(worker);
+                            wcLo = worker((l, h) => QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, l, h, inc));
                         System.Threading.ThreadPool.QueueUserWorkItem(wcLo, qItem); // start new worker thread
                     }
                     else // single threaded, manage stack
@@ -927,7 +927,7 @@ namespace ILNumerics.Misc {
                         System.Threading.Interlocked.Increment(ref s_threadCount);
                         qItem.lo = lo; qItem.hi = j - inc;
                         if (wcHi == null)
-                            wcHi = new System.Threading.WaitCallback(worker);
+                            wcHi = worker((l, h) => QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, l, h, inc));
                         System.Threading.ThreadPool.QueueUserWorkItem(wcHi, qItem); // start new worker thread
                     }
                     else // single threaded, manage stack
@@ -1104,7 +1104,7 @@ namespace ILNumerics.Misc {
                         System.Threading.Interlocked.Increment(ref s_threadCount);
                         qItem.lo = i; qItem.hi = hi;
                         if (wcLo == null)
-                            wcLo = new System.Threading.WaitCallback(worker);
+                            wcLo = worker((l, h) => QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, l, h, inc));
                         System.Threading.ThreadPool.QueueUserWorkItem(wcLo, qItem); // start new worker thread
                     }
                     else // single threaded, manage stack
@@ -1124,7 +1124,7 @@ namespace ILNumerics.Misc {
                         System.Threading.Interlocked.Increment(ref s_threadCount);
                         qItem.lo = lo; qItem.hi = j - inc;
                         if (wcHi == null)
-                            wcHi = new System.Threading.WaitCallback(worker);
+                            wcHi = worker((l, h) => QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, l, h, inc));
                         System.Threading.ThreadPool.QueueUserWorkItem(wcHi, qItem); // start new worker thread
                     }
                     else // single threaded, manage stack

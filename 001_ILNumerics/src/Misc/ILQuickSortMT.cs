@@ -22,8 +22,8 @@ namespace ILNumerics.Misc {
             ushort vP;
             int vIL;
             int j, k;
-            ushort a, vL, vM;
-            int vD, vF, vH;
+            ushort a, vL, vM, vH;
+            int vD, vF;
             ILQuickSortQueueItemData itData;
             WaitCallback quickSortACallbackWrapper = null;
             WaitCallback quickSortBCallbackWrapper = null;
@@ -217,8 +217,8 @@ namespace ILNumerics.Misc {
             ushort vP;
             int vIL;
             int j, k;
-            ushort a, vL, vM;
-            int vD, vF, vH;
+            ushort a, vL, vM, vH;
+            int vD, vF;
             ILQuickSortQueueItemData itData;
             WaitCallback quickSortACallbackWrapper = null;
             WaitCallback quickSortBCallbackWrapper = null;
@@ -701,8 +701,8 @@ namespace ILNumerics.Misc {
             Int64 vP;
             int vIL;
             int j, k;
-            Int64 a, vL, vM;
-            int vD, vF, vH;
+            Int64 a, vL, vM, vH;
+            int vD, vF;
             ILQuickSortQueueItemData itData;
             WaitCallback quickSortACallbackWrapper = null;
             WaitCallback quickSortBCallbackWrapper = null;
