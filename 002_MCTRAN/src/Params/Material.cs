@@ -362,8 +362,9 @@ namespace Params
         /// while 0.9994 fails with "X_fission". The Fission argument decides whether this check
         /// runs, not the material's own flag.
         /// </summary>
-        public bool IsValidCrossection(bool Fission, ref string messageCode)
+        public bool IsValidCrossection(bool Fission, out string messageCode)
         {
+            messageCode = "";
             if (Fission)
             {
                 double fis = 0;

@@ -260,7 +260,7 @@ namespace Params
                             var row = lines[j].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                             for (int k = 0; k < row.Length; k++)
                             {
-                                Cell cell = new Cell();
+                                DocumentFormat.OpenXml.Spreadsheet.Cell cell = new DocumentFormat.OpenXml.Spreadsheet.Cell();
                                 cell.DataType = CellValues.String;
                                 cell.CellValue = new CellValue(row[k]);
                                 newRow.AppendChild(cell);

@@ -15,7 +15,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using LockPixl;
-using MColors;
 using System.Timers;
 
 namespace MCTRAN.Pages
@@ -217,7 +216,7 @@ namespace MCTRAN.Pages
         public void DoEvents()
         {
             Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
-                                                  new Action(delegate { }));
+                                                  new System.Action(delegate { }));
         }
         public void repaint()
         {

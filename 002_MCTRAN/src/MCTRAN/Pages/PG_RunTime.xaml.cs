@@ -1514,7 +1514,7 @@ namespace MCTRAN.Pages
                  var SECOND_FIXED_LOC = Cmb_Fix2_Val.SelectedIndex;
                  // This is the same buffer sizing and native call as the Plot button, so an export
                  // matches what would be plotted.
-                 var w = ta[Cmb_Axs1.SelectedIndex].Count + 1, h = ta[Cmb_Axs2.SelectedIndex].Count + 1;
+                 var w = ta[Cmb_Axs1.SelectedIndex].Count + 1; var h = ta[Cmb_Axs2.SelectedIndex].Count + 1;
                  float[,] TallyData = new float[w, h];
                  float[] fg = new float[w],
                      sg = new float[h];

@@ -202,6 +202,19 @@ namespace MCTRAN.Pages
             lsvSurface.ItemsSource = Params.General.Surfaces;
         }
 
+        public bool Apply()
+        {
+            return false;
+        }
+
+        public void Open(Border dialog, Border mask, DialogInterface show)
+        {
+        }
+
+        public void Cancel()
+        {
+        }
+
         public event Closed OnClosed;
 
         public event Opening OnOpening;

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using MCTRAN.Params;
+using Params;
 using System.Linq;
-using Frame = MCTRAN.Params.Frame;
+using Frame = Params.Frame;
 
 namespace MCTRAN.Pages
 {
@@ -175,7 +175,7 @@ namespace MCTRAN.Pages
                     (stkSurface.Children[i + 1] as UC_LatticeFrameSurf).IsActive = true;
 
                     (stkSurface.Children[i + 1] as UC_LatticeFrameSurf).Surface =
-                        (lssrfCell.ElementAt(i).Surface as SRF_P).TS as Surface;
+                        (lssrfCell.ElementAt(i).Surface as SRF_P).TS;
                 }
 
                 // Detached so that setting Text does not re-enter this setter through the handler.

@@ -1,4 +1,4 @@
-using MCTRAN.Params;
+using Params;
 using System;
 using System.Linq;
 using System.Windows.Controls;

@@ -278,11 +278,11 @@ namespace MCTRAN.Pages
             if (id < 0)
             {
                 Params.General.Materials.Add(EditingMaterial);
-                Params.General.AddAction(new Params.Action(Params.ActionTypes.Add, Params.General.Materials.Count - 1, ""));
+                Params.General.AddAction(new Params.Action(Params.ActionTypes.Add, Params.General.Materials, Params.General.Materials.Count - 1, ""));
             }
             else
             {
-                Params.General.AddAction(new Params.Action(Params.ActionTypes.Edit, id, startMaterial));
+                Params.General.AddAction(new Params.Action(Params.ActionTypes.Edit, Params.General.Materials, id, startMaterial));
             }
             Params.General.IsSaved = false;
             if (OnClosed != null)

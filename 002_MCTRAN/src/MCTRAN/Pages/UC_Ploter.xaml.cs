@@ -379,7 +379,7 @@ namespace MCTRAN.Pages
         /// <summary>
         /// By Tag
         /// </summary>
-        public void Filter(List<string> Tags, bool ErrorVisible)
+        public void Filter(List<string> Tags, bool ErrorVisible = false)
         {
 
         }
