@@ -76,7 +76,7 @@ namespace Params
 
                     // The cross product of S1's and S3's normals is zero only when they are
                     // parallel. In that case the frame cannot be hexagonal.
-                    double cX = S1.a * S3.c - S1.c * S3.b;
+                    double cX = S1.b * S3.c - S1.c * S3.b;
                     double cY = S1.c * S3.a - S1.a * S3.c;
                     double cZ = S1.a * S3.b - S1.b * S3.a;
                     if (cX == 0 && cY == 0 && cZ == 0)

@@ -88,9 +88,9 @@ namespace Params
                     // S cards list x y z R on the line, but the constructor takes R first.
                     case "S": srf = new SRF_S(double.Parse(txt[i+3]), double.Parse(txt[i]), double.Parse(txt[i + 1]), double.Parse(txt[i + 2])); break;
                     case "SO": srf = new SRF_SO(double.Parse(txt[i])); break;
-                    case "SX": srf = new SRF_SX(double.Parse(txt[i]), double.Parse(txt[i + 1])); break;
-                    case "SY": srf = new SRF_SY(double.Parse(txt[i]), double.Parse(txt[i + 1])); break;
-                    case "SZ": srf = new SRF_SZ(double.Parse(txt[i]), double.Parse(txt[i + 1])); break;
+                    case "SX": srf = new SRF_SX(double.Parse(txt[i + 1]), double.Parse(txt[i])); break;
+                    case "SY": srf = new SRF_SY(double.Parse(txt[i + 1]), double.Parse(txt[i])); break;
+                    case "SZ": srf = new SRF_SZ(double.Parse(txt[i + 1]), double.Parse(txt[i])); break;
                     case "CPX": srf = new SRF_CPX(double.Parse(txt[i]), double.Parse(txt[i + 1]), double.Parse(txt[i + 2])); break;
                     case "CPY": srf = new SRF_CPY(double.Parse(txt[i]), double.Parse(txt[i + 1]), double.Parse(txt[i + 2])); break;
                     case "CPZ": srf = new SRF_CPZ(double.Parse(txt[i]), double.Parse(txt[i + 1]), double.Parse(txt[i + 2])); break;
@@ -101,6 +101,7 @@ namespace Params
                     case "CYL": srf = new SRF_CYL(double.Parse(txt[i]), double.Parse(txt[i + 1]), double.Parse(txt[i + 2]), double.Parse(txt[i + 3]), double.Parse(txt[i + 4]), double.Parse(txt[i + 5]), double.Parse(txt[i + 6])); break;
                     case "RPP": srf = new SRF_RPP(double.Parse(txt[i]), double.Parse(txt[i + 1]), double.Parse(txt[i + 2]), double.Parse(txt[i + 3]), double.Parse(txt[i + 4]), double.Parse(txt[i + 5])); break;
                     case "HEX": srf = new SRF_HEX(double.Parse(txt[i]), double.Parse(txt[i + 1]), double.Parse(txt[i + 2]), double.Parse(txt[i + 3]), double.Parse(txt[i + 4]), double.Parse(txt[i + 5]), double.Parse(txt[i + 6]), double.Parse(txt[i + 7]), double.Parse(txt[i + 8]), double.Parse(txt[i + 9]), double.Parse(txt[i + 10]), double.Parse(txt[i + 11]), double.Parse(txt[i + 12]), double.Parse(txt[i + 13]), double.Parse(txt[i + 14])); break;
+                    case "GQ": srf = new SRF_GQ(double.Parse(txt[i]), double.Parse(txt[i + 1]), double.Parse(txt[i + 2]), double.Parse(txt[i + 3]), double.Parse(txt[i + 4]), double.Parse(txt[i + 5]), double.Parse(txt[i + 6]), double.Parse(txt[i + 7]), double.Parse(txt[i + 8]), double.Parse(txt[i + 9])); break;
 
                 }
                 srf.Index = txt[0];
@@ -170,6 +171,7 @@ namespace Params
                 case "CYL": srf = new SRF_CYL(1, 1, 1, 1, 1, 1, 1); break;
                 case "RPP": srf = new SRF_RPP(1, 1, 1, 1, 1, 1); break;
                 case "HEX": srf = new SRF_HEX(1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1); break;
+                case "GQ": srf = new SRF_GQ(1, 1, 1, 0, 0, 0, 0, 0, 0, -1); break;
             }
             return srf;
         }
@@ -666,4 +668,169 @@ namespace Params
         }
     }
 
+
+    /// <summary>Arbitrarily oriented parallelepiped: corner V and edge vectors A1, A2, A3.</summary>
+    public class SRF_AOP : Surface
+    {
+        public double Vx { get; set; }
+        public double Vy { get; set; }
+        public double Vz { get; set; }
+        public double A1x { get; set; }
+        public double A1y { get; set; }
+        public double A1z { get; set; }
+        public double A2x { get; set; }
+        public double A2y { get; set; }
+        public double A2z { get; set; }
+        public double A3x { get; set; }
+        public double A3y { get; set; }
+        public double A3z { get; set; }
+        public SRF_AOP(double Vx, double Vy, double Vz, double A1x, double A1y, double A1z, double A2x, double A2y, double A2z, double A3x, double A3y, double A3z) : base("AOP")
+        {
+            this.Vx = Vx; this.Vy = Vy; this.Vz = Vz;
+            this.A1x = A1x; this.A1y = A1y; this.A1z = A1z;
+            this.A2x = A2x; this.A2y = A2y; this.A2z = A2z;
+            this.A3x = A3x; this.A3y = A3y; this.A3z = A3z;
+        }
+        public override string Parameter
+        {
+            get { return string.Join("  ", Vx, Vy, Vz, A1x, A1y, A1z, A2x, A2y, A2z, A3x, A3y, A3z); }
+        }
+        /// <summary>The three edges must span a volume.</summary>
+        public override bool IsValidParameter
+        {
+            get
+            {
+                var c = CC200_Math.ExMultipluy(new[] { A1x, A1y, A1z }, new[] { A2x, A2y, A2z });
+                return c[0] * A3x + c[1] * A3y + c[2] * A3z != 0;
+            }
+        }
+    }
+
+    /// <summary>Right circular cylinder: base centre V, height vector H, radius R.</summary>
+    public class SRF_CYL : Surface
+    {
+        public double Vx { get; set; }
+        public double Vy { get; set; }
+        public double Vz { get; set; }
+        public double Hx { get; set; }
+        public double Hy { get; set; }
+        public double Hz { get; set; }
+        public double R { get; set; }
+        public SRF_CYL(double Vx, double Vy, double Vz, double Hx, double Hy, double Hz, double R) : base("CYL")
+        {
+            this.Vx = Vx; this.Vy = Vy; this.Vz = Vz;
+            this.Hx = Hx; this.Hy = Hy; this.Hz = Hz;
+            this.R = R;
+        }
+        public override string Parameter
+        {
+            get { return string.Join("  ", Vx, Vy, Vz, Hx, Hy, Hz, R); }
+        }
+        public override bool IsValidParameter
+        {
+            get { return R > 0 && !(Hx == 0 && Hy == 0 && Hz == 0); }
+        }
+    }
+
+    /// <summary>Rectangular parallelepiped between the given planes.</summary>
+    public class SRF_RPP : Surface
+    {
+        public double Xmin { get; set; }
+        public double Xmax { get; set; }
+        public double Ymin { get; set; }
+        public double Ymax { get; set; }
+        public double Zmin { get; set; }
+        public double Zmax { get; set; }
+        public SRF_RPP(double Xmin, double Xmax, double Ymin, double Ymax, double Zmin, double Zmax) : base("RPP")
+        {
+            this.Xmin = Xmin; this.Xmax = Xmax;
+            this.Ymin = Ymin; this.Ymax = Ymax;
+            this.Zmin = Zmin; this.Zmax = Zmax;
+        }
+        public override string Parameter
+        {
+            get { return string.Join("  ", Xmin, Xmax, Ymin, Ymax, Zmin, Zmax); }
+        }
+        public override bool IsValidParameter
+        {
+            get { return Xmin < Xmax && Ymin < Ymax && Zmin < Zmax; }
+        }
+    }
+
+    /// <summary>
+    /// Hexagonal prism: base centre V, height vector H and the vectors R, S, T from the axis to
+    /// three side faces.
+    /// </summary>
+    public class SRF_HEX : Surface
+    {
+        public double Vx { get; set; }
+        public double Vy { get; set; }
+        public double Vz { get; set; }
+        public double Hx { get; set; }
+        public double Hy { get; set; }
+        public double Hz { get; set; }
+        public double Rx { get; set; }
+        public double Ry { get; set; }
+        public double Rz { get; set; }
+        public double Sx { get; set; }
+        public double Sy { get; set; }
+        public double Sz { get; set; }
+        public double Tx { get; set; }
+        public double Ty { get; set; }
+        public double Tz { get; set; }
+        public SRF_HEX(double Vx, double Vy, double Vz, double Hx, double Hy, double Hz, double Rx, double Ry, double Rz, double Sx, double Sy, double Sz, double Tx, double Ty, double Tz) : base("HEX")
+        {
+            this.Vx = Vx; this.Vy = Vy; this.Vz = Vz;
+            this.Hx = Hx; this.Hy = Hy; this.Hz = Hz;
+            this.Rx = Rx; this.Ry = Ry; this.Rz = Rz;
+            this.Sx = Sx; this.Sy = Sy; this.Sz = Sz;
+            this.Tx = Tx; this.Ty = Ty; this.Tz = Tz;
+        }
+        /// <summary>True when S follows R turning left (counter-clockwise) about H.</summary>
+        public bool LeftDir
+        {
+            get
+            {
+                var c = CC200_Math.ExMultipluy(new[] { Rx, Ry, Rz }, new[] { Sx, Sy, Sz });
+                return c[0] * Hx + c[1] * Hy + c[2] * Hz >= 0;
+            }
+        }
+        public override string Parameter
+        {
+            get { return string.Join("  ", Vx, Vy, Vz, Hx, Hy, Hz, Rx, Ry, Rz, Sx, Sy, Sz, Tx, Ty, Tz); }
+        }
+        public override bool IsValidParameter
+        {
+            get { return !(Hx == 0 && Hy == 0 && Hz == 0) && !(Rx == 0 && Ry == 0 && Rz == 0); }
+        }
+    }
+
+    /// <summary>General quadric Ax² + By² + Cz² + Dxy + Eyz + Fzx + Gx + Hy + Jz + K = 0.</summary>
+    public class SRF_GQ : Surface
+    {
+        public double A { get; set; }
+        public double B { get; set; }
+        public double C { get; set; }
+        public double D { get; set; }
+        public double E { get; set; }
+        public double F { get; set; }
+        public double G { get; set; }
+        public double H { get; set; }
+        public double J { get; set; }
+        public double K { get; set; }
+        public SRF_GQ(double A, double B, double C, double D, double E, double F, double G, double H, double J, double K) : base("GQ")
+        {
+            this.A = A; this.B = B; this.C = C; this.D = D; this.E = E;
+            this.F = F; this.G = G; this.H = H; this.J = J; this.K = K;
+        }
+        public override string Parameter
+        {
+            get { return string.Join("  ", A, B, C, D, E, F, G, H, J, K); }
+        }
+        /// <summary>At least one second-order or first-order coefficient.</summary>
+        public override bool IsValidParameter
+        {
+            get { return new[] { A, B, C, D, E, F, G, H, J }.Any(v => v != 0); }
+        }
+    }
 }

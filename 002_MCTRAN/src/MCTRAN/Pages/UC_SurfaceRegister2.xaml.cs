@@ -255,9 +255,9 @@ namespace MCTRAN.Pages
             // The inverse of a turn by θ about u is the turn by −θ, so with Left set, p and m3 are
             // R turned by −60° and −120° about H. With u = (0, 0, 1) and R = (1, 0, 0) that gives
             // S = (0.5, −0.866, 0) and T = (−0.5, −0.866, 0); Right reverses the y signs.
-            m.Inverse();
+            m = m.Inverse();
             Params.Matrix p = m * m1;
-            m2.Inverse();
+            m2 = m2.Inverse();
             Params.Matrix m3 = m2 * m1;
 
             #endregion
