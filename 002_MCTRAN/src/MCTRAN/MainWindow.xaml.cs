@@ -441,7 +441,7 @@ namespace MCTRAN
         {
             try
             {
-                Action a = General.UndoList.Pop();
+                Action a = General.RedoList.Pop();
                 General.Redo(a);
             }
             catch
@@ -832,7 +832,7 @@ namespace MCTRAN
             }
             else if (e.Key == Key.Escape && grdDialog2.Visibility == System.Windows.Visibility.Visible)
             {
-                Dialog2Closed(null);
+                if (ucMesh.Visibility == Visibility.Visible) Dialog2Closed(ucMesh); else ucLattice.Cancel();
             }
             else if (e.Key == Key.Escape && grdDialog1.Visibility == System.Windows.Visibility.Visible)
             {

@@ -942,7 +942,7 @@ namespace Params
                     result = new StringBuilder();
                     for (int j = 0; j < phi.GetLength(1); j++)
                     {
-                        result.Append(separator).Append(phi[j, i].ToString());
+                        result.Append(separator).Append(phi[i, j].ToString());
                         separator = comma;
                     }
                     sw.WriteLine(result.ToString());

@@ -57,8 +57,8 @@ namespace Params
                     int descString = lines[0].IndexOf("DES:");
                     int ColorString = lines[0].IndexOf("COLOR:");
                    
-                    mat.Name = lines[0].Substring(groupString + 5, descString - groupString - 5);
-                    mat.Description = lines[0].Substring(descString + 4, ColorString - descString - 4);
+                    mat.Name = lines[0].Substring(groupString + 5, descString - groupString - 6);
+                    mat.Description = lines[0].Substring(descString + 4, ColorString - descString - 5);
                     // The color is written as "R.G.B" with each part from 0 to 255. A part outside
                     // that range, or a missing part, makes byte.Parse throw and sends control to
                     // the fallback below.
@@ -143,8 +143,8 @@ namespace Params
                     int descString = lines[0].IndexOf("DES:");
                     int ColorString = lines[0].IndexOf("COLOR:");
 
-                    ret.Name = lines[0].Substring(groupString + 5, descString - groupString - 5);
-                    ret.Description = lines[0].Substring(descString + 4, ColorString - descString - 4);
+                    ret.Name = lines[0].Substring(groupString + 5, descString - groupString - 6);
+                    ret.Description = lines[0].Substring(descString + 4, ColorString - descString - 5);
                     string[] color = lines[0].Substring(ColorString + 6).Split('.');
                     ret.MaterialColor = new SolidColorBrush(Color.FromRgb(byte.Parse((color[0])), byte.Parse(color[1]), byte.Parse(color[2])));
                 }

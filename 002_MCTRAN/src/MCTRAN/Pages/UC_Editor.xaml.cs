@@ -67,7 +67,7 @@ namespace MCTRAN.Pages
 
             if (OpenProject == false)
             {
-                MessageBox.Show(General.GetMessage(error1));
+                MessageBox.Show(error1);
             }
         }
 
