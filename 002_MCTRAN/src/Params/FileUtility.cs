@@ -921,9 +921,17 @@ namespace Params
             }
         }
 
+        /// <summary>
+        /// The same table as ExportKeff_csv, with tab-separated columns.
+        /// </summary>
         internal static void ExportKeff_txt(string path, List<double>[] Keff, string[] KeffDes)
         {
-
+            using (StreamWriter sw = new StreamWriter(path, false, Encoding.Default))
+            {
+                sw.WriteLine(string.Join("\t", KeffDes));
+                foreach (List<double> row in Keff)
+                    sw.WriteLine(string.Join("\t", row));
+            }
         }
 
         /// <summary>

@@ -86,7 +86,8 @@ namespace MCTRAN.Pages
             // A cancelled dialog or a blank name leaves without writing a file.
             if (dialogResult != true || dialog.FileName.Trim() == "") return;
 
-            Cell.ExportToFile(Params.General.Cells, dialog.FileName.Trim());
+            if (System.IO.Path.GetExtension(dialog.FileName.Trim()).ToLower() == ".xlsx") Cell.ExportToExcel(Params.General.Cells, dialog.FileName.Trim());
+            else Cell.ExportToFile(Params.General.Cells, dialog.FileName.Trim());
         }
 
         public void btnImportCell_Click_1(object sender, RoutedEventArgs e)

@@ -173,7 +173,8 @@ namespace MCTRAN.Pages
             dlg.FileName = Params.General.ProjectName + "-Surfaces";
             if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
             if (dlg.FileName.Trim() == "") return;
-            Params.Surface.ExportToFile(Params.General.Surfaces, dlg.FileName.Trim());
+            if (System.IO.Path.GetExtension(dlg.FileName.Trim()).ToLower() == ".xlsx") Params.Surface.ExportToExcel(Params.General.Surfaces, dlg.FileName.Trim());
+            else Params.Surface.ExportToFile(Params.General.Surfaces, dlg.FileName.Trim());
         }
 
 

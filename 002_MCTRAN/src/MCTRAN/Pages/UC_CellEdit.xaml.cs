@@ -86,10 +86,10 @@ namespace MCTRAN.Pages
 
             txtDes.Text = value.Description;
             txtIndex.Text = value.Index + "";
-            txtCellDensity.Text = value.Density+"";
             txtCellLogicExpr.Text = value.LogicExpr;
            
             cmbCellMaterial.SelectedItem = value.Material;
+            txtCellDensity.Text = value.Density+"";
 
             chbRsc.IsChecked = value.Lattice != null || (value.Universe ?? "") != "";
             chbLattice.IsChecked = value.Lattice != null;

@@ -381,7 +381,22 @@ namespace MCTRAN.Pages
         /// </summary>
         public void Filter(List<string> Tags, bool ErrorVisible = false)
         {
-
+            // A line from AddLineGraphWithDev carries { description, Tag }; the rest carry the
+            // description. Error curves and bars follow their series when ErrorVisible is set.
+            Func<object, bool> shown = t =>
+            {
+                string tag = t is object[] ? ((object[])t)[0] + "" : t + "";
+                bool error = tag.Contains("error") || tag.StartsWith("ErrorBar");
+                return Tags.Contains(tag) || (ErrorVisible && error && Tags.Any(m => m.Length > 0 && tag.StartsWith(m)));
+            };
+            foreach (LineGraph lg in plotter.Children.OfType<LineGraph>())
+            {
+                lg.Visibility = shown(lg.Tag) ? Visibility.Visible : Visibility.Collapsed;
+                lg.Description.LegendItem.Visibility = lg.Visibility;
+            }
+            foreach (MarkerPointsGraph mg in plotter.Children.OfType<MarkerPointsGraph>())
+                mg.Visibility = shown(mg.Tag) ? Visibility.Visible : Visibility.Collapsed;
+            plotter.FitToView();
         }
 
         public void Remove(string tag)
