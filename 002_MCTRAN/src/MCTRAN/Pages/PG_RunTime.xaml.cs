@@ -971,9 +971,9 @@ namespace MCTRAN.Pages
             if (sender == txtBinLocation)
                 Params.General.BIN = txtBinLocation.Text;
             if (sender == txtBIN_CYCLE)
-                Params.General.BIN = txtBinLocation.Text;
-            if (sender == txtNEPBIN)
                 Params.General.BIN_CYCLE = txtBIN_CYCLE.Value;
+            if (sender == txtNEPBIN)
+                Params.General.NEPB = txtNEPBIN.Value;
             if (sender == txtPower)
             {
                 if (cmbImpAng.SelectedIndex == 0)
