@@ -62,14 +62,15 @@ namespace MCTRAN.Pages
             }
             int position = General.Transforms.IndexOf(EditingTransform);
             if (position < 0)
+            {
                 General.Transforms.Add(transform);
+                General.AddAction(new Action(ActionTypes.Add, General.Transforms, General.Transforms.Count - 1, new System.Collections.Generic.List<object> { transform }));
+            }
             else
             {
                 General.Transforms[position] = transform;
                 General.AddAction(new Action(ActionTypes.Edit, General.Transforms, position, EditingTransform));
             }
-            if (position < 0)
-                General.AddAction(new Action(ActionTypes.Add, General.Transforms, General.Transforms.Count - 1, new System.Collections.Generic.List<object> { transform }));
             EditingTransform = transform;
             General.IsSaved = false;
             return true;
