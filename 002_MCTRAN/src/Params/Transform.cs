@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 
 namespace Params
 {
@@ -130,6 +132,22 @@ namespace Params
             using (var wr = new StreamWriter(path, false))
                 foreach (var t in list.Where(m => m.Index != 0))
                     wr.WriteLine(t.Text);
+        }
+
+        /// <summary>Writes the same cards as ExportToFile to one sheet: a row per line, a cell per word.</summary>
+        public static void ExportToExcel(List<Transform> list, string path)
+        {
+            using (var document = SpreadsheetDocument.Create(path, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
+            {
+                var sheetData = new SheetData();
+                document.AddWorkbookPart().Workbook = new Workbook(new Sheets());
+                var worksheetPart = document.WorkbookPart.AddNewPart<WorksheetPart>();
+                worksheetPart.Worksheet = new Worksheet(sheetData);
+                document.WorkbookPart.Workbook.Sheets.Append(new Sheet() { Id = document.WorkbookPart.GetIdOfPart(worksheetPart), SheetId = 1, Name = "transformList" });
+                foreach (var line in list.Where(m => m.Index != 0).SelectMany(m => m.Text.Split('\n')))
+                    sheetData.Append(new Row(line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                        .Select(word => new DocumentFormat.OpenXml.Spreadsheet.Cell() { DataType = CellValues.String, CellValue = new CellValue(word) })));
+            }
         }
     }
 }

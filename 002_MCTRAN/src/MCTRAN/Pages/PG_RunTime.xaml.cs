@@ -1149,7 +1149,7 @@ namespace MCTRAN.Pages
 
                 var rr = new Random();
                 var rColor = System.Windows.Media.Color.FromRgb((byte)0, (byte)70, (byte)255);
-                pltKeff.AddLineGraphWithDev(Keff[0], Keff[2],null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[2], System.Windows.Visibility.Visible, chb.IsChecked.Value);
+                pltKeff.AddLineGraphWithDev(Keff[0], Keff[2],null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[2], System.Windows.Visibility.Visible, chb.IsChecked.Value, 2);
 
                 KeffPloted[2] = true;
                 pltKeff.Filter(Kefffilter);
@@ -1174,7 +1174,7 @@ namespace MCTRAN.Pages
 
                 var rr = new Random();
                 var rColor = System.Windows.Media.Color.FromRgb((byte)255, (byte)150, (byte)0);
-                pltKeff.AddLineGraphWithDev(Keff[0], Keff[3], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[3], System.Windows.Visibility.Visible, chb.IsChecked.Value);
+                pltKeff.AddLineGraphWithDev(Keff[0], Keff[3], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[3], System.Windows.Visibility.Visible, chb.IsChecked.Value, 3);
 
                 KeffPloted[3] = true;
                 pltKeff.Filter(Kefffilter);
@@ -1200,7 +1200,7 @@ namespace MCTRAN.Pages
 
                  var rr = new Random();
                  var rColor = System.Windows.Media.Color.FromRgb((byte)50, (byte)120, (byte)0);
-                 pltKeff.AddLineGraphWithDev(Keff[0], Keff[4], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[4], System.Windows.Visibility.Visible, chb.IsChecked.Value);
+                 pltKeff.AddLineGraphWithDev(Keff[0], Keff[4], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[4], System.Windows.Visibility.Visible, chb.IsChecked.Value, 4);
 
                  KeffPloted[4] = true;
                  pltKeff.Filter(Kefffilter);
@@ -1253,7 +1253,7 @@ namespace MCTRAN.Pages
                  // The x values are filtered to cycles >= INACTIVE_CYCLE+2, the same cut
                  // MakeOnlineTable uses when it fills Keff[5..10]. This keeps x and y the same
                  // length.
-                 pltKeff.AddLineGraphWithDev(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[5], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[5], System.Windows.Visibility.Visible, chb.IsChecked.Value);
+                 pltKeff.AddLineGraphWithDev(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[5], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[5], System.Windows.Visibility.Visible, chb.IsChecked.Value, 5);
 
                  pltKeff.ErrorPlot(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[5], Keff[6], new System.Windows.Media.SolidColorBrush(rColor), 1.0f, 0.1, 0.2, KeffDes[6], chb.IsChecked.Value);
 
@@ -1295,7 +1295,7 @@ namespace MCTRAN.Pages
                      Kefffilter.Remove(chb.Tag + "");
                  var rr = new Random();
                  var rColor = System.Windows.Media.Color.FromRgb((byte)230, (byte)0, (byte)230);
-                 pltKeff.AddLineGraphWithDev(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[7], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[7], System.Windows.Visibility.Visible, chb.IsChecked.Value);
+                 pltKeff.AddLineGraphWithDev(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[7], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[7], System.Windows.Visibility.Visible, chb.IsChecked.Value, 7);
 
                  pltKeff.ErrorPlot(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[7], Keff[8], new System.Windows.Media.SolidColorBrush(rColor), 1.0f, 0.1, 0.2, KeffDes[8], chb.IsChecked.Value);
 
@@ -1335,7 +1335,7 @@ namespace MCTRAN.Pages
                      Kefffilter.Remove(chb.Tag + "");
                  var rr = new Random();
                  var rColor = System.Windows.Media.Color.FromRgb((byte)0, (byte)150, (byte)0);
-                 pltKeff.AddLineGraphWithDev(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[9], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[9], System.Windows.Visibility.Visible, chb.IsChecked.Value);
+                 pltKeff.AddLineGraphWithDev(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[9], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[9], System.Windows.Visibility.Visible, chb.IsChecked.Value, 9);
 
                  pltKeff.ErrorPlot(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[9], Keff[10], new System.Windows.Media.SolidColorBrush(rColor), 1.0f, 0.1, 0.2, KeffDes[10], chb.IsChecked.Value);
 
@@ -1381,7 +1381,7 @@ namespace MCTRAN.Pages
                  // The combined estimates are plotted from cycle INACTIVE_CYCLE+4, while the
                  // stored lists start at INACTIVE_CYCLE+2. This cut has to match how many leading
                  // values the solver leaves out of Keff[11..14].
-                 pltKeff.AddLineGraphWithDev(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 4).ToList(), Keff[11], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[11], System.Windows.Visibility.Visible, chb.IsChecked.Value);
+                 pltKeff.AddLineGraphWithDev(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 4).ToList(), Keff[11], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[11], System.Windows.Visibility.Visible, chb.IsChecked.Value, 11);
 
                  pltKeff.ErrorPlot(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 4).ToList(), Keff[11], Keff[12], new System.Windows.Media.SolidColorBrush(rColor), 1.0f, 0.1, 0.2, KeffDes[12], chb.IsChecked.Value);
 
@@ -1435,7 +1435,7 @@ namespace MCTRAN.Pages
                  var rr = new Random();
                  var rColor = System.Windows.Media.Color.FromRgb((byte)230, (byte)150, (byte)0);
 
-                 pltKeff.AddLineGraphWithDev(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 4).ToList(), Keff[13], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[13], System.Windows.Visibility.Visible, chb.IsChecked.Value);
+                 pltKeff.AddLineGraphWithDev(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 4).ToList(), Keff[13], null, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(rColor), 1), KeffDes[13], System.Windows.Visibility.Visible, chb.IsChecked.Value, 13);
 
                  pltKeff.ErrorPlot(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 4).ToList(), Keff[13], Keff[14], new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red), 1.0f, 0.1, 0.2, KeffDes[14], chb.IsChecked.Value);
 

@@ -137,7 +137,8 @@ namespace MCTRAN.Pages
             // A cancelled dialog keeps the suggested name, so this check does not stop a cancelled
             // export.
             if (dlg.FileName.Trim() == "") return;
-            Transform.ExportToFile(Params.General.Transforms, dlg.FileName.Trim());
+            if (System.IO.Path.GetExtension(dlg.FileName.Trim()).ToLower() == ".xlsx") Transform.ExportToExcel(Params.General.Transforms, dlg.FileName.Trim());
+            else Transform.ExportToFile(Params.General.Transforms, dlg.FileName.Trim());
         }
         private void txta2_TextChanged_1(object sender, TextChangedEventArgs e)
         {

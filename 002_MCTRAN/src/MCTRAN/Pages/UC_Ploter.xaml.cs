@@ -165,7 +165,19 @@ namespace MCTRAN.Pages
 
         public void UpdatePlot(List<double>[] Keff)
         {
-
+            // Each shown line whose Tag holds its Keff index is drawn again from the grown lists.
+            // A series that starts after the inactive cycles is shorter than Keff[0], so its
+            // cycles are the last ones of Keff[0].
+            foreach (LineGraph lg in plotter.Children.OfType<LineGraph>().Where(m => m.Visibility == Visibility.Visible && m.Tag is object[]).ToList())
+            {
+                string description = (string)((object[])lg.Tag)[0];
+                int i = (int)((object[])lg.Tag)[1];
+                if (i < 0)
+                    continue;
+                Remove(description);
+                plotter.Children.Remove(lg);
+                AddLineGraphWithDev(Keff[0].Skip(Keff[0].Count - Keff[i].Count).ToList(), Keff[i], null, lg.LinePen, description, Visibility.Visible, true, i);
+            }
         }
         #endregion
 
