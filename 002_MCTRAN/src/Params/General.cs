@@ -276,7 +276,7 @@ namespace Params
                 Insert(list, list.Count, ActionTypes.Import, items.Cast<object>().ToList());
         }
 
-        private static void Insert(IList list, int index, ActionTypes type, List<object> items)
+        internal static void Insert(IList list, int index, ActionTypes type, List<object> items)
         {
             for (int k = 0; k < items.Count; k++)
                 list.Insert(index + k, items[k]);

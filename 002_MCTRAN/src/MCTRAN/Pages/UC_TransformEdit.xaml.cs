@@ -62,10 +62,7 @@ namespace MCTRAN.Pages
             }
             int position = General.Transforms.IndexOf(EditingTransform);
             if (position < 0)
-            {
-                General.Transforms.Add(transform);
-                General.AddAction(new Action(ActionTypes.Add, General.Transforms, General.Transforms.Count - 1, new System.Collections.Generic.List<object> { transform }));
-            }
+                General.Insert(General.Transforms, General.Transforms.Count, ActionTypes.Add, new System.Collections.Generic.List<object> { transform });
             else
             {
                 General.Transforms[position] = transform;
