@@ -43,9 +43,9 @@ namespace ILNumerics.Drawing {
     /// <summary>The root of a scene.</summary>
     public class ILScene : ILGroup { }
 
-    /// <summary>The positions of a shape, as a 3 × n array.</summary>
+    /// <summary>The positions of a shape, as an n × 3 array: one row per position, none at first.</summary>
     public class ILPositionBuffer {
-        public ILArray<float> Storage { get; set; } = ILMath.zeros<float>(3, 0);
+        public ILArray<float> Storage { get; set; } = ILMath.zeros<float>(0, 3);
     }
 
     public class ILLines : ILNode {

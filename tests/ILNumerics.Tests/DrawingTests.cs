@@ -26,12 +26,11 @@ namespace ILNumerics.Tests {
             var root = new ILScene { new ILGroup { inner } };
             var grid = new ILLines { Tag = ILAxis.GridMajorLinesTag };
             var other = new ILLines { Tag = "other" };
-            other.Positions.Storage = ILMath.zeros<float>(0, 2);
             inner.Add(grid);
             inner.Add(other);
-            Assert.True(DebugHelper.CheckGridMajorNotEmpty(root));
-            grid.Positions.Storage = ILMath.zeros<float>(0, 2);
             Assert.False(DebugHelper.CheckGridMajorNotEmpty(root));
+            grid.Positions.Storage = ILMath.zeros<float>(2, 3);
+            Assert.True(DebugHelper.CheckGridMajorNotEmpty(root));
         }
 
         [Fact]
