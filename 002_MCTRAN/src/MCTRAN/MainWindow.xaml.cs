@@ -431,6 +431,7 @@ namespace MCTRAN
             {
                 Action a = General.UndoList.Pop();
                 General.Undo(a);
+                pgMaterial.Refresh(); pgTransform.Refresh(); pgSurface.Refresh(); pgCell.Refresh();
             }
             catch
             {
@@ -443,6 +444,7 @@ namespace MCTRAN
             {
                 Action a = General.RedoList.Pop();
                 General.Redo(a);
+                pgMaterial.Refresh(); pgTransform.Refresh(); pgSurface.Refresh(); pgCell.Refresh();
             }
             catch
             {
@@ -566,6 +568,8 @@ namespace MCTRAN
             {
                 UCStartPage.Visibility = Visibility.Collapsed;
                 brdMask.Visibility = Visibility.Collapsed;
+                General.UndoList.Clear();
+                General.RedoList.Clear();
                 General.TITLE = FileUtility.TITLE;
                 General.Group = FileUtility.Group;
                 General.Legendre = FileUtility.Legendre;
@@ -699,6 +703,8 @@ namespace MCTRAN
 
             UCStartPage.Visibility = System.Windows.Visibility.Collapsed;
             FileUtility.Reset();
+            FileUtility.Group = UCNewProject.Group;
+            FileUtility.Legendre = UCNewProject.Legendre;
             InitialProject(UCNewProject.ProjectLocation + "\\" + UCNewProject.ProjectName);
             string msg = "";
             General.SaveProject(ref msg);
@@ -730,7 +736,8 @@ namespace MCTRAN
 
         private void UCStartPage_ProjectNewed(object sender, RoutedEventArgs e)
         {
-            mnuNewProject_Click(null, null);
+            StartNewed = true;
+            UCNewProject.View();
         }
         
         private void mnuOpenProject_Click(object sender, RoutedEventArgs e)

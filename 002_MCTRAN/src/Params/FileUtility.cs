@@ -114,9 +114,9 @@ namespace Params
                     {
                         // Index -1 and 0 are the built-in universes added on every load and Reset,
                         // so they are not written.
-                        if (Universes.ElementAt(i).Index > 0)
+                        if (General.Universes.ElementAt(i).Index > 0)
                         {
-                            projText += Universes.ElementAt(i).Text + "\n";
+                            projText += General.Universes.ElementAt(i).Text + "\n";
                         }
                     }
 
@@ -205,9 +205,9 @@ namespace Params
 
                     for (int i = 0; General.Universes != null && i < General.Universes.Count; i++)
                     {
-                        if (Universes.ElementAt(i).Index > 0)
+                        if (General.Universes.ElementAt(i).Index > 0)
                         {
-                            projText += Universes.ElementAt(i).Text + "\n";
+                            projText += General.Universes.ElementAt(i).Text + "\n";
                         }
                     }
 
@@ -528,8 +528,8 @@ namespace Params
                             {
                                 BIN_CYCLE = int.Parse(arr[1]);
                                 // With SAVE 10 File "run.bin", splitting on '"' gives ["SAVE 10
-                                // File ", "run.bin"]. Index 1 is the path.
-                                BIN = tmp.Trim().Split(new char[] { '"' }, StringSplitOptions.RemoveEmptyEntries)[1];
+                                // File ", "run.bin", ""]. Index 1 is the path, empty for File "".
+                                BIN = tmp.Trim().Split(new char[] { '"' }, StringSplitOptions.None)[1];
                             }
                             catch
                             {
@@ -794,6 +794,8 @@ namespace Params
         /// </summary>
         internal static void Reset()
         {
+            TITLE = "";
+
             Cells = new List<Cell>();
 
             Group = 1;

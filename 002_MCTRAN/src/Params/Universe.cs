@@ -32,14 +32,10 @@ namespace Params
                 try
                 {
                     // Example: " 10.200.30 fuel pin" gives colour (10,200,30) and description
-                    // "fuel pin ".
+                    // "fuel pin", as Text wrote it.
                     string[] m = n[1].Split(new char[] { '.' });
                     univ.Color = Color.FromRgb(byte.Parse(m[0]), byte.Parse(m[1]), byte.Parse(m[2]));
-                    univ.Description = "";
-                    for (int cr = 2; cr < n.Length; cr++)
-                    {
-                        univ.Description += n[cr] + " ";
-                    }
+                    univ.Description = string.Join(" ", n.Skip(2));
                 }
                 catch
                 {

@@ -182,9 +182,9 @@ namespace MCTRAN.Pages
         {
             foreach (Cell cell in Params.General.Cells)
             {
-                // MatIndex 0 always maps to the vacuum material; any other value is used as a
-                // position in Materials, and a value past the end throws.
-                cell.Material = cell.MatIndex == 0 ? Material.Vaccum : Params.General.Materials.ElementAt<Material>(cell.MatIndex);
+                // MatIndex 0 always maps to the vacuum material; any other value is looked up by
+                // the material's Index, and gives null when no material has it.
+                cell.Material = cell.MatIndex == 0 ? Material.Vaccum : Params.General.Materials.FirstOrDefault(m => m.Index == cell.MatIndex);
             }
 
             lsvCell.ItemsSource = null;
@@ -267,8 +267,8 @@ namespace MCTRAN.Pages
                     cell.Lattice.CellFrame = EditingCell.Lattice.CellFrame;
                     cell.Lattice.CellFill = EditingCell.Lattice.CellFill;
                 }
-                // The material is found by its Index property here, while Initiate looks it up by
-                // position; the result is null when no material has that index.
+                // The material is found by its Index property, as in Initiate; the result is null
+                // when no material has that index.
                 cell.Material = Params.General.Materials.FirstOrDefault(m => m.Index == cell.MatIndex);
 
                 EditingCell = cell;

@@ -116,7 +116,7 @@ namespace MCTRAN.Pages
 
       private void image1_MouseDown(object sender, MouseButtonEventArgs e)
       {
-        // image1 is the new-project action, even though it shares a panel with btnOpen.
+        // image1 is the new-project action, beside btnNew.
         btnNew_Click(null, null);
       }
 
