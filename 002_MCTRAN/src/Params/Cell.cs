@@ -453,6 +453,7 @@ namespace Params
                 lat.CellFill = lst.FirstOrDefault(m => m.Index == lat.CellFillIndex);
             }
 
+            var added = new List<Cell>();
             foreach (Cell cc in lst)
             {
                 Cell v = General.Cells.FirstOrDefault(m => m.Index == cc.Index);
@@ -489,14 +490,13 @@ namespace Params
                 }
                 else
                 {
-                    // New indices are added to the global list during parsing, not only through
-                    // the returned list.
-                    General.Cells.Add(cc);
+                    // New indices are returned; the caller adds them.
+                    added.Add(cc);
                 }
             }
 
 
-            return lst;
+            return added;
         }
 
         internal static void ExportToFile(List<Cell> list, string path)

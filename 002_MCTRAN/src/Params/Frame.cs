@@ -83,7 +83,7 @@ namespace Params
                     {
                         return false;
                     }
-                    cX = S1.a * S5.c - S1.c * S5.b;
+                    cX = S1.b * S5.c - S1.c * S5.b;
                     cY = S1.c * S5.a - S1.a * S5.c;
                     cZ = S1.a * S5.b - S1.b * S5.a;
                     if (cX == 0 && cY == 0 && cZ == 0)

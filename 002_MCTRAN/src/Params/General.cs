@@ -190,6 +190,13 @@ namespace Params
             AddAction(new Action(ActionTypes.Edit, Surfaces, i, oldSurface));
         }
 
+        /// <summary>The surfaces that use the old transform use the new one.</summary>
+        internal static void UseTransform(Transform oldTransform, Transform newTransform)
+        {
+            foreach (Surface surface in Surfaces.Where(m => m.Transform == oldTransform))
+                surface.Transform = newTransform;
+        }
+
         public static void DeleteCell(Cell cell)
         {
             Remove(Cells, cell, 1);
@@ -320,6 +327,7 @@ namespace Params
                     object current = list[index];
                     list[index] = action.Value;
                     action.Value = current;
+                    if (current is Transform) UseTransform((Transform)current, (Transform)list[index]);
                 }
                 return;
             }

@@ -67,12 +67,16 @@ namespace Params
                 }
                 catch (Exception)
                 {
-                    // If any tag is missing or malformed, the name falls back to "MAT_" plus the
+                    // If a tag is missing or malformed, the name falls back to "MAT_" plus the
                     // index and the color is left null. Callers such as ListFromText then choose a
-                    // color.
-                    mat.Name = "MAT_" + words[0];
-                    mat.Description = "";
-                    mat.MaterialColor = null;
+                    // color. Text with no tags at all (the ToString form) keeps the name,
+                    // description and color the material has.
+                    if (lines[0].Contains(":"))
+                    {
+                        mat.Name = "MAT_" + words[0];
+                        mat.Description = "";
+                        mat.MaterialColor = null;
+                    }
                 }
 
 

@@ -48,6 +48,10 @@ namespace Params
         public static Surface FromString(string value)
         {
             value = value.Replace("CP", "CP");
+            // The description follows the first '$', as Text writes it.
+            int dollar = value.IndexOf('$');
+            string description = dollar < 0 ? "" : value.Substring(dollar + 1);
+            if (dollar >= 0) value = value.Substring(0, dollar);
             Surface srf = null;
             var txt = value.Trim().Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             var i = 4;
@@ -61,9 +65,9 @@ namespace Params
                     // A value of zero or less maps to the enum value of its negation. A positive
                     // value means Periodic.
                     b = int.Parse(txt[1]) <= 0 ? (Boundary)(-1 * int.Parse(txt[1])) : Params.Boundary.Periodic;
-                    // Only negative values give a nonzero period text, so a positive periodic
-                    // value stores "0".
-                    perod = int.Parse(txt[1]) < 0 ? Math.Abs(int.Parse(txt[1])).ToString() : "0";
+                    // A nonzero value gives its absolute value as the period text, so a periodic
+                    // boundary keeps its partner surface.
+                    perod = int.Parse(txt[1]) != 0 ? Math.Abs(int.Parse(txt[1])).ToString() : "0";
                     transInd = int.Parse(txt[2]);
                     // Touching txt[3] makes a card with too few fields fall back to the short
                     // form.
@@ -105,6 +109,7 @@ namespace Params
 
                 }
                 srf.Index = txt[0];
+                srf.Description = description;
                 srf.Boundary = b;
                 srf.PriodicIndex = perod;
                 srf.TransformIndex = transInd;
@@ -786,13 +791,13 @@ namespace Params
             this.Sx = Sx; this.Sy = Sy; this.Sz = Sz;
             this.Tx = Tx; this.Ty = Ty; this.Tz = Tz;
         }
-        /// <summary>True when S follows R turning left (counter-clockwise) about H.</summary>
+        /// <summary>True when S is R turned by −60° about H, as the editor builds Left.</summary>
         public bool LeftDir
         {
             get
             {
                 var c = CC200_Math.ExMultipluy(new[] { Rx, Ry, Rz }, new[] { Sx, Sy, Sz });
-                return c[0] * Hx + c[1] * Hy + c[2] * Hz >= 0;
+                return c[0] * Hx + c[1] * Hy + c[2] * Hz <= 0;
             }
         }
         public override string Parameter

@@ -165,12 +165,12 @@ namespace MCTRAN.Pages
         }
 
         /// <summary>
-        /// Puts the identity Global transform (Index 0) at position 0, so calling this twice adds a
-        /// second one.
+        /// Puts Transform.Global, the identity transform (Index 0) that global surfaces use, at
+        /// position 0, so calling this twice adds it a second time.
         /// </summary>
         internal void Initiate()
         {
-            Params.General.Transforms.Insert(0, new Transform(0, "Global", "global transform", 1, 0, 0, 0, 1, 0, 0, 0, 1, 0, 0, 0));
+            Params.General.Transforms.Insert(0, Transform.Global);
             lsvTransform.ItemsSource = null;
             lsvTransform.ItemsSource = Params.General.Transforms;
         }

@@ -89,7 +89,6 @@ namespace MCTRAN.Pages
             txtCellLogicExpr.Text = value.LogicExpr;
            
             cmbCellMaterial.SelectedItem = value.Material;
-            txtCellDensity.Text = value.Density+"";
 
             chbRsc.IsChecked = value.Lattice != null || (value.Universe ?? "") != "";
             chbLattice.IsChecked = value.Lattice != null;
@@ -100,6 +99,8 @@ namespace MCTRAN.Pages
             cmbCellMaterial.ItemsSource = null;
             cmbCellMaterial.ItemsSource = Params.General.Materials;
             cmbCellMaterial.SelectedItem = value.Material;
+            // Set after the material, whose SelectionChanged handler writes a default density.
+            txtCellDensity.Text = value.Density+"";
 
             lsvSurface.ItemsSource = null;
             lsvSurface.ItemsSource = Params.General.Surfaces;

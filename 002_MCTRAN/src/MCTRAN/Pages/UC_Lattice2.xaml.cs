@@ -198,9 +198,9 @@ namespace MCTRAN.Pages
                             return;
 
                     }
-                // A null snapshot drops the edited lattice. Otherwise the lattice is rebuilt from
-                // the snapshot text, and its tables are reset to unchanged.
-                if (startLattice == null)
+                // A null or empty snapshot (a new lattice) drops the edited lattice. Otherwise the
+                // lattice is rebuilt from the snapshot text, and its tables are reset to unchanged.
+                if (string.IsNullOrEmpty(startLattice))
                     EditingLattice = null;
                 else
                 {

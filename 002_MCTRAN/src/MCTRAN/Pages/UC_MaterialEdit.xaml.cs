@@ -164,8 +164,8 @@ namespace MCTRAN.Pages
                 _colorPicker.SelectedColor = (value.MaterialColor as SolidColorBrush).Color;
                 txtDescription.Text = value.Description;
                 chbFission.IsChecked = value.Fissionable;
-                // AcceptChanges makes the loaded values the baseline that RejectChanges in
-                // btnCancel_Click_1 goes back to.
+                // AcceptChanges makes the loaded values the baseline; btnCancel_Click_1 reloads
+                // startMaterial.
                 foreach (Legendre l in value.LegOrder.Legendres)
                     l.LegenreTable.AcceptChanges();
                 txtWarning.Text = "";
@@ -258,6 +258,7 @@ namespace MCTRAN.Pages
                 Xceed.Wpf.Toolkit.MessageBox.Show(Params.General.GetMessage("material_index_exist"), Params.General.Project, MessageBoxButton.OK, MessageBoxImage.Question);
                 return;
             }
+            EditingMaterial.Fissionable = (bool)chbFission.IsChecked;
             if (chbFission.IsChecked==true && EditingMaterial.LegOrder.FissError.Length>0)
             {
                 Xceed.Wpf.Toolkit.MessageBox.Show(Params.General.GetMessage(EditingMaterial.LegOrder.FissError), Params.General.Project, MessageBoxButton.OK, MessageBoxImage.Stop);
@@ -268,7 +269,6 @@ namespace MCTRAN.Pages
                 l.LegenreTable.AcceptChanges();
             EditingMaterial.LegOrder.SigmaLeg.AcceptChanges();
             EditingMaterial.Index = (int)txtIndex.Value;
-            EditingMaterial.Fissionable = (bool)chbFission.IsChecked;
             EditingMaterial.Name = txtName.Text.Trim();
             EditingMaterial.Description = txtDescription.Text.Trim();
             EditingMaterial.MaterialColor = new SolidColorBrush(_colorPicker.SelectedColor);
@@ -543,9 +543,7 @@ namespace MCTRAN.Pages
             EditingMaterial.Name = sName;
             EditingMaterial.Description = sDes;
             EditingMaterial.Index = int.Parse(sIndex);
-            foreach (Legendre l in EditingMaterial.LegOrder.Legendres)
-                l.LegenreTable.RejectChanges();
-            EditingMaterial.LegOrder.SigmaLeg.RejectChanges();
+            EditingMaterial.Reload(startMaterial);
             if (OnClosed != null)
                 OnClosed(this);
         }

@@ -67,6 +67,7 @@ namespace MCTRAN.Pages
             {
                 General.Transforms[position] = transform;
                 General.AddAction(new Action(ActionTypes.Edit, General.Transforms, position, EditingTransform));
+                General.UseTransform(EditingTransform, transform);
             }
             EditingTransform = transform;
             General.IsSaved = false;

@@ -95,7 +95,7 @@ namespace MCTRAN.Pages
                 DataRow row = TBL.Rows[i];
                 Universe univ;
                 // Rows overwrite existing universes by position; rows past the end add new ones.
-                // Deleted rows never remove universes, so the trailing ones stay.
+                // Universes past the last row are removed after the loop.
                 if (Params.General.Universes.Count > i + 2) univ = Params.General.Universes.ElementAt(i + 2);
                 else
                 {
@@ -112,6 +112,8 @@ namespace MCTRAN.Pages
                 }
                 catch { }
             }
+            while (Params.General.Universes.Count > TBL.Rows.Count + 2)
+                Params.General.Universes.RemoveAt(Params.General.Universes.Count - 1);
             // Only the Description, Index and Color columns are written back; Parameter edits are
             // lost.
             Params.General.IsSaved = false;
@@ -139,8 +141,8 @@ namespace MCTRAN.Pages
             try
             {
                 int index = grdSource.SelectedIndex;
-                // Rows 0 and 1 of the table cannot be deleted with this button.
-                if (index <= 1) return;
+                // Any row can be deleted; the two built-in universes are not in the table.
+                if (index < 0) return;
 
                 TBL.Rows.RemoveAt(index);
                 grdSource.ItemsSource = null;
