@@ -435,6 +435,7 @@ namespace MCTRAN.Pages
                     btnStart.IsEnabled = true;
                     btnContinue.IsEnabled = true;
                     btnStop.IsEnabled = false;
+                    ShowFinalKeff();
                     // Mesh plotting is offered only once more than INACTIVE_CYCLE rows have
                     // arrived and at least one mesh tally exists.
                     if (grdOnline.Items.Count >= Params.General.KCODE.INACTIVE_CYCLE + 1 && Params.General.Meshs.Count > 0)
@@ -537,6 +538,7 @@ namespace MCTRAN.Pages
                 btnStart.IsEnabled = true;
                 btnContinue.IsEnabled = true;
                 btnStop.IsEnabled = false;
+                ShowFinalKeff();
                 if (grdOnline.Items.Count >= Params.General.KCODE.INACTIVE_CYCLE + 1 && Params.General.Meshs.Count > 0)
                 {
                     RefreshMesh(true);
@@ -545,6 +547,21 @@ namespace MCTRAN.Pages
             });
             if (!bgw.IsBusy)
                 bgw.RunWorkerAsync();
+        }
+        /// <summary>
+        /// Shows the last weighted k(c/a/t) and its deviation d, and the intervals k ± d, 1.96 d
+        /// and 2.58 d.
+        /// </summary>
+        private void ShowFinalKeff()
+        {
+            if (Keff == null || Keff[13].Count == 0 || Keff[14].Count == 0) return;
+            double k = Keff[13].Last(), d = Keff[14].Last();
+            Func<double, string> interval = z => (k - z * d).ToString("F5", cultureInfo) + " - " + (k + z * d).ToString("F5", cultureInfo);
+            txtTFinalKeff.Text = txtFinalKeff.Text = k.ToString("F5", cultureInfo);
+            txtFinalKeff_dev.Text = d.ToString("E05", cultureInfo);
+            txtConf60.Text = interval(1);
+            txtConf95.Text = interval(1.96);
+            txtConf99.Text = interval(2.58);
         }
         private void InitiatForStart()
         {
@@ -598,7 +615,8 @@ namespace MCTRAN.Pages
         }
         private void initiatPlots()
         {
-            txtConf60.Text = txtConf95.Text = txtConf99.Text = txtFinalKeff.Text = txtFinalKeff_dev.Text = "";
+            txtTFinalKeff.Text = txtConf60.Text = txtConf95.Text = txtConf99.Text = txtFinalKeff.Text = txtFinalKeff_dev.Text = "";
+            Kefffilter.Clear();
             chbAv_abs.IsChecked = chbAv_abs_stdev.IsChecked = chbAv_col.IsChecked = chbAv_col_stdev.IsChecked = chbAv_track.IsChecked = chbAv_track_stdev.IsChecked = chbDev_cat.IsChecked = chbDev_cat_stdev.IsChecked = chbDev_wgt.IsChecked = chbDev_wgt_stddev.IsChecked = chbKeff_abs.IsChecked = chbKeff_col.IsChecked = chbKeff_track.IsChecked = false;
 
             pltKeff.Clear();
@@ -691,7 +709,9 @@ namespace MCTRAN.Pages
             grdSource.IsEnabled = false;
             if (Params.General.SOUR != null)
             {
-                grdSource.IsEnabled =true;
+                grdSource.IsEnabled = !Params.General.SOUR.IsSrcFile;
+                rdbSourceFile.IsChecked = Params.General.SOUR.IsSrcFile;
+                txtSourceLocation.Text = Params.General.SOUR.Location;
                 grdSource.ItemsSource = null; grdSource.ItemsSource = Params.General.SOUR.Table.AsDataView();
             }
             if (Params.General.KCODE != null)
@@ -750,6 +770,10 @@ namespace MCTRAN.Pages
                 Cmb_Fix2.SelectedIndex = 3;
                 Cmb_Axs1.SelectedIndex = 0;
                 Cmb_Axs2.SelectedIndex = 1;
+                // The fixed-bin lists are refilled from this tally even when the indices were
+                // already set, in which case no SelectionChanged is raised.
+                Cmb_Fix1_SelectionChanged(null, null);
+                Cmb_Fix2_SelectionChanged(null, null);
             }
             catch
             {
@@ -884,9 +908,10 @@ namespace MCTRAN.Pages
                 TimeSpan tsp = DateTime.Now - LastTime;
                 Duration += tsp.TotalMilliseconds;
                 // Elapsed time is kept as a running total of milliseconds and shown as
-                // hours:minutes:seconds:milliseconds. For example, 3725500 ms is shown as
-                // 01:02:05:500.
-                txtTime.Text = String.Format("{00:00.}", Duration / (3600000.0)) + ":" + String.Format("{00:00.}", ((Duration % 3600000.0) / 60000.0)) + ":" + String.Format("{00:00.}", ((Duration % 3600000.0) % 60000.0) / 1000) + ":" + String.Format("{000:000.}", ((Duration % 3600000.0) % 60000.0) % 1000);
+                // hours:minutes:seconds:milliseconds, each part cut, not rounded. For example,
+                // 3725500 ms is shown as 01:02:05:500.
+                long ms = (long)Duration;
+                txtTime.Text = String.Format("{0:00}:{1:00}:{2:00}:{3:000}", ms / 3600000, ms % 3600000 / 60000, ms % 60000 / 1000, ms % 1000);
                 LastTime = DateTime.Now;
                 tbTally.IsEnabled = false;
                 // A row from the solver is a list of numbers split by spaces or '|'. In order they
@@ -909,6 +934,10 @@ namespace MCTRAN.Pages
                     Keff[i].Add(double.Parse(items[i]));
                 }
                 pltKeff.UpdatePlot(Keff);
+                // A row that carries the averaged values adds its weighted k(c/a/t) and deviation
+                // to the online plot, at the cycles of those rows.
+                if (csi >= Params.General.KCODE.INACTIVE_CYCLE + 2 && items.Count() > 14)
+                    pltOnline.AddLineOnlineGraph(Keff[0].Skip(Keff[0].Count - Keff[13].Count).ToList(), Keff[13], Keff[14], null, KeffDes[13], Visibility.Visible);
                 // The row for the grid is built up step by step. If a later field is missing or
                 // cannot be parsed, the inner catch keeps the last anonymous object that did
                 // build, so inactive cycles still show cycle, histories and the three k values.
@@ -1083,14 +1112,8 @@ namespace MCTRAN.Pages
         private void rdbSOUR_Checked(object sender, RoutedEventArgs e)
         {
             grdSource.IsEnabled = !rdbSourceFile.IsChecked.Value;
-            if (rdbSourceFile.IsChecked.Value)
-            {
-                // IsSrcFile is true only when the source-file box itself raised the event while
-                // checked.
-                Params.General.SOUR.IsSrcFile = false;
-                if (sender == rdbSourceFile)
-                    Params.General.SOUR.IsSrcFile = true;
-            }
+            // IsSrcFile follows the source-file box both ways.
+            Params.General.SOUR.IsSrcFile = rdbSourceFile.IsChecked.Value;
         }
 
         private void btnLoadSource_Click(object sender, RoutedEventArgs e)
@@ -1129,6 +1152,17 @@ namespace MCTRAN.Pages
             }
         }
         List<string> Kefffilter = new List<string>();
+
+        /// <summary>
+        /// A Deviation box's bars carry its description as their tag, so it stays in the filter
+        /// while the box is ticked and Filter keeps the bars shown.
+        /// </summary>
+        private void FilterDeviation(CheckBox chb, string description)
+        {
+            Kefffilter.Remove(description);
+            if (chb.IsChecked.Value)
+                Kefffilter.Add(description);
+        }
        
         private void chbKeff_Click2(object sender, RoutedEventArgs e)
         {
@@ -1278,6 +1312,7 @@ namespace MCTRAN.Pages
          {
              var rColor = System.Windows.Media.Color.FromRgb((byte)120, (byte)0, (byte)30);
              pltKeff.ErrorPlot(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[5], Keff[6], new System.Windows.Media.SolidColorBrush(rColor), 1.0f, 0.1, 0.2, KeffDes[6], chbAv_col_stdev.IsChecked.Value);
+             FilterDeviation(chbAv_col_stdev, KeffDes[6]);
          }
 
          private void chbAv_abs_Click_1(object sender, RoutedEventArgs e)
@@ -1318,6 +1353,7 @@ namespace MCTRAN.Pages
          {
              var rColor = System.Windows.Media.Color.FromRgb((byte)230, (byte)0, (byte)230);
              pltKeff.ErrorPlot(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[7], Keff[8], new System.Windows.Media.SolidColorBrush(rColor), 1.0f, 0.1, 0.2, KeffDes[8], chbAv_abs_stdev.IsChecked.Value);
+             FilterDeviation(chbAv_abs_stdev, KeffDes[8]);
   }
 
          private void chbAv_track_Click_1(object sender, RoutedEventArgs e)
@@ -1358,6 +1394,7 @@ namespace MCTRAN.Pages
          {
              var rColor = System.Windows.Media.Color.FromRgb((byte)0, (byte)150, (byte)0);
              pltKeff.ErrorPlot(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 2).ToList(), Keff[9], Keff[10], new System.Windows.Media.SolidColorBrush(rColor), 1.0f, 0.1, 0.2, KeffDes[10], chbAv_track_stdev.IsChecked.Value);
+             FilterDeviation(chbAv_track_stdev, KeffDes[10]);
          }
 
 
@@ -1417,6 +1454,7 @@ namespace MCTRAN.Pages
          {
              var rColor = System.Windows.Media.Color.FromRgb((byte)200, (byte)0, (byte)55);
              pltKeff.ErrorPlot(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 4).ToList(), Keff[11], Keff[12], new System.Windows.Media.SolidColorBrush(rColor), 1.0f, 0.1, 0.2, KeffDes[12], chbDev_cat_stdev.IsChecked.Value);
+             FilterDeviation(chbDev_cat_stdev, KeffDes[12]);
          }
 
          private void chbDev_wgt_Click_1(object sender, RoutedEventArgs e)
@@ -1457,6 +1495,7 @@ namespace MCTRAN.Pages
          {
              var rColor = System.Windows.Media.Color.FromRgb((byte)230, (byte)150, (byte)0);
              pltKeff.ErrorPlot(Keff[0].Where(m => m >= Params.General.KCODE.INACTIVE_CYCLE + 4).ToList(), Keff[13], Keff[14], new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red), 1.0f, 0.1, 0.2, KeffDes[14], chbDev_wgt_stddev.IsChecked.Value);
+             FilterDeviation(chbDev_wgt_stddev, KeffDes[14]);
 
          }
 
@@ -1473,6 +1512,7 @@ namespace MCTRAN.Pages
              // These defaults also replace the stored IMPLICIT settings directly, not only the
              // text fields.
              Params.General.IMPLICIT = new Params.IMPLICIT() { WEIGT = 0.5, PARAM = 0.25 };
+             Params.General.NEPB = 32;
          }
 
          private void btnCKODE_Click_1(object sender, RoutedEventArgs e)
@@ -1484,7 +1524,8 @@ namespace MCTRAN.Pages
              txtInitialkeff.Text = "1";
              txtPower.Text = "1";
              // The stored KCODE values are written directly here alongside the text fields.
-             Params.General.KCODE.INACTIVE_CYCLE = 0;
+             Params.General.KCODE.INACTIVE_CYCLE = 30;
+             Params.General.POWER = 1;
              Params.General.KCODE.INITIAL_KEFF = 1;
              Params.General.KCODE.MAX_HISTORY = 300000;
              Params.General.KCODE.N_HISTORY = 5000;

@@ -66,6 +66,7 @@ namespace MCTRAN.Pages
             this.cmbTransform.ItemsSource = Params.General.Transforms;
             this.cmbTransform.SelectedItem = mesh.Transform;
             this.cmbTallyType.SelectedIndex = (int)mesh.MeshTallyType;
+            this.cmbMeshTallyType.SelectedIndex = (int)mesh.MeshType;
             // Accepting here sets the rollback point that Refresh returns to, so row edits made
             // before the mesh was loaded count as the original state.
             mesh.Tally.AcceptChanges();

@@ -404,7 +404,9 @@ namespace MCTRAN.Pages
             foreach (LineGraph lg in plotter.Children.OfType<LineGraph>())
             {
                 lg.Visibility = shown(lg.Tag) ? Visibility.Visible : Visibility.Collapsed;
-                lg.Description.LegendItem.Visibility = lg.Visibility;
+                // Error bars keep their legend item collapsed.
+                if (lg.Tag is object[])
+                    lg.Description.LegendItem.Visibility = lg.Visibility;
             }
             foreach (MarkerPointsGraph mg in plotter.Children.OfType<MarkerPointsGraph>())
                 mg.Visibility = shown(mg.Tag) ? Visibility.Visible : Visibility.Collapsed;
