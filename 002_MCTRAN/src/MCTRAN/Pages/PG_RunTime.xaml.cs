@@ -554,7 +554,7 @@ namespace MCTRAN.Pages
         /// </summary>
         private void ShowFinalKeff()
         {
-            if (Keff == null || Keff[13].Count == 0 || Keff[14].Count == 0) return;
+            if (Keff[13].Count == 0 || Keff[14].Count == 0) return;
             double k = Keff[13].Last(), d = Keff[14].Last();
             Func<double, string> interval = z => (k - z * d).ToString("F5", cultureInfo) + " - " + (k + z * d).ToString("F5", cultureInfo);
             txtTFinalKeff.Text = txtFinalKeff.Text = k.ToString("F5", cultureInfo);
