@@ -128,6 +128,20 @@ namespace ILNumerics.Tests {
         }
 
         [Fact]
+        public void MT_sorts_run_at_once_each_return_sorted() {
+            for (int r = 0; r < 10; r++) {
+                var data = new[] { Random(Large, 20 + r), Random(Large / 4, 40 + r) };
+                var done = new float[2][];
+                System.Threading.Tasks.Parallel.For(0, 2, k => {
+                    var v = data[k].Select(x => (float)x).ToArray();
+                    ILQuickSort.QuickSortAscMT(v, 0, v.Length - 1, 1);
+                    done[k] = (float[])v.Clone();
+                });
+                for (int k = 0; k < 2; k++) Assert.Equal(data[k].OrderBy(x => x).Select(x => (float)x).ToArray(), done[k]);
+            }
+        }
+
+        [Fact]
         public void Stride_sorts_only_its_own_elements() {
             int[] st = { 9, -1, 8, -2, 7, -3, 6, -4, 5, -5, 4, -6, 3 };
             ILQuickSort.QuickSortAscST(st, 0, 12, 2);

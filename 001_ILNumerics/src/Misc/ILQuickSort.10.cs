@@ -36,25 +36,24 @@ namespace ILNumerics.Misc {
             //alloc our chunk first
             int[] chunk = ILMemoryPool.Pool.New<int>(Settings.s_maxSafeQuicksortRecursionDepth * 2);
 
-            // Both arrays stay pinned until the worker call returns; the wait on s_threadCount
-            // happens after the fixed blocks end, so queued pool items can still be working
-            // through these pointers after the pin is released.
+            // Both arrays stay pinned until the wait on s_threadCount ends, so queued pool items
+            // only work through these pointers while the pin is held.
             fixed (int* idxP0 = idxP) {
                 fixed (short* vecP0 = vecP) {
                     // Counts the calling thread as one running sorter, so the wait below cannot
                     // finish before this thread is done, even when no pool item was ever queued.
                     Interlocked.Increment(ref s_threadCount); // be ready to return
                     QuickSortDescIDX_ITMT_noNaN(vecP0, idxP0, lo, hi, inc);
+                    // Balances the increment made before the sort; each queued work item increments the
+                    // counter before it is queued, so the counter reaches zero only after the caller and
+                    // every counted item have decremented it.
+                    Interlocked.Decrement(ref s_threadCount);
+                    // Spins until every queued part has finished, so the caller returns only after the
+                    // whole range is sorted. Reads of s_threadCount here go through a lambda that captures
+                    // nothing and recheck the static field on each spin.
+                    SpinWait.SpinUntil(() => s_threadCount <= 0);
                 }
             }
-            // Balances the increment made before the sort; each queued work item increments the
-            // counter before it is queued, so the counter reaches zero only after the caller and
-            // every counted item have decremented it.
-            Interlocked.Decrement(ref s_threadCount);
-            // Spins until every queued part has finished, so the caller returns only after the
-            // whole range is sorted. Reads of s_threadCount here go through a lambda that captures
-            // nothing and recheck the static field on each spin.
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
 
         /// <summary>
@@ -936,24 +935,22 @@ namespace ILNumerics.Misc {
             // Tests the array length, not the range.
             if (vecP.Length < 2)
                 return; // nothing to do
-            // Pinned only while the sort runs on this thread; queued items may still be running
-            // when the pin ends.
+            // Pinned until the queued items have finished too.
             fixed (float* vecP0 = vecP) {
                 // checkNaNAsc may shrink hi to exclude NaN elements; a true result ends the call
                 // before any counter change.
                 if (checkNaNAsc(lo, ref hi, inc, vecP0))
                     return;
-                // Sets the counter to 1 rather than incrementing it, so it does not add to a count
-                // another sort left in place.
-                s_threadCount = 1; // only one thread while full heuristics with NaN tests
+                // Increments the counter for this thread, adding to any count other sorts hold.
+                Interlocked.Increment(ref s_threadCount); // only one thread while full heuristics with NaN tests
                 // The range no longer holds NaN, so the comparisons below order the values
                 // consistently.
                 QuickSortAsc_ITMT_noNaN(vecP0, lo, hi, inc);
+                // Releases this thread's count.
+                Interlocked.Decrement(ref s_threadCount); // decrement thread counter
+                // Waits for all queued parts.
+                SpinWait.SpinUntil(() => s_threadCount <= 0);
             }
-            // Releases this thread's count.
-            Interlocked.Decrement(ref s_threadCount); // decrement thread counter
-            // Waits for all queued parts.
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
         #endregion
         #region QuickSortDescMT
@@ -979,15 +976,15 @@ namespace ILNumerics.Misc {
                 // NaN handling may shrink hi; true ends the call.
                 if (checkNaNDesc(lo, ref hi, inc, vecP0))
                     return;
-                // Counter set to 1 for this thread.
-                s_threadCount = 1; // only one thread while full heuristics with NaN tests
+                // Counter incremented for this thread.
+                Interlocked.Increment(ref s_threadCount); // only one thread while full heuristics with NaN tests
                 // Sorts the range with NaNs excluded.
                 QuickSortDesc_ITMT_noNaN(vecP0, lo, hi, inc);
+                // Releases this thread's count.
+                Interlocked.Decrement(ref s_threadCount); // decrement thread counter
+                // Waits for queued parts.
+                SpinWait.SpinUntil(() => s_threadCount <= 0);
             }
-            // Releases this thread's count.
-            Interlocked.Decrement(ref s_threadCount); // decrement thread counter
-            // Waits for queued parts.
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
         #endregion
         #region QuickSortAscIDXMT
@@ -1021,16 +1018,16 @@ namespace ILNumerics.Misc {
                     // NaN handling moves indices too and may shrink hi.
                     if (checkNaNIDXAsc(lo, ref hi, inc, idxP0, vecP0))
                         return;
-                    // Counter set to 1, not incremented.
-                    s_threadCount = 1; // only one thread while full heuristics with NaN tests
+                    // Counter incremented for this thread.
+                    Interlocked.Increment(ref s_threadCount); // only one thread while full heuristics with NaN tests
                     // Sort values and indices together.
                     QuickSortAscIDX_ITMT_noNaN(vecP0, idxP0, lo, hi, inc);
+                    // Releases this thread's count.
+                    Interlocked.Decrement(ref s_threadCount); // decrement thread counter
+                    // Waits for queued parts.
+                    SpinWait.SpinUntil(() => s_threadCount <= 0);
                 }
             }
-            // Releases this thread's count.
-            Interlocked.Decrement(ref s_threadCount); // decrement thread counter
-            // Waits for queued parts.
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
         #endregion
         #region QuickSortDescIDXMT
@@ -1065,17 +1062,16 @@ namespace ILNumerics.Misc {
                     // NaN handling may shrink hi; true ends the call.
                     if (checkNaNIDXDesc(lo, ref hi, inc, idxP0, vecP0))
                         return;
-                    // Incremented here, unlike the other float entries, which set the counter to
-                    // 1.
+                    // Incremented here, as in the other float entries.
                     Interlocked.Increment(ref s_threadCount); // be ready to return
                     // Sort values and indices together.
                     QuickSortDescIDX_ITMT_noNaN(vecP0, idxP0, lo, hi, inc);
+                    // Releases this thread's count.
+                    Interlocked.Decrement(ref s_threadCount);
+                    // Waits for queued parts.
+                    SpinWait.SpinUntil(() => s_threadCount <= 0);
                 }
             }
-            // Releases this thread's count.
-            Interlocked.Decrement(ref s_threadCount);
-            // Waits for queued parts.
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
         #endregion
         #region QuickSortAsc_ITMT_noNaN
