@@ -32,15 +32,15 @@ namespace ILNumerics.Misc
             fixed (int* idxPF = idxP)
                 fixed (ulong* vecPF = vecP)
                 {
-                    // The count starts at 1 for the calling thread. Workers add to it before they
+                    // The count rises by 1 for the calling thread. Workers add to it before they
                     // are queued and subtract when they are done.
-                    s_threadCount = 1;
+                    Interlocked.Increment(ref s_threadCount);
                     ILQuickSort.QuickSortAscIDX_ITMT_noNaN(vecPF, idxPF, lo, hi, inc);
+                    // This releases the calling thread's own share of the count. The spin then waits until
+                    // every queued worker has decremented.
+                    Interlocked.Decrement(ref s_threadCount);
+                    SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
                 }
-            // This releases the calling thread's own share of the count. The spin then waits until
-            // every queued worker has decremented.
-            Interlocked.Decrement(ref s_threadCount);
-            SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
         }
 
         /// <summary>
@@ -62,9 +62,9 @@ namespace ILNumerics.Misc
                 {
                     Interlocked.Increment(ref s_threadCount);
                     ILQuickSort.QuickSortDescIDX_ITMT_noNaN(vecPF, idxPF, lo, hi, inc);
+                    Interlocked.Decrement(ref s_threadCount);
+                    SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
                 }
-            Interlocked.Decrement(ref s_threadCount);
-            SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
         }
 
         /// <summary>
@@ -880,11 +880,11 @@ namespace ILNumerics.Misc
             if (vecP.Length < 2) return;
             fixed (uint* vecPF = vecP)
             {
-                s_threadCount = 1;
+                Interlocked.Increment(ref s_threadCount);
                 ILQuickSort.QuickSortAsc_ITMT_noNaN(vecPF, lo, hi, inc);
+                Interlocked.Decrement(ref s_threadCount);
+                SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
             }
-            Interlocked.Decrement(ref s_threadCount);
-            SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
         }
 
         /// <summary>
@@ -901,11 +901,11 @@ namespace ILNumerics.Misc
             if (vecP.Length < 2) return;
             fixed (uint* vecPF = vecP)
             {
-                s_threadCount = 1;
+                Interlocked.Increment(ref s_threadCount);
                 ILQuickSort.QuickSortDesc_ITMT_noNaN(vecPF, lo, hi, inc);
+                Interlocked.Decrement(ref s_threadCount);
+                SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
             }
-            Interlocked.Decrement(ref s_threadCount);
-            SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
         }
 
         /// <summary>
@@ -923,11 +923,11 @@ namespace ILNumerics.Misc
             fixed (int* idxPF = idxP)
                 fixed (uint* vecPF = vecP)
                 {
-                    s_threadCount = 1;
+                    Interlocked.Increment(ref s_threadCount);
                     ILQuickSort.QuickSortAscIDX_ITMT_noNaN(vecPF, idxPF, lo, hi, inc);
+                    Interlocked.Decrement(ref s_threadCount);
+                    SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
                 }
-            Interlocked.Decrement(ref s_threadCount);
-            SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
         }
 
         /// <summary>
@@ -949,9 +949,9 @@ namespace ILNumerics.Misc
                 {
                     Interlocked.Increment(ref s_threadCount);
                     ILQuickSort.QuickSortDescIDX_ITMT_noNaN(vecPF, idxPF, lo, hi, inc);
+                    Interlocked.Decrement(ref s_threadCount);
+                    SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
                 }
-            Interlocked.Decrement(ref s_threadCount);
-            SpinWait.SpinUntil(delegate() { return s_threadCount <= 0; });
         }
 
         /// <summary>
