@@ -38,10 +38,7 @@ namespace MCTRAN.Controls
 
             // Shift state is tracked by hand because KeyDown reports the digit key, not the
             // shifted character.
-            if (e.Key == Key.LeftShift || e.Key == Key.RightShift)
-            {
-                this.IsShift = true;
-            }
+            this.IsShift = (Keyboard.Modifiers & ModifierKeys.Shift) != 0 || e.Key == Key.LeftShift || e.Key == Key.RightShift;
 
             // When IsMinus is false, a leading minus is refused; a minus elsewhere is still judged
             // by the checks below.
