@@ -15,7 +15,7 @@ namespace MCTRAN.Controls
         public IntTextBox()
         {
             // Despite its name, MinLength is the maximum: once the text holds this many characters
-            // every key is swallowed, Backspace included.
+            // every key except Backspace and Return is swallowed.
             this.MinLength = 15;
             InitializeComponent();
         }
@@ -31,7 +31,7 @@ namespace MCTRAN.Controls
 
         private void txtNumberOnly_keyDown(object sender, KeyEventArgs e)
         {
-            if (this.Text.Length == MinLength)
+            if (this.Text.Length == MinLength && e.Key != Key.Back && e.Key != Key.Return)
             {
                 e.Handled = true;
             }
