@@ -114,12 +114,12 @@ namespace MCTRAN.Controls
                 if (element != null)
                 {
                     element.Measure(constraint);
-                    y = Math.Max(y, Canvas.GetTop(element) + element.DesiredSize.Height);
-                    x = Math.Max(x, Canvas.GetLeft(element) + element.DesiredSize.Width);
+                    y = Math.Max(y, (double.IsNaN(Canvas.GetTop(element)) ? 0 : Canvas.GetTop(element)) + element.DesiredSize.Height);
+                    x = Math.Max(x, (double.IsNaN(Canvas.GetLeft(element)) ? 0 : Canvas.GetLeft(element)) + element.DesiredSize.Width);
                 }
 
                 if (element is System.Windows.Shapes.Polyline)
-                    (element as System.Windows.Shapes.Polyline).StrokeThickness = 1;
+                    (element as System.Windows.Shapes.Polyline).StrokeThickness = 1d / Zoom;
 
             }
             return new Size(x, y);
