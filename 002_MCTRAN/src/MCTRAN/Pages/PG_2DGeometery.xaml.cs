@@ -175,16 +175,18 @@ namespace MCTRAN.Pages
             double Y = (panel1.Height * 0.5 - e.Y) / PlotScale + YORG;
             double x = 0, y = 0, z = 0;
             // The cut value fills the axis normal to the plane: X for YZ, Y for XZ, Z for XY.
+            double cs;
+            if (!double.TryParse(txtCS.Text, out cs)) return;
             switch (cmbPlan.SelectedIndex)
             {
                 case 0:
-                    x = Convert.ToDouble(txtCS.Text); y = X; z = Y;
+                    x = cs; y = X; z = Y;
                     break;
                 case 1:
-                    x = X; y = Convert.ToDouble(txtCS.Text); z = Y;
+                    x = X; y = cs; z = Y;
                     break;
                 case 2:
-                    x = X; y = Y; z = Convert.ToDouble(txtCS.Text);
+                    x = X; y = Y; z = cs;
                     break;
             }
             Lbl_pos_x.Text = x.ToString("G5");
@@ -200,7 +202,8 @@ namespace MCTRAN.Pages
         #region Paint
         private void panel1_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
         {
-            Redraw();
+            if (LastView != null)
+                Redraw();
         }
         #endregion
         #region Buttons
@@ -208,10 +211,10 @@ namespace MCTRAN.Pages
         {
             Plot = true;
             chbGrid.IsEnabled = true;
-            // Paint is hooked only while this repaint runs.
+            // Paint is hooked once, so the section is redrawn whenever the panel repaints.
+            panel1.Paint -= new System.Windows.Forms.PaintEventHandler(this.panel1_Paint);
             panel1.Paint += new System.Windows.Forms.PaintEventHandler(this.panel1_Paint);
             repaint();
-            panel1.Paint -= new System.Windows.Forms.PaintEventHandler(this.panel1_Paint);
         }
         public void DoEvents()
         {
@@ -317,7 +320,8 @@ namespace MCTRAN.Pages
 
         private void Txt_Zoom_LostFocus(object sender, RoutedEventArgs e)
         {
-            double sc = Convert.ToDouble(Txt_Zoom.Text);
+            double sc;
+            if (!double.TryParse(Txt_Zoom.Text, out sc) || !(sc > 0)) return;
             // Skips the native call when the typed scale is unchanged.
             if (sc != PlotScale)
             {
