@@ -94,9 +94,8 @@ namespace MCTRAN.Pages
         {
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
             dialog.Filter = "Cell files (*.cel)|*.cel|Excel files (*.xlsx)|*.xlsx";
-            // The dialog result is not checked, so a cancelled dialog passes its FileName to
-            // ImportCell as is.
-            dialog.ShowDialog();
+            // A cancelled dialog leaves without importing.
+            if (dialog.ShowDialog() != true) return;
 
             Params.General.ImportCell(dialog.FileName);
 
