@@ -101,6 +101,8 @@ namespace MCTRAN.Pages {
 				if (Xceed.Wpf.Toolkit.MessageBox.Show(Params.General.GetMessage("DeleteMaterial"), Params.General.Project, System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Exclamation) == MessageBoxResult.Yes) {
 					foreach (object selectedItem in this.lsvMateial.SelectedItems)
 					{
+						if (this.lsvMateial.Items.IndexOf(selectedItem) <= 0)
+							continue; //'Vaccum can not be deleted
 						General.DeleteMaterial((selectedItem as Params.Material));
 					}
 
