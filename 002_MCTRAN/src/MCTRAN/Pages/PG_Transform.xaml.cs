@@ -133,9 +133,9 @@ namespace MCTRAN.Pages
             SaveFileDialog dlg = new SaveFileDialog();
             dlg.Filter = "Transform files (*.trf)|*.trf|Excel files (*.xlsx)|*.xlsx";
             dlg.FileName = Params.General.ProjectName + "-Transforms";
-            dlg.ShowDialog();
-            // A cancelled dialog keeps the suggested name, so this check does not stop a cancelled
-            // export.
+            if (dlg.ShowDialog() != true) return;
+            // A cancelled dialog keeps the suggested name, so the dialog result is checked above;
+            // this check stops an empty name.
             if (dlg.FileName.Trim() == "") return;
             if (System.IO.Path.GetExtension(dlg.FileName.Trim()).ToLower() == ".xlsx") Transform.ExportToExcel(Params.General.Transforms, dlg.FileName.Trim());
             else Transform.ExportToFile(Params.General.Transforms, dlg.FileName.Trim());
