@@ -108,8 +108,7 @@ namespace MCTRAN.Pages
             if (System.IO.Path.GetExtension(dlg.FileName.Trim()) == ".bin")
             {
 
-                dlg.FileName.Replace(".bin", "");
-                string str = dlg.FileName;
+                string str = dlg.FileName.Replace(".bin", "");
                 int len = str.Length;
                 // The callback must be set to Input before READBINARY and GETINPUT, because the
                 // text they report replaces the editor contents through Show_Input.
