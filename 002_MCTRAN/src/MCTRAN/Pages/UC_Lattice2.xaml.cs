@@ -964,9 +964,15 @@ namespace MCTRAN.Pages
             {
                 // When the cell content is a TextBlock rather than a TextBox, the cast in the try
                 // block fails. The value is then read from the TextBlock.
-                string value1 = (DataGridUtility.GetCell(this.grdLattice, e.Row, e.Column.DisplayIndex).Content as TextBlock).Text;
-                UC_Frame fr1 = zoomableCanvas.Children[SelectedTable.Columns.Count * e.Row.GetIndex() + e.Column.DisplayIndex] as UC_Frame;
-                fr1.Univ = value1;
+                try
+                {
+                    string value1 = (DataGridUtility.GetCell(this.grdLattice, e.Row, e.Column.DisplayIndex).Content as TextBlock).Text;
+                    UC_Frame fr1 = zoomableCanvas.Children[SelectedTable.Columns.Count * e.Row.GetIndex() + e.Column.DisplayIndex] as UC_Frame;
+                    fr1.Univ = value1;
+                }
+                catch
+                {
+                }
             }
         }
     }
