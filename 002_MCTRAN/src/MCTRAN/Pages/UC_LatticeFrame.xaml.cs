@@ -151,8 +151,8 @@ namespace MCTRAN.Pages
             set
             {
 
-                // Resets the eight XAML rows S1 to S8, so at least nine children must exist.
-                for (int i = 1; i < 9; i++)
+                // Resets every surface row currently present after the header.
+                for (int i = 1; i < stkSurface.Children.Count; i++)
                 {
                     (stkSurface.Children[i] as UC_LatticeFrameSurf).Surface = null;
                     (stkSurface.Children[i] as UC_LatticeFrameSurf).IsActive = false;
