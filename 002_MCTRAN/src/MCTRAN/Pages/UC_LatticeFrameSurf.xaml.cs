@@ -77,9 +77,10 @@ namespace MCTRAN.Pages
         {
             var collection = cmbSurface.ItemsSource as CompositeCollection;
 
-            while (collection.Count > 0)
+            // Entry 0, the typed-in coefficients, stays; the surfaces after it are rebuilt.
+            while (collection.Count > 1)
             {
-                collection.RemoveAt(0);
+                collection.RemoveAt(1);
             }
 
             // Only surfaces whose Type starts with "P" are listed; a null Index shows as an empty
