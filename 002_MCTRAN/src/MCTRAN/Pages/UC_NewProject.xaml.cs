@@ -47,11 +47,11 @@ namespace MCTRAN.Pages
       private void btnOk_Click(object sender, RoutedEventArgs e)
       {
         try{
-          // A project already exists when the chosen folder holds a file named exactly the project
-          // name plus ".mct". If the folder can't be listed, the catch skips this check and
+          // A project already exists when the chosen folder holds a file named as the trimmed project
+          // name plus ".mct", ignoring case. If the folder can't be listed, the catch skips this check and
           // continues.
           string[] Files = Directory.GetFiles(txtLocation.Text, "*.mct");
-          if (Files.Any(m => (Path.GetFileName(m) == (txtName.Text + ".mct"))))
+          if (Files.Any(m => string.Equals(Path.GetFileName(m), txtName.Text.Trim() + ".mct", StringComparison.OrdinalIgnoreCase)))
           {
             Xceed.Wpf.Toolkit.MessageBox.Show("Project can not be created because another project already exist in\n" + txtLocation.Text + @"\" + txtName.Text + ".mct", Params.General.Project, MessageBoxButton.OK, MessageBoxImage.Error);
             return;
@@ -59,10 +59,10 @@ namespace MCTRAN.Pages
         }catch{}
         try
         {
-          // Zero and values above 100 are rejected. Text that doesn't parse goes to the catch and
+          // Zero, negative values and values above 100 are rejected. Text that doesn't parse goes to the catch and
           // asks for a value.
           Group = int.Parse(txtGroup.Text);
-          if (Group == 0 || Group > 100)
+          if (Group <= 0 || Group > 100)
           {
             Xceed.Wpf.Toolkit.MessageBox.Show(Params.General.GetMessage("0103"), Params.General.Project);
             return;
@@ -77,8 +77,8 @@ namespace MCTRAN.Pages
         try
         {
           Legendre = int.Parse(txtLegendre.Text.Trim());
-          // Orders above 14 are rejected. Surrounding spaces are trimmed before parsing.
-          if (Legendre > 14)
+          // Negative orders and orders above 14 are rejected. Surrounding spaces are trimmed before parsing.
+          if (Legendre < 0 || Legendre > 14)
           {
             Xceed.Wpf.Toolkit.MessageBox.Show(Params.General.GetMessage("0106"), Params.General.Project);
             return;
