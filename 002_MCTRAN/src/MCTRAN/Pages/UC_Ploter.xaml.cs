@@ -150,8 +150,8 @@ namespace MCTRAN.Pages
                 // A blank description keeps the curve out of the legend.
                 if (description.Trim().Length == 0)
                     LineAndMarker.LineGraph.Description.LegendItem.Visibility = Visibility.Collapsed;
-                // The line Tag pairs the description with the caller's Tag. Remove matches on the
-                // Tag by reference, so it cannot match this array.
+                // The line Tag pairs the description with the caller's Tag. Remove matches the
+                // description held in this array.
                 LineAndMarker.LineGraph.Tag = new object[] { description, Tag }; 
                 LineAndMarker.MarkerGraph.Tag = description;
                 plotter.FitToView();
@@ -415,14 +415,13 @@ namespace MCTRAN.Pages
 
         public void Remove(string tag)
         {
-            // Tags are compared by reference, because the cast to object makes == an identity test
-            // rather than a string comparison. A graph is removed only when its Tag is the very
-            // same string instance as tag. Graphs from AddLineGraphWithDev carry an object[] Tag
-            // on the line, so only their marker can match here.
-            List<LineGraph> lGraphs = plotter.Children.OfType<LineGraph>().Where(m => m.Tag == (object)tag).ToList();
+            // Tags are compared by string value. A graph is removed when its Tag equals tag.
+            // Graphs from AddLineGraphWithDev carry an object[] Tag on the line, which matches
+            // when it holds tag.
+            List<LineGraph> lGraphs = plotter.Children.OfType<LineGraph>().Where(m => object.Equals(m.Tag, tag) || (m.Tag is object[] && ((object[])m.Tag).Contains(tag))).ToList();
             foreach (LineGraph l in lGraphs)
                 plotter.Children.Remove(l);
-            List<MarkerPointsGraph> mGraphs = plotter.Children.OfType<MarkerPointsGraph>().Where(m => m.Tag == (object)tag).ToList();
+            List<MarkerPointsGraph> mGraphs = plotter.Children.OfType<MarkerPointsGraph>().Where(m => object.Equals(m.Tag, tag)).ToList();
 
             foreach (MarkerPointsGraph m in mGraphs)
                 plotter.Children.Remove(m);
