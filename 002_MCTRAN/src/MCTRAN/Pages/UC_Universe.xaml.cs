@@ -82,9 +82,10 @@ namespace MCTRAN.Pages
             for (int i = 0; i < TBL.Rows.Count; i++)
             {
                 DataRow row = TBL.Rows[i];
-                // A parse failure throws here, for example on an empty Index from a new row when
-                // the table was empty.
-                if (int.Parse(row["Index"].ToString()) <= 0)
+                // An Index that cannot be parsed, for example an empty one from a new row when
+                // the table was empty, is reported like a non-positive one.
+                int parsedIndex;
+                if (!int.TryParse(row["Index"].ToString(), out parsedIndex) || parsedIndex <= 0)
                 {
                     Xceed.Wpf.Toolkit.MessageBox.Show(Params.General.GetMessage("univ_index_error"), General.Project, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
                     return;
@@ -140,7 +141,8 @@ namespace MCTRAN.Pages
         {
             try
             {
-                int index = grdSource.SelectedIndex;
+                DataRowView selected = grdSource.SelectedItem as DataRowView;
+                int index = selected == null ? -1 : TBL.Rows.IndexOf(selected.Row);
                 // Any row can be deleted; the two built-in universes are not in the table.
                 if (index < 0) return;
 
