@@ -65,8 +65,9 @@ namespace Params
             Surface s;
             for (int i = 0; i < temp.Length; i++)
             {
-                // An index with no matching surface yields null, and reading SubSurf then throws.
+                // An index with no matching surface yields null and is skipped.
                 s = General.Surfaces.FirstOrDefault(m => m.Index == temp[i]);
+                if (s == null) continue;
                 // A compound surface contributes each of its sub-surfaces instead of itself.
                 if (s.SubSurf.Count == 0)
                 {
@@ -141,11 +142,10 @@ namespace Params
                 this.Material = General.Materials.FirstOrDefault(m => m.Index == MatIndex);
 
 
-                // Offset of the logic expression, assuming the first three fields are separated by
-                // exactly one character each. For "10 2 1.5 -1 2" the fields total 6 characters,
-                // plus 2 gives 8, and Substring(8) is " -1 2". Extra whitespace between fields
-                // shifts the cut.
-                int inter = (str[0] + str[1] + str[2]).Length + 2;
+                // Offset of the logic expression: the position just after the third field. For
+                // "10 2 1.5 -1 2" this is 8, and Substring(8) is " -1 2".
+                string tv = value.Trim();
+                int inter = tv.IndexOf(str[2], tv.IndexOf(str[1], str[0].Length) + str[1].Length) + str[2].Length;
                 this.Index = int.Parse(str[0]);
                 this.Density = double.Parse(str[2]);
                 // Unlike FromString, anything after the density, including a GUI part, is kept in
@@ -322,15 +322,13 @@ namespace Params
                 k = nline.IndexOf("!");
                 if (k >= 0)
                 {
-                    // Keeps the text before "!", minus one more character; a "!" in the first
-                    // column empties the line.
-                    nline = nline.Substring(0, k > 0 ? k - 1 : 0);
+                    // Keeps the text before "!"; a "!" in the first column empties the line.
+                    nline = nline.Substring(0, k);
                 }
                 if (nline.Trim().EndsWith("&") && nline.Trim().StartsWith("&"))
                 {
-                    // A line both starting and ending with "&" drops its last two characters and
-                    // keeps the leading "&".
-                    line += " " + nline.Trim().Substring(0, nline.Trim().Length - 2).Trim();
+                    // A line both starting and ending with "&" drops both marks.
+                    line += " " + nline.Trim().Substring(1, nline.Trim().Length - 2).Trim();
                     continue;
                 }
 
@@ -425,8 +423,11 @@ namespace Params
 
                             temp2.CellFrame = lst.FirstOrDefault(m => m.Index == temp2.CellFrameIndex);
                             temp2.CellFill = lst.FirstOrDefault(m => m.Index == temp2.CellFillIndex);
-                            // Throws if the fill cell has not been read yet.
-                            temp2.CellFill.Lattice = temp2;
+                            // The fill cell may not be read yet; the final pass links it then.
+                            if (temp2.CellFill != null)
+                            {
+                                temp2.CellFill.Lattice = temp2;
+                            }
                             laties.Add(temp2);
                             break;
                         }
@@ -467,8 +468,8 @@ namespace Params
                         try
                         {
                             // FirstOrDefault returns null instead of throwing, so an unknown
-                            // material leaves Material null and the catch does not run.
-                            v.Material = General.Materials.FirstOrDefault(m => m.Index == cc.MatIndex);
+                            // material falls back to the first material.
+                            v.Material = General.Materials.FirstOrDefault(m => m.Index == cc.MatIndex) ?? General.Materials.ElementAt(0);
                         }
                         catch
                         {
