@@ -82,11 +82,14 @@ namespace Params {
         /// برای اینکه بفهمیم دو محوطه یکسان هستند یا نه
         /// </summary>
         public bool EqualsWith(ClosedSpace space) {
+            if (this.Lines.Count != space.Lines.Count) {
+                return false;
+            }
             for (int i = 0; i < this.Lines.Count; i++) {
                 DrawLine2D line1, line2;
                 line1 = this.Lines.ElementAt(i);
                 line2 = space.Lines.ElementAt(i);
-                if (line1.EqualsWith(line2)) {
+                if (!line1.EqualsWith(line2)) {
                     return false;
                 }
             }
