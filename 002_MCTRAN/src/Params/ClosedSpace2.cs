@@ -50,6 +50,7 @@ namespace Params {
             try {
                 DrawLine2D line = Lines.ElementAt(0);
                 this.queue = new Queue<GeometryPoint2D>();
+                HashSet<DrawLine2D> done = new HashSet<DrawLine2D>();
                 // The start point gets no VisitingLine, which makes it the root where
                 // GetClosedSpace's back-walks stop.
                 line.p1.Visited = true;
@@ -59,6 +60,9 @@ namespace Params {
                     // Lines are matched by coordinate equality, not reference, so separate point
                     // objects at the same s and t join lines.
                     foreach (var item in from m in Lines where m.p1.Equals(temp) || m.p2.Equals(temp) select m) {
+                        if (!done.Add(item)) {
+                            continue;
+                        }
                         if (item.p1.Equals(temp)) {
                             if (!item.p2.Visited) {
                                 queue.Enqueue(item.p2);
@@ -124,12 +128,16 @@ namespace Params {
                 // stays empty.
                 DrawLine2D temp = this.Lines.ElementAt(0);
                 this.Points.AddRange(temp.GetPoints(resolution));
+                GeometryPoint2D end = temp.p2;
                 for (int i = 1; i < this.Lines.Count; i++) {
                     var line = this.Lines.ElementAt(i).GetPoints(resolution);
                     // A segment is reversed when it does not start where the previous line ends,
                     // so the sampled points run as one outline.
-                    if (!temp.p2.Equals(this.Lines.ElementAt(i).p1)) {
+                    if (!end.Equals(this.Lines.ElementAt(i).p1)) {
                         line.Reverse();
+                        end = this.Lines.ElementAt(i).p1;
+                    } else {
+                        end = this.Lines.ElementAt(i).p2;
                     }
                     this.Points.AddRange(line);
                     temp = this.Lines.ElementAt(i);
@@ -147,10 +155,14 @@ namespace Params {
                 // Same as the resolution overload, with 200 samples per line.
                 DrawLine2D temp = this.Lines.ElementAt(0);
                 this.Points.AddRange(temp.GetPoints(200));
+                GeometryPoint2D end = temp.p2;
                 for (int i = 1; i < this.Lines.Count; i++) {
                     var line = this.Lines.ElementAt(i).GetPoints(200);
-                    if (!temp.p2.Equals(this.Lines.ElementAt(i).p1)) {
+                    if (!end.Equals(this.Lines.ElementAt(i).p1)) {
                         line.Reverse();
+                        end = this.Lines.ElementAt(i).p1;
+                    } else {
+                        end = this.Lines.ElementAt(i).p2;
                     }
                     this.Points.AddRange(line);
                     temp = this.Lines.ElementAt(i);
@@ -181,11 +193,14 @@ namespace Params {
         /// برای اینکه بفهمیم دو محوطه یکسان هستند یا نه
         /// </summary>
         public bool EqualsWith(ClosedSpace space) {
+            if (this.Lines.Count != space.Lines.Count) {
+                return false;
+            }
             for (int i = 0; i < this.Lines.Count; i++) {
                 DrawLine2D line1, line2;
                 line1 = this.Lines.ElementAt(i);
                 line2 = space.Lines.ElementAt(i);
-                if (line1.EqualsWith(line2)) {
+                if (!line1.EqualsWith(line2)) {
                     return false;
                 }
             }
