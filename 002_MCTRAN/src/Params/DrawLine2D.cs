@@ -245,7 +245,7 @@ namespace Params
             // equals s2.
             double k = (p2 - p1) / (s2 - s1);
             double fp = k;
-            double sp = p1 + k * s1;
+            double sp = p1 - k * s1;
             double a = Equation.A + Equation.D * fp;
             double b = Equation.E * sp + Equation.D;
             double c = Equation.F + sp;
