@@ -142,7 +142,7 @@ namespace Params
                     t = ans2
                 };
 
-                if (ret1 != ret2)
+                if (ans1 != ans2)
                 {
                     if (GetS(ans1, true).Value < ans.s)
                     {
@@ -252,7 +252,7 @@ namespace Params
                     t = ans2
                 };
 
-                if (ret1 != ret2)
+                if (ans1 != ans2)
                 {
                     if (GetS(ans1, true).Value > ans.s)
                     {
@@ -306,15 +306,15 @@ namespace Params
                 //S와T를 바꿔서 구하고, 그값의 T와 S를 바꿔 넣는다.
                 EquationCircular tmp = new EquationCircular()
                 {
-                    A = this.C,
-                    C = this.A,
-                    B = this.B,
+                    A = this.B,
+                    C = this.C,
+                    B = this.A,
                     D = this.E,
                     E = this.D,
                     F = this.F
                 };
 
-                // Built from tmp, where A and C and also D and E are exchanged. The returned point
+                // Built from tmp, where A and B and also D and E are exchanged. The returned point
                 // keeps the T value in its s field and the candidate in its t field.
                 double a = Math.Pow(tmp.C, 4) - (4 * tmp.B * tmp.A * Math.Pow(tmp.C, 2)) - (Math.Pow(4 * tmp.B * tmp.A - Math.Pow(tmp.C, 2), 2));
                 double b = (2 * Math.Pow(tmp.C, 3) * tmp.D - 4 * Math.Pow(tmp.C, 2) * tmp.C * tmp.E - 2 * (4 * tmp.B * tmp.A - Math.Pow(tmp.C, 2)) * (2 * tmp.A * tmp.E - tmp.C * tmp.D));
@@ -376,7 +376,7 @@ namespace Params
                     t = ans2
                 };
 
-                if (ret1 != ret2)
+                if (ans1 != ans2)
                 {
                     if (GetT(ans1, true).Value < ans.s)
                     {
@@ -428,9 +428,9 @@ namespace Params
                 //S와T를 바꿔서 구하고, 그값의 T와 S를 바꿔 넣는다.
                 EquationCircular tmp = new EquationCircular()
                 {
-                    A = this.C,
-                    C = this.A,
-                    B = this.B,
+                    A = this.B,
+                    C = this.C,
+                    B = this.A,
                     D = this.E,
                     E = this.D,
                     F = this.F
@@ -496,7 +496,7 @@ namespace Params
                     t = ans2
                 };
 
-                if (ret1 != ret2)
+                if (ans1 != ans2)
                 {
                     if (GetT(ans1, true).Value > ans.s)
                     {
@@ -598,11 +598,11 @@ namespace Params
 
             double a = this.A;
             double b = this.B * p.t.Value * p.t.Value + this.E * p.t.Value + this.F;
-            double c = this.E + this.C * p.t.Value;
+            double c = this.D + this.C * p.t.Value;
 
             SolveEq2(a, c, b, out ret1, out ret2);
 
-            if (Math.Abs(ret1.Value - p.t.Value) <= Math.Abs(ret2.Value - p.t.Value))
+            if (Math.Abs(ret1.Value - p.s.Value) <= Math.Abs(ret2.Value - p.s.Value))
                 return true;
             return false;
         }
