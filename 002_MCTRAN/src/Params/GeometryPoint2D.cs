@@ -10,7 +10,8 @@ namespace Params {
         /// </summary>
         public override bool Equals(object obj) {
             GeometryPoint2D other = obj as GeometryPoint2D;
-            return other.s.Value == this.s.Value && other.t.Value == this.t.Value;
+            if (other == null) return false;
+            return other.s == this.s && other.t == this.t;
         }
     }
 }
