@@ -95,9 +95,9 @@ namespace Params
                         // other material keeps rows 1 to 3 empty, so its text line i is stored in
                         // row i + 3. This is the same layout that ToString writes.
                         if (mat.fissionable || (!mat.fissionable && i == 0))
-                            mat.LegOrder.SigmaLeg.Rows[i][j] = double.Parse(words[j]);
+                            mat.LegOrder.SigmaLeg.Rows[i][j] = double.Parse(words[j], CultureInfo.InvariantCulture);
                         else if (!mat.fissionable && i > 0)
-                            mat.LegOrder.SigmaLeg.Rows[i + 3][j] = double.Parse(words[j]);
+                            mat.LegOrder.SigmaLeg.Rows[i + 3][j] = double.Parse(words[j], CultureInfo.InvariantCulture);
                     }
 
                     i += 1;
@@ -112,7 +112,7 @@ namespace Params
                         c++;
                         for (int j1 = 0; j1 < mat.Group; j1++)
                         {
-                            mat.LegOrder.Legendres[l].LegenreTable.Rows[i1][j1] = double.Parse(words[j1]);
+                            mat.LegOrder.Legendres[l].LegenreTable.Rows[i1][j1] = double.Parse(words[j1], CultureInfo.InvariantCulture);
 
                         }
                     }
@@ -171,9 +171,9 @@ namespace Params
                     for (int j = 0; j < words.Length; j++)
                     {
                         if (ret.fissionable || (!ret.fissionable && i == 0))
-                            ret.LegOrder.SigmaLeg.Rows[i][j] = double.Parse(words[j]);
+                            ret.LegOrder.SigmaLeg.Rows[i][j] = double.Parse(words[j], CultureInfo.InvariantCulture);
                         else if (!ret.fissionable && i > 0)
-                            ret.LegOrder.SigmaLeg.Rows[i + 3][j] = double.Parse(words[j]);
+                            ret.LegOrder.SigmaLeg.Rows[i + 3][j] = double.Parse(words[j], CultureInfo.InvariantCulture);
                     }
                     i += 1;
                 }
@@ -185,7 +185,7 @@ namespace Params
                         c++;
                         for (int j1 = 0; j1 < ret.Group; j1++)
                         {
-                            ret.LegOrder.Legendres[l].LegenreTable.Rows[i1][j1] = double.Parse(words[j1]);
+                            ret.LegOrder.Legendres[l].LegenreTable.Rows[i1][j1] = double.Parse(words[j1], CultureInfo.InvariantCulture);
 
                         }
                     }
@@ -212,9 +212,11 @@ namespace Params
             Color co = Color.FromRgb((byte)(r.Next(50, 255)), (byte)(r.Next(50, 255)), (byte)(r.Next(80, 255)));
             // Materials with Index <= 0 are skipped, so the index-0 entry never blocks a color.
             // Every other material must have a non-null MaterialColor.
-            while (list == null ? false : list.Any(mat => { if (mat.Index > 0) return Math.Abs(mat.MaterialColor.Color.R - co.R) + Math.Abs(mat.MaterialColor.Color.G - co.G) + Math.Abs(mat.MaterialColor.Color.B - co.B) < 100; else return false; }))
+            int limit = 100;
+            while (list == null ? false : list.Any(mat => { if (mat.Index > 0) return Math.Abs(mat.MaterialColor.Color.R - co.R) + Math.Abs(mat.MaterialColor.Color.G - co.G) + Math.Abs(mat.MaterialColor.Color.B - co.B) < limit; else return false; }))
             {
                 co = Color.FromRgb((byte)(r.Next(50, 255)), (byte)(r.Next(50, 255)), (byte)(r.Next(80, 255)));
+                limit--;
             }
             return co;
         }
