@@ -159,7 +159,7 @@ namespace Params
 
             string[] str = value.Split(new string[] { "Dim", "DIM" }, StringSplitOptions.RemoveEmptyEntries);
 
-            string[] lines = str[0].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = str[0].Split(new char[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
             ret.Index = int.Parse(lines[0]);
             ret.MeshType = (MeshType)int.Parse(lines[1]);
@@ -168,7 +168,7 @@ namespace Params
             {
                 // The title is taken to be wrapped in quotes. Removing the first and last
                 // characters takes them off. A failure here leaves Name unset but keeps the rest.
-                ret.Name = str[0].Split(new string[] { "TITLE" }, StringSplitOptions.RemoveEmptyEntries)[1].Trim();
+                ret.Name = str[0].Split(new string[] { "TITLE" }, StringSplitOptions.RemoveEmptyEntries)[1].Trim(' ', '\t', '\r', '\n', '&');
                 ret.Name = ret.Name.Substring(1, ret.Name.Length - 2);
                 ret.Description = lines[4];
 
@@ -178,7 +178,7 @@ namespace Params
 
             for (int i = 1; i < str.Length; i++)
             {
-                lines = str[i].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                lines = str[i].Split(new char[] { ' ', '\t', '\r', '\n', '&' }, StringSplitOptions.RemoveEmptyEntries);
                 // A dimension number outside 1 to 4 throws out of FromString.
                 ret.Dim[int.Parse(lines[0]) - 1] = true;
                 for (int j = 1; j < lines.Length; j++)
