@@ -555,21 +555,20 @@ namespace ILNumerics.Misc {
             // thread counter is left untouched.
             if (vecP.Length < 2) return;
 
-            // The array stays pinned only while this thread sorts. Worker threads keep using the
-            // raw pointer after the fixed block ends, and the caller waits for them below.
+            // The array stays pinned until the caller has waited for the worker threads, which use
+            // the raw pointer too.
             fixed (fcomplex *vec = vecP) {                
                 // hi is passed by ref, so the NaN check may shrink the range. A true result ends
                 // the call before any sorting is done.
                 if (checkNaNAsc(lo, ref hi, inc, vec)) return;
-                // The calling thread counts as one worker. This resets s_threadCount on every
-                // call, so two overlapping calls share one counter.
-                s_threadCount = 1;
+                // The calling thread counts as one worker.
+                Interlocked.Increment(ref s_threadCount);
                 QuickSortAsc_ITMT_noNaN(vec, lo, hi,  inc);                
+                // The caller drops its own count and spins until every queued worker has decremented.
+                // Only then is the range fully sorted.
+                Interlocked.Decrement(ref s_threadCount);
+                SpinWait.SpinUntil(() => { return s_threadCount <= 0; } );
             }
-            // The caller drops its own count and spins until every queued worker has decremented.
-            // Only then is the range fully sorted.
-            Interlocked.Decrement(ref s_threadCount);
-            SpinWait.SpinUntil(() => { return s_threadCount <= 0; } );
         }
 
         /// <summary>
@@ -597,13 +596,13 @@ namespace ILNumerics.Misc {
                 // A true result from the descending NaN check ends the call unsorted. hi may have
                 // been lowered by ref.
                 if (checkNaNDesc(lo, ref hi, inc, vec)) return;
-                s_threadCount = 1;
+                Interlocked.Increment(ref s_threadCount);
                 QuickSortDesc_ITMT_noNaN(vec, lo, hi, inc);
+                Interlocked.Decrement(ref s_threadCount);
+                // This wait is the only point where the caller learns that all pool work for this sort
+                // has finished.
+                SpinWait.SpinUntil(() => { return s_threadCount <= 0; } );
             }
-            Interlocked.Decrement(ref s_threadCount);
-            // This wait is the only point where the caller learns that all pool work for this sort
-            // has finished.
-            SpinWait.SpinUntil(() => { return s_threadCount <= 0; } );
         }
 
         #endregion
@@ -638,16 +637,16 @@ namespace ILNumerics.Misc {
             fixed (int *vecIdx = idxP) {
                 fixed (fcomplex *vec = vecP) {                    
                     // hi is passed by ref and may be lowered. Returning here skips the counter
-                    // reset and the wait.
+                    // and the wait.
                     if (checkNaNIDXAsc(lo, ref hi, inc, vecIdx, vec)) return;
                     // The caller counts as the first worker. It is decremented after its own part
                     // of the sort is done.
-                    s_threadCount = 1;
+                    Interlocked.Increment(ref s_threadCount);
                     QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, lo, hi, inc);
+                    Interlocked.Decrement(ref s_threadCount);
+                    SpinWait.SpinUntil(() => { return s_threadCount <= 0; } );
                 }
             }
-            Interlocked.Decrement(ref s_threadCount);
-            SpinWait.SpinUntil(() => { return s_threadCount <= 0; } );
         }
 
         /// <summary>
@@ -679,15 +678,13 @@ namespace ILNumerics.Misc {
                     // hi may be lowered by ref. A true result returns before the counter is
                     // touched.
                     if (checkNaNIDXDesc(lo, ref hi, inc, vecIdx, vec)) return;
-                    // Unlike the other entry points, this one increments the counter instead of
-                    // setting it to one. It starts from whatever value s_threadCount already
-                    // holds.
+                    // As in the other entry points, the caller adds one to the counter.
                     Interlocked.Increment(ref s_threadCount);
                     QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, lo, hi, inc);
+                    Interlocked.Decrement(ref s_threadCount);
+                    SpinWait.SpinUntil(() => { return s_threadCount <= 0; } );
                 }                
             }
-            Interlocked.Decrement(ref s_threadCount);
-            SpinWait.SpinUntil(() => { return s_threadCount <= 0; } );
         }
         #endregion
 

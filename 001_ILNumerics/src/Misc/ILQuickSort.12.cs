@@ -343,13 +343,13 @@ namespace ILNumerics.Misc
 
             if (checkNaNAsc(lo, ref hi, inc, vec)) return;
                 
-            s_threadCount = 1;
+            Interlocked.Increment(ref s_threadCount);
             QuickSortAsc_ITMT_noNaN(vec, lo, hi, inc);
-
-            } // fixed
             Interlocked.Decrement(ref s_threadCount);
             // control the progress of the MT processes      
             SpinWait.SpinUntil(() => s_threadCount <= 0);
+
+            } // fixed
         }
 
         public unsafe static void QuickSortDescMT(complex[] vecP, int lo, int hi, int inc) {
@@ -362,13 +362,13 @@ namespace ILNumerics.Misc
 
             fixed (complex* vec = vecP) {
             if (checkNaNDesc(lo, ref hi, inc, vec)) return;
-            s_threadCount = 1;
+            Interlocked.Increment(ref s_threadCount);
             QuickSortDesc_ITMT_noNaN(vec, lo, hi, inc);
-
-            } // fixed
             Interlocked.Decrement(ref s_threadCount);
             // control the progress of the MT processes      
             SpinWait.SpinUntil(() => s_threadCount <= 0);
+
+            } // fixed
         }
 
         public unsafe static void QuickSortAscIDXMT(complex[] vecP, int[] idxP, int lo, int hi, int inc) {
@@ -386,14 +386,14 @@ namespace ILNumerics.Misc
             fixed (complex *vec = vecP) {
             if (checkNaNIDXAsc(lo, ref hi, inc, vecIdx, vec)) return;
                 
-            s_threadCount = 1;
+            Interlocked.Increment(ref s_threadCount);
             QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, lo, hi, inc);
-
-            } // fixed
-            } // fixed
             Interlocked.Decrement(ref s_threadCount);
             // control the progress of the MT processes      
             SpinWait.SpinUntil(() => s_threadCount <= 0);
+
+            } // fixed
+            } // fixed
         }
 
         public unsafe static void QuickSortDescIDXMT(complex[] vecP, int[] idxP, int lo, int hi, int inc) {
@@ -413,12 +413,12 @@ namespace ILNumerics.Misc
             if (checkNaNIDXDesc(lo, ref hi, inc, vecIdx, vec)) return;
             Interlocked.Increment(ref s_threadCount);
             QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, lo, hi, inc);
-                
-            } // fixed
-            } // fixed
             Interlocked.Decrement(ref s_threadCount);
             // control the progress of the MT processes      
             SpinWait.SpinUntil(() => s_threadCount <= 0);
+                
+            } // fixed
+            } // fixed
         }
 
 

@@ -31,10 +31,10 @@ namespace ILNumerics.Misc {
                 fixed (byte* vec = vecP) {
                     Interlocked.Increment(ref s_threadCount); 
                     QuickSortDescIDX_ITMT_noNaN(vec, idx, lo, hi, inc);
+                    Interlocked.Decrement(ref s_threadCount); 
+                    SpinWait.SpinUntil(() => s_threadCount <= 0); 
                 }
             }
-            Interlocked.Decrement(ref s_threadCount); 
-            SpinWait.SpinUntil(() => s_threadCount <= 0); 
         }
 
 

@@ -246,7 +246,7 @@ namespace ILNumerics.Misc {
                 if (checkNaNAsc(lo, ref hi, inc, vecP2)) return;
                 // The calling thread counts as one task. Every queued part adds one and removes it
                 // when done.
-                s_threadCount = 1;
+                Interlocked.Increment(ref s_threadCount);
                 QuickSortAsc_ITMT_noNaN(vecP2, lo, hi, inc);
                 // Drops the caller's own share, then spins until every queued part has finished,
                 // so the array is fully sorted on return.
@@ -267,7 +267,7 @@ namespace ILNumerics.Misc {
             fixed (double* vecP2 = vecP) {
                 // Same NaN handling as the ascending case, for descending order.
                 if (checkNaNDesc(lo, ref hi, inc, vecP2)) return;
-                s_threadCount = 1;
+                Interlocked.Increment(ref s_threadCount);
                 QuickSortDesc_ITMT_noNaN(vecP2, lo, hi, inc);
                 Interlocked.Decrement(ref s_threadCount);
                 SpinWait.SpinUntil(()=> s_threadCount <= 0);
@@ -289,7 +289,7 @@ namespace ILNumerics.Misc {
                 fixed (double* vecP2 = vecP) {
                     // NaN check will adjust hi if NaN stuff at the end of the array
                     if (checkNaNIDXAsc(lo, ref hi, inc, idxP2, vecP2)) return;
-                    s_threadCount = 1;
+                    Interlocked.Increment(ref s_threadCount);
                     QuickSortAscIDX_ITMT_noNaN(vecP2, idxP2, lo, hi, inc);
                     Interlocked.Decrement(ref s_threadCount);
                     SpinWait.SpinUntil(() => s_threadCount <= 0);
@@ -311,8 +311,7 @@ namespace ILNumerics.Misc {
                 fixed (double* vecP2 = vecP) {
                     // NaN check will adjust hi if NaN stuff at the end of the array
                     if (checkNaNIDXDesc(lo, ref hi, inc, idxP2, vecP2)) return;
-                    // The count is raised here instead of being set to 1. The decrement and wait
-                    // after the sort follow the same pattern as the other entry points.
+                    // The count, decrement and wait follow the same pattern as the other entry points.
                     Interlocked.Increment(ref s_threadCount);
                     QuickSortDescIDX_ITMT_noNaN(vecP2, idxP2, lo, hi, inc);
                     Interlocked.Decrement(ref s_threadCount);
@@ -868,12 +867,12 @@ namespace ILNumerics.Misc {
             Debug.Assert(lo >= 0);
             if (vecP.Length < 2) return;
             fixed (ulong* vecP2 = vecP) {
-                s_threadCount = 1;
+                Interlocked.Increment(ref s_threadCount);
                 QuickSortAsc_ITMT_noNaN(vecP2, lo, hi, inc);
+                // Drops the caller's share and waits for the queued parts, as in the double overload.
+                Interlocked.Decrement(ref s_threadCount);
+                SpinWait.SpinUntil(() => s_threadCount <= 0);
             }
-            // Drops the caller's share and waits for the queued parts, as in the double overload.
-            Interlocked.Decrement(ref s_threadCount);
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
 
         /// <summary>
@@ -885,11 +884,11 @@ namespace ILNumerics.Misc {
             Debug.Assert(lo >= 0);
             if (vecP.Length < 2) return;
             fixed (ulong* vecP2 = vecP) {
-                s_threadCount = 1;
+                Interlocked.Increment(ref s_threadCount);
                 QuickSortDesc_ITMT_noNaN(vecP2, lo, hi, inc);
+                Interlocked.Decrement(ref s_threadCount);
+                SpinWait.SpinUntil(() => s_threadCount <= 0);
             }
-            Interlocked.Decrement(ref s_threadCount);
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
 
     }

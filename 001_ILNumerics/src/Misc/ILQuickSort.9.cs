@@ -246,21 +246,20 @@ namespace ILNumerics.Misc {
             // fixed pins it.
             if (vecP.Length < 2) return;
             fixed (int* a = vecP) {
-                // Set to 1 to count the calling thread itself. Every worker queued during the sort
-                // raises the count, and the caller's own decrement after its loop returns lets the
-                // wait finish once all workers are done.
-                s_threadCount = 1;
-                // The array stays pinned only inside this block, while workers may still be
-                // writing through the pointer after the block exits. The spin-wait below is the
-                // only point where the method waits for them.
+                // Counts the calling thread itself. Every worker queued during the sort raises the
+                // count, and the caller's own decrement after its loop returns lets the wait finish
+                // once all workers are done.
+                System.Threading.Interlocked.Increment(ref s_threadCount);
+                // The array stays pinned inside this block, and the spin-wait below, the only
+                // point where the method waits for the workers, is inside it too.
                 QuickSortAsc_ITMT_noNaN(a, lo, hi, inc);
+                // The caller drops its own count only after its part of the sort has returned. It then
+                // spins until every worker has decremented, so the array is fully sorted when this
+                // method returns.
+                System.Threading.Interlocked.Decrement(ref s_threadCount);
+                System.Threading.SpinWait.SpinUntil(
+                    () => s_threadCount <= 0);
             }
-            // The caller drops its own count only after its part of the sort has returned. It then
-            // spins until every worker has decremented, so the array is fully sorted when this
-            // method returns.
-            System.Threading.Interlocked.Decrement(ref s_threadCount);
-            System.Threading.SpinWait.SpinUntil(
-                () => s_threadCount <= 0);
         }
         #endregion
 
@@ -280,12 +279,12 @@ namespace ILNumerics.Misc {
             fixed (int* a = vecP) {
                 // Same protocol as the ascending version: the caller counts as one worker until
                 // its own loop ends.
-                s_threadCount = 1;
+                System.Threading.Interlocked.Increment(ref s_threadCount);
                 QuickSortDesc_ITMT_noNaN(a, lo, hi, inc);
+                System.Threading.Interlocked.Decrement(ref s_threadCount);
+                System.Threading.SpinWait.SpinUntil(
+                    () => s_threadCount <= 0);
             }
-            System.Threading.Interlocked.Decrement(ref s_threadCount);
-            System.Threading.SpinWait.SpinUntil(
-                () => s_threadCount <= 0);
         }
         #endregion
 
@@ -311,15 +310,14 @@ namespace ILNumerics.Misc {
 
             fixed (int* idx = idxP) {
                 fixed (int* a = vecP) {
-                    // The count is reset to 1 for the caller before the sort starts, so workers
-                    // left over from an earlier call are not counted.
-                    s_threadCount = 1;
+                    // The count is raised by 1 for the caller before the sort starts.
+                    System.Threading.Interlocked.Increment(ref s_threadCount);
                     QuickSortAscIDX_ITMT_noNaN(a, idx, lo, hi, inc);
+                    System.Threading.Interlocked.Decrement(ref s_threadCount);
+                    System.Threading.SpinWait.SpinUntil(
+                        () => s_threadCount <= 0);
                 }
             }
-            System.Threading.Interlocked.Decrement(ref s_threadCount);
-            System.Threading.SpinWait.SpinUntil(
-                () => s_threadCount <= 0);
            
         }
         #endregion
@@ -348,17 +346,15 @@ namespace ILNumerics.Misc {
            fixed (int* idx = idxP)
            fixed (int* a = vecP)
            {
-               // This overload increments the counter instead of setting it to 1. The count
-               // therefore starts from whatever value the previous call left, and the wait below
-               // depends on that value having returned to zero.
+               // The caller increments the counter, as the other overloads do.
                System.Threading.Interlocked.Increment(ref s_threadCount);
                QuickSortDescIDX_ITMT_noNaN(a, idx, lo, hi, inc);
+               // Removes the caller's own increment and then waits for every queued worker to finish.
+               System.Threading.Interlocked.Decrement(ref s_threadCount);
+               System.Threading.SpinWait.SpinUntil(
+                   () => s_threadCount <= 0);
            }
 
-            // Removes the caller's own increment and then waits for every queued worker to finish.
-            System.Threading.Interlocked.Decrement(ref s_threadCount);
-            System.Threading.SpinWait.SpinUntil(
-                () => s_threadCount <= 0);
             
         }
         #endregion
@@ -1159,14 +1155,14 @@ namespace ILNumerics.Misc {
             if (vecP.Length < 2) return;
             fixed (short* a = vecP) {
                 // The caller counts as one participant until its own loop returns.
-                s_threadCount = 1;
+                System.Threading.Interlocked.Increment(ref s_threadCount);
                 QuickSortAsc_ITMT_noNaN(a, lo, hi, inc);
+                // Waits for queued workers after the caller's part is done, so the array is not
+                // unpinned while they are still sorting.
+                System.Threading.Interlocked.Decrement(ref s_threadCount);
+                System.Threading.SpinWait.SpinUntil(
+                    () => s_threadCount <= 0);
             }
-            // Waits for queued workers after the caller's part is done, so the array is not
-            // unpinned while they are still sorting.
-            System.Threading.Interlocked.Decrement(ref s_threadCount);
-            System.Threading.SpinWait.SpinUntil(
-                () => s_threadCount <= 0);
         }
         #endregion
 
@@ -1184,12 +1180,12 @@ namespace ILNumerics.Misc {
             System.Diagnostics.Debug.Assert(lo >= 0);
             if (vecP.Length < 2) return;
             fixed (short* a = vecP) {
-                s_threadCount = 1;
+                System.Threading.Interlocked.Increment(ref s_threadCount);
                 QuickSortDesc_ITMT_noNaN(a, lo, hi, inc);
+                System.Threading.Interlocked.Decrement(ref s_threadCount);
+                System.Threading.SpinWait.SpinUntil(
+                    () => s_threadCount <= 0);
             }
-            System.Threading.Interlocked.Decrement(ref s_threadCount);
-            System.Threading.SpinWait.SpinUntil(
-                () => s_threadCount <= 0);
         }
         #endregion
 
@@ -1215,17 +1211,17 @@ namespace ILNumerics.Misc {
 
             fixed (int* idx = idxP) {
                 fixed (short* a = vecP) {
-                    // The counter is set to 1 for the caller, and the wait below ends when all
+                    // The counter is raised by 1 for the caller, and the wait below ends when all
                     // workers have decremented.
-                    s_threadCount = 1;
+                    System.Threading.Interlocked.Increment(ref s_threadCount);
                     QuickSortAscIDX_ITMT_noNaN(a, idx, lo, hi, inc);
+                    // The caller's own count is released only after its sort loop has finished. It then
+                    // spins until the count reaches zero.
+                    System.Threading.Interlocked.Decrement(ref s_threadCount);
+                    System.Threading.SpinWait.SpinUntil(
+                        () => s_threadCount <= 0);
                 }
             }
-            // The caller's own count is released only after its sort loop has finished. It then
-            // spins until the count reaches zero.
-            System.Threading.Interlocked.Decrement(ref s_threadCount);
-            System.Threading.SpinWait.SpinUntil(
-                () => s_threadCount <= 0);
            
         }
         #endregion

@@ -382,17 +382,17 @@ namespace ILNumerics.Misc {
             // falls straight into insertion sort.
             if (vecP.Length < 2)
                 return;
-            // The array is pinned only while this thread's own sort runs.
+            // The array stays pinned until every queued range has finished.
             fixed (Int64* d = vecP) {
-                // The counter starts at 1 for this thread. Every queued range adds one.
-                s_threadCount = 1;
+                // The counter rises by 1 for this thread. Every queued range adds one.
+                Interlocked.Increment(ref s_threadCount);
                 QuickSortAsc_ITMT_noNaN(d, lo, hi, inc);
+                // This thread's share is done. The counter reaches zero only after every queued range
+                // has also finished.
+                Interlocked.Decrement(ref s_threadCount); // main is worker
+                // Blocks until all handed-off ranges are complete.
+                SpinWait.SpinUntil(() => s_threadCount <= 0);
             }
-            // This thread's share is done. The counter reaches zero only after every queued range
-            // has also finished.
-            Interlocked.Decrement(ref s_threadCount); // main is worker
-            // Blocks until all handed-off ranges are complete.
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
 
         /// <summary>
@@ -536,12 +536,12 @@ namespace ILNumerics.Misc {
                 return;
             fixed (Int64* d = vecP) {
                 // Counts this thread as one worker until its own sort returns.
-                s_threadCount = 1;
+                Interlocked.Increment(ref s_threadCount);
                 QuickSortDesc_ITMT_noNaN(d, lo, hi, inc);
+                // Gives up this thread's count, then waits for the queued ranges.
+                Interlocked.Decrement(ref s_threadCount); // main works too
+                SpinWait.SpinUntil(() => s_threadCount <= 0);
             }
-            // Gives up this thread's count, then waits for the queued ranges.
-            Interlocked.Decrement(ref s_threadCount); // main works too
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
 
         /// <summary>
@@ -684,13 +684,13 @@ namespace ILNumerics.Misc {
             int[] vb = ILMemoryPool.Pool.New<int>(Settings.s_maxSafeQuicksortRecursionDepth * 2);
             fixed (Int32* d = idxP) {
                 fixed (Int64* e = vecP) {
-                    s_threadCount = 1;
-                    // Starts with this thread counted as the only worker.
+                    Interlocked.Increment(ref s_threadCount);
+                    // Starts with this thread counted as a worker.
                     QuickSortAscIDX_ITMT_noNaN(e, d, lo, hi, inc);
+                    Interlocked.Decrement(ref s_threadCount); // main works too
+                    SpinWait.SpinUntil(() => s_threadCount <= 0);
                 }
             }
-            Interlocked.Decrement(ref s_threadCount); // main works too
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
 
         /// <summary>
@@ -861,15 +861,15 @@ namespace ILNumerics.Misc {
             int[] vb = ILMemoryPool.Pool.New<int>(Settings.s_maxSafeQuicksortRecursionDepth * 2);
             fixed (Int32* d = idxP) {
                 fixed (Int64* e = vecP) {
-                    // The counter is raised here instead of being reset to 1. The wait below
-                    // therefore also waits on any count already present.
+                    // The counter is raised here. The wait below therefore also waits on any count
+                    // already present.
                     Interlocked.Increment(ref s_threadCount);
                     QuickSortDescIDX_ITMT_noNaN(e, d, lo, hi, inc);
+                    // Drops this thread's count, then waits for all queued ranges to finish.
+                    Interlocked.Decrement(ref s_threadCount); // main works too
+                    SpinWait.SpinUntil(() => s_threadCount <= 0);
                 }
             }
-            // Drops this thread's count, then waits for all queued ranges to finish.
-            Interlocked.Decrement(ref s_threadCount); // main works too
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
         #endregion
 

@@ -410,14 +410,14 @@ namespace ILNumerics.Misc {
             fixed (ushort* pvec = vecP) {
                 // The caller counts as one active worker while it sorts its own share. This keeps
                 // the spin below from ending early while hand-offs are still being queued.
-                s_threadCount = 1;
+                Interlocked.Increment(ref s_threadCount);
                 QuickSortAsc_ITMT_noNaN(pvec, lo, hi, inc);
+                // Releases the caller's own count. The count reaches zero only after every queued
+                // worker has decremented its count.
+                Interlocked.Decrement(ref s_threadCount);
+                //spin till all worker threads have completed
+                SpinWait.SpinUntil(() => s_threadCount <= 0);
             }
-            // Releases the caller's own count. The count reaches zero only after every queued
-            // worker has decremented its count.
-            Interlocked.Decrement(ref s_threadCount);
-            //spin till all worker threads have completed
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
         unsafe static public void QuickSortDescMT(ushort[] vecP, int lo, int hi, int inc) {
             System.Diagnostics.Debug.Assert(vecP != null && vecP.Length > hi);
@@ -426,12 +426,12 @@ namespace ILNumerics.Misc {
             if (vecP.Length < 2)
                 return;
             fixed (ushort* pvec = vecP) {
-                s_threadCount = 1;
+                Interlocked.Increment(ref s_threadCount);
                 QuickSortDesc_ITMT_noNaN(pvec, lo, hi, inc);
+                Interlocked.Decrement(ref s_threadCount);
+                //spin till all worker threads have completed
+                SpinWait.SpinUntil(() => s_threadCount <= 0);
             }
-            Interlocked.Decrement(ref s_threadCount);
-            //spin till all worker threads have completed
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
         /// <summary>
         /// Sorts vecP ascending and reorders idxP in the same way, then waits for all workers as in
@@ -447,13 +447,13 @@ namespace ILNumerics.Misc {
             int[] arr = ILMemoryPool.Pool.New<int>(Settings.s_maxSafeQuicksortRecursionDepth * 2);
             fixed (int* idxPtr = idxP) {
                 fixed (ushort* vecPtr = vecP) {
-                    s_threadCount = 1;
+                    Interlocked.Increment(ref s_threadCount);
                     QuickSortAscIDX_ITMT_noNaN( vecPtr, idxPtr, lo, hi, inc);
+                    Interlocked.Decrement(ref s_threadCount);
+                    //spin till all worker threads have completed
+                    SpinWait.SpinUntil(() => s_threadCount <= 0);
                 }
             }
-            Interlocked.Decrement(ref s_threadCount);
-            //spin till all worker threads have completed
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
         /// <summary>
         /// Descending counterpart of QuickSortAscIDXMT.
@@ -468,15 +468,15 @@ namespace ILNumerics.Misc {
             int[] arr = ILMemoryPool.Pool.New<int>(Settings.s_maxSafeQuicksortRecursionDepth * 2);
             fixed (int* idxPtr = idxP) {
                 fixed (ushort* vecPtr = vecP) {
-                    // The caller's share is counted here by incrementing instead of assigning, so
-                    // any count already present is added to.
+                    // The caller's share is counted here by incrementing, so any count already
+                    // present is added to.
                     Interlocked.Increment(ref s_threadCount);
                     QuickSortDescIDX_ITMT_noNaN(vecPtr, idxPtr, lo, hi, inc);
+                    Interlocked.Decrement(ref s_threadCount);
+                    //spin till all worker threads have completed
+                    SpinWait.SpinUntil(() => s_threadCount <= 0);
                 }
             }
-            Interlocked.Decrement(ref s_threadCount);
-            //spin till all worker threads have completed
-            SpinWait.SpinUntil(() => s_threadCount <= 0);
         }
         #endregion
 
