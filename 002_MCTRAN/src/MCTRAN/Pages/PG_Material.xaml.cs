@@ -84,8 +84,8 @@ namespace MCTRAN.Pages {
 		{
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.Filter = "Material files (*.txt)|*.txt|Excel files (*.xlsx)|*.xlsx";
-			ofd.ShowDialog();
-			// This runs even when the dialog is cancelled, in which case ofd.FileName is empty.
+			// A cancelled dialog leaves without importing.
+			if (ofd.ShowDialog() != true) return;
 			Params.General.ImportMaterial(ofd.FileName);
 			this.lsvMateial.ItemsSource = null;
 			this.lsvMateial.ItemsSource = General.Materials;

@@ -353,8 +353,7 @@ namespace MCTRAN.Pages
                     Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
                     dlg.Filter = "MCTRAN File (mct)|*.mct|All Files|*.*";
                     dlg.FileName = "mctran";
-                    dlg.ShowDialog();
-                    if (dlg.FileName.Trim() == "")
+                    if (dlg.ShowDialog() != true || dlg.FileName.Trim() == "")
                         return;
                     String Mess = "";
                     if (Params.General.SaveAsProject(dlg.FileName.Trim(), ref Mess))
@@ -1569,8 +1568,7 @@ namespace MCTRAN.Pages
                  saveFileDialog.Filter = "Excel Comma Delimited File (csv)|*.csv|Excel File (xlsx)|*.xlsx|Excel 2003 File (xls)|*.xls";
                  saveFileDialog.Title = "Export Project File";
 
-                 saveFileDialog.ShowDialog();
-                 if (saveFileDialog.FileName.Length > 0)
+                 if (saveFileDialog.ShowDialog() == true && saveFileDialog.FileName.Length > 0)
                  {
                      String ext = System.IO.Path.GetExtension(saveFileDialog.FileName);
                      if (ext == ".csv")
@@ -1621,8 +1619,7 @@ namespace MCTRAN.Pages
              Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
              saveFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
              saveFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension(Params.General.ProjectName) + "-inp";
-             saveFileDialog.ShowDialog();
-             if (saveFileDialog.FileName.Length > 0)
+             if (saveFileDialog.ShowDialog() == true && saveFileDialog.FileName.Length > 0)
              {
                  try
                  {
@@ -1665,8 +1662,7 @@ namespace MCTRAN.Pages
              saveFileDialog.Filter = "Cycles files (*.CYC)|*.CYC";
              saveFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
              saveFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension(Params.General.ProjectName) + "-cycle";
-             saveFileDialog.ShowDialog();
-             if (saveFileDialog.FileName.Length > 0)
+             if (saveFileDialog.ShowDialog() == true && saveFileDialog.FileName.Length > 0)
              {
                  string FILE = saveFileDialog.FileName;
                  int LENL = FILE.Length;
@@ -1680,8 +1676,7 @@ namespace MCTRAN.Pages
              saveFileDialog.Filter = "Messabe files (*.txt)|*.txt";
              saveFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
              saveFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension(Params.General.ProjectName) + "-mess";
-             saveFileDialog.ShowDialog();
-             if (saveFileDialog.FileName.Length > 0)
+             if (saveFileDialog.ShowDialog() == true && saveFileDialog.FileName.Length > 0)
              {
                  try
                  {
@@ -1710,8 +1705,7 @@ namespace MCTRAN.Pages
              saveFileDialog.Filter = "Tally files (*.MTA)|*.MTA";
              saveFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
              saveFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension(Params.General.ProjectName) + "-mta";
-             saveFileDialog.ShowDialog();
-             if (saveFileDialog.FileName.Length > 0)
+             if (saveFileDialog.ShowDialog() == true && saveFileDialog.FileName.Length > 0)
              {
                  string FILE = saveFileDialog.FileName;
                  int LENL = FILE.Length;
@@ -1725,8 +1719,7 @@ namespace MCTRAN.Pages
                saveFileDialog.Filter = "Source files (*.SRC)|*.SRC";
              saveFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
              saveFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension(Params.General.ProjectName) + "-src";
-             saveFileDialog.ShowDialog();
-             if (saveFileDialog.FileName.Length > 0)
+             if (saveFileDialog.ShowDialog() == true && saveFileDialog.FileName.Length > 0)
              {
                  string FILE = saveFileDialog.FileName;
                  int LENL = FILE.Length;
@@ -1742,8 +1735,7 @@ namespace MCTRAN.Pages
              saveFileDialog.Filter = "Source files (*.SRC)|*.SRC";
              saveFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
              saveFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension(Params.General.ProjectName) + "-src";
-             saveFileDialog.ShowDialog();
-             if (saveFileDialog.FileName.Length > 0)
+             if (saveFileDialog.ShowDialog() == true && saveFileDialog.FileName.Length > 0)
              {
                  string FILE = saveFileDialog.FileName;
                  int LENL = FILE.Length;
@@ -1758,8 +1750,7 @@ namespace MCTRAN.Pages
               saveFileDialog.Filter = "Bin files (*.bin)|*.bin";
              saveFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
              saveFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension(Params.General.ProjectName) + "-bin";
-             saveFileDialog.ShowDialog();
-             if (saveFileDialog.FileName.Length > 0)
+             if (saveFileDialog.ShowDialog() == true && saveFileDialog.FileName.Length > 0)
              {
                  string FILE = saveFileDialog.FileName;
                  int LENL = FILE.Length;
