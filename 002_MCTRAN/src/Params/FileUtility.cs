@@ -443,14 +443,14 @@ namespace Params
                     index = str.IndexOf("!");
                     if (index >= 0)
                     {
-                        str = str.Substring(0, index > 0 ? index - 1 : 0);
+                        str = str.Substring(0, index);
                     }
 
                     // '&' joins physical lines into one entry. A line ending in '&' keeps
                     // collecting. A line starting with '&' appends to the entry before it.
                     if (str.Trim().EndsWith("&") && str.Trim().StartsWith("&"))
                     {
-                        tmp += " " + (str.Trim().Substring(0, str.Trim().Length - 2)).Trim();
+                        tmp += " " + (str.Trim().Substring(1, str.Trim().Length - 2)).Trim();
                         continue;
                     }
 

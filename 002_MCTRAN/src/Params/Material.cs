@@ -561,9 +561,9 @@ namespace Params
 
                 End = temptext.IndexOf("!");
                 if (End >= 0)
-                    temptext = temptext.Substring(0, End > 0 ? End - 1 : 0);
+                    temptext = temptext.Substring(0, End);
                 if (temptext.Trim().EndsWith("&") && temptext.Trim().StartsWith("&"))
-                    stt = stt + " " + temptext.Trim().Substring(0, temptext.Trim().Length - 2).Trim();
+                    stt = stt + " " + temptext.Trim().Substring(1, temptext.Trim().Length - 2).Trim();
                 else
                     if (temptext.Trim().EndsWith("&"))
                         stt = stt + " " + temptext.Trim().Substring(0, temptext.Trim().Length - 1).Trim();

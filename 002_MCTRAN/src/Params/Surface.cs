@@ -307,16 +307,13 @@ namespace Params
                 cmt = line.IndexOf("!");
                 if (cmt >=0)
                 {
-                    // Strips a '!' comment together with the character just before it. A line
-                    // starting with '!' becomes empty.
-                    line = line.Substring(0, cmt > 0 ? cmt - 1 : 0);
+                    // Strips a '!' comment. A line starting with '!' becomes empty.
+                    line = line.Substring(0, cmt);
                 }
                 if (line.Trim().EndsWith("&") && line.Trim().StartsWith("&"))
                 {
-                    // Takes two characters off a line that both starts and ends with '&'. This
-                    // removes the trailing '&' and the character before it, while the leading '&'
-                    // stays in the text.
-                    txt += " " + line.Trim().Substring(0, line.Trim().Length - 2).Trim();
+                    // A line that both starts and ends with '&' drops both marks.
+                    txt += " " + line.Trim().Substring(1, line.Trim().Length - 2).Trim();
                 }
                 else if (line.Trim().EndsWith("&"))
                 {
