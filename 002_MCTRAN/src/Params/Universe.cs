@@ -66,7 +66,7 @@ namespace Params
         
         /// <summary>
         /// Returns a colour whose channel distance sum to every universe with a positive index is
-        /// at least 100. The loop can run forever if no such colour exists.
+        /// at least 100. The bound drops by one after each rejected colour, so the loop always ends.
         /// </summary>
         public static Color PickRandomColor(List<Universe> list)
         {
@@ -75,17 +75,19 @@ namespace Params
                 // never near black.
                 Color clr = Color.FromRgb((byte)rnd.Next(50, 255), (byte)rnd.Next(50, 255), (byte)rnd.Next(80, 255));
                 if (list == null) return clr;
+                int limit = 100;
                 while (list.Any(mat => {
                        if (mat.Index > 0)
                        {
                            Color c = mat.Color;
-                           return Math.Abs(c.R - clr.R) + Math.Abs(mat.Color.G - clr.G) + Math.Abs(mat.Color.B - clr.B) < 100;
+                           return Math.Abs(c.R - clr.R) + Math.Abs(mat.Color.G - clr.G) + Math.Abs(mat.Color.B - clr.B) < limit;
                        }
                        else
                            return false;
                }))
                         {
                             clr = Color.FromRgb((byte)rnd.Next(50, 255), (byte)rnd.Next(50, 255), (byte)rnd.Next(80, 255));
+                            limit--;
                         }
                 return clr;
         }
