@@ -69,10 +69,10 @@ namespace ILNumerics.Misc {
             short* p, q;
             ILQuickSortQueueItemData w;
             WaitCallback pWC1 = null, pWC2 = null;
-            #region ww wrapper
+            #region ShortAscWorker wrapper
             // The wrapper holds vec and inc so that the pool callbacks created below can reach the
             // same data; the loop reads vec and inc through it as well.
-            var ___ww = new ww() { vec = vec, inc = inc };
+            var sorter = new ShortAscWorker() { vec = vec, inc = inc };
             #endregion
             // Resets this thread's stack. This runs again at the start of every call, including
             // calls on pool threads, each of which has its own stack.
@@ -81,26 +81,26 @@ namespace ILNumerics.Misc {
                 // Parts with fewer than s_minimumQuicksortLength strided elements go to insertion
                 // sort; e.g. with inc 3 and a minimum of 10, a part with hi - lo below 30 is
                 // short.
-                if (hi - lo < Settings.s_minimumQuicksortLength * ___ww.inc) {
+                if (hi - lo < Settings.s_minimumQuicksortLength * sorter.inc) {
                     // only few elements to sort
                     // use insertion sort and cycle
                     // if this was the last postponed sort: return
-                    for (i = lo + ___ww.inc; i <= hi; i += ___ww.inc) {
+                    for (i = lo + sorter.inc; i <= hi; i += sorter.inc) {
                         // Insertion pass: v is the element to place; larger elements in front of
                         // it are shifted one stride up until the slot for v is found.
-                        v = ___ww.vec[i];
+                        v = sorter.vec[i];
                         // When the inner loop runs past lo, l ends at lo - inc, so the write after
                         // the loop lands at lo, the first slot of the part.
-                        for (l = i - ___ww.inc; l >= lo; l -= ___ww.inc) {
-                            u = ___ww.vec[l];
+                        for (l = i - sorter.inc; l >= lo; l -= sorter.inc) {
+                            u = sorter.vec[l];
                             // Strict comparison: equal elements are not shifted, so v stops right
                             // after its equal neighbours.
                             if (u > v) { // test: NaN !
-                                *(___ww.vec + l + ___ww.inc) = u;
+                                *(sorter.vec + l + sorter.inc) = u;
                             } else
                                 break;
                         }
-                        *(___ww.vec + l + ___ww.inc) = v;
+                        *(sorter.vec + l + sorter.inc) = v;
                     }
                     // stack empty
                     if (s_quickSortStackPos < 0)
@@ -112,21 +112,21 @@ namespace ILNumerics.Misc {
                 } else {
                     // more than minimum elements:
                     // Quicksort again
-                    i = lo + (int)((hi - lo) / ___ww.inc / 2) * ___ww.inc;
+                    i = lo + (int)((hi - lo) / sorter.inc / 2) * sorter.inc;
                     // Median of three on lo, mid and hi. After the arrangement vec[lo] <= pivot <=
                     // vec[hi], and the pivot sits at lo + inc. The two end values then act as
                     // sentinels that stop both scan loops without bounds checks.
-                    s = ___ww.vec[lo];
+                    s = sorter.vec[lo];
                     // i is the middle element rounded down to a multiple of inc; e.g. lo 0, hi 20,
                     // inc 2 gives i = 0 + (20/2/2)*2 = 10.
-                    t = ___ww.vec[i];
+                    t = sorter.vec[i];
                     // s, t and u keep the three original values, so the slots may be overwritten
                     // in any order below.
-                    u = ___ww.vec[hi];
+                    u = sorter.vec[hi];
                     // arrange the values at 'lo', 'mid' and 'high'
                     // by size. Ensuring good performance, especially 
                     // in the most frequent cases.
-                    ___ww.vec[i] = *(___ww.vec + lo + ___ww.inc);
+                    sorter.vec[i] = *(sorter.vec + lo + sorter.inc);
                     // The old value at lo + inc first moves into the mid slot, freeing lo + inc
                     // for the median; if i equals lo + inc, that value is the same t.
                     if (s > t) { // test: NaN !
@@ -135,46 +135,46 @@ namespace ILNumerics.Misc {
                             // Decides which of u and t is the median placed at lo + inc.
                             if (u > t) { // test: NaN !
                                 // s > u > t
-                                ___ww.vec[hi] = s;
+                                sorter.vec[hi] = s;
                                 // The smallest value goes to lo as the sentinel for the downward
                                 // scan.
-                                ___ww.vec[lo] = t;
-                                *(___ww.vec + lo + ___ww.inc) = u;
+                                sorter.vec[lo] = t;
+                                *(sorter.vec + lo + sorter.inc) = u;
                             } else {
                                 // s > t > u
-                                ___ww.vec[hi] = s;
+                                sorter.vec[hi] = s;
                                 // u is smallest here and becomes the lo sentinel; t is the median.
-                                ___ww.vec[lo] = u;
-                                *(___ww.vec + lo + ___ww.inc) = t;
+                                sorter.vec[lo] = u;
+                                *(sorter.vec + lo + sorter.inc) = t;
                             }
                         } else {
                             // u > s > t
-                            ___ww.vec[lo] = t;
-                            *(___ww.vec + lo + ___ww.inc) = s;
+                            sorter.vec[lo] = t;
+                            *(sorter.vec + lo + sorter.inc) = s;
                         }
                     } else if (t > u) { // test: NaN !
                         // t is the largest here; whichever of u and s is larger becomes the
                         // median.
-                        ___ww.vec[hi] = t;
+                        sorter.vec[hi] = t;
                         // If u is greater than s, s stays at lo unchanged and u is the median.
                         if (u > s) { // test: NaN !
-                            *(___ww.vec + lo + ___ww.inc) = u;
+                            *(sorter.vec + lo + sorter.inc) = u;
                         } else {
                             // u <= s
-                            *(___ww.vec + lo + ___ww.inc) = s;
+                            *(sorter.vec + lo + sorter.inc) = s;
                             // u is not greater than s, so s is the median and u is the lo
                             // sentinel.
-                            ___ww.vec[lo] = u;
+                            sorter.vec[lo] = u;
                         }
                     } else { // u >= t
-                        *(___ww.vec + lo + ___ww.inc) = t;
+                        *(sorter.vec + lo + sorter.inc) = t;
                     } // v_o is ready
 
                     // The scans start at lo + inc and hi and each moves before its first
                     // comparison, so lo + inc (the pivot) and hi are not compared at the start.
-                    p = ___ww.vec + lo + ___ww.inc; 
+                    p = sorter.vec + lo + sorter.inc; 
                     // vec[hi] is at least the pivot, so the upward scan stops there at the latest.
-                    q = ___ww.vec + hi; 
+                    q = sorter.vec + hi; 
                     // The pivot value is kept in m because its slot is overwritten when the
                     // partition ends.
                     m = *p; // pivot
@@ -184,12 +184,12 @@ namespace ILNumerics.Misc {
                     while (true) {
                         // Stops at the first element not below m; vec[hi] >= m bounds this scan.
                         do
-                            p += ___ww.inc;
+                            p += sorter.inc;
                         while (*p < m); // test: NaN!
                         // Stops at the first element not above m; the pivot at lo + inc bounds
                         // this scan.
                         do
-                            q -= ___ww.inc;
+                            q -= sorter.inc;
                         while (*q > m); // test: NaN!
                         // Compares addresses as numbers; once the scans cross, q marks the last
                         // element of the lower part.
@@ -200,20 +200,20 @@ namespace ILNumerics.Misc {
                         *p = *q;
                         *q = s;
                     }
-                    *(___ww.vec + lo + ___ww.inc) = *q;
+                    *(sorter.vec + lo + sorter.inc) = *q;
                     *q = m;
 
                     // push the smaller part to stack
-                    l = (int)(p - ___ww.vec);
+                    l = (int)(p - sorter.vec);
                     // After placing the pivot at q, the lower part is lo .. r - inc and the upper
                     // part is l .. hi, both as element offsets.
-                    r = (int)(q - ___ww.vec);
+                    r = (int)(q - sorter.vec);
                     // now check which part is smaller and which is larger
-                    if (hi - l + ___ww.inc < r - lo) {
+                    if (hi - l + sorter.inc < r - lo) {
                         // lower part is bigger than upper part:
                         // may push upper part to stack
                         if (s_threadCount < 100 &&
-                            (r-lo)/___ww.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
+                            (r-lo)/sorter.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
                                 // Counts the queued part before it is queued, so the caller's wait
                                 // sees it even before a pool thread starts it. The s_threadCount <
                                 // 100 test reads the counter without a lock, so the actual number
@@ -224,7 +224,7 @@ namespace ILNumerics.Misc {
                             w.lo = l; w.hi = hi;
                             // The delegate is built once per call and reused for every item queued
                             // from this call.
-                            if (pWC1 == null) pWC1 = new WaitCallback(___ww.bnm);
+                            if (pWC1 == null) pWC1 = new WaitCallback(sorter.SortUpperPart);
                             // Queues the upper part l .. hi, the smaller one. This branch tests
                             // the size of the larger lower part, (r - lo) / inc, against
                             // s_minParallelElement2Count.
@@ -242,20 +242,20 @@ namespace ILNumerics.Misc {
                             s_quickSortStackMT[++s_quickSortStackPos] = l;
                         }
                         // iterate with the lower part now
-                        hi = r - ___ww.inc;
+                        hi = r - sorter.inc;
                     } else {
                         // upper part is not smaller than lower part:
                         // may push lower part to stack
                         if (s_threadCount < 100 &&
-                            (hi-l+___ww.inc)/___ww.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
+                            (hi-l+sorter.inc)/sorter.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
                                 // Same as in the other branch: the count goes up before the item
                                 // is queued.
                                 Interlocked.Increment(ref s_threadCount);
                             // Hands the lower part lo .. r - inc to a pool thread; the loop keeps
                             // the upper part.
-                            w.lo = lo; w.hi = r - ___ww.inc;
+                            w.lo = lo; w.hi = r - sorter.inc;
                             // Second cached delegate, used for items from this branch.
-                            if (pWC2 == null) pWC2 = new WaitCallback(___ww.bnn);
+                            if (pWC2 == null) pWC2 = new WaitCallback(sorter.SortLowerPart);
                             // The part size test here uses the upper part, (hi - l + inc) / inc
                             // elements; e.g. l 40, hi 58, inc 2 gives 10 elements.
                             ThreadPool.QueueUserWorkItem(pWC2, w);
@@ -264,7 +264,7 @@ namespace ILNumerics.Misc {
                             if (s_quickSortStackMT == null)
                                 s_quickSortStackMT = new int[100]; 
                             // Pushes hi first, then lo, matching the order of the pops.
-                            s_quickSortStackMT[++s_quickSortStackPos] = r - ___ww.inc;
+                            s_quickSortStackMT[++s_quickSortStackPos] = r - sorter.inc;
                             // The lower part is pushed while the loop goes on with the upper one.
                             s_quickSortStackMT[++s_quickSortStackPos] = lo;
                         }
@@ -287,32 +287,32 @@ namespace ILNumerics.Misc {
             short* p, q;
             ILQuickSortQueueItemData w;
             WaitCallback pWC1 = null, pWC2 = null;
-            #region wx wrapper
+            #region ShortDescWorker wrapper
             // The wrapper holds vec and inc for the pool callbacks.
-            var ___wx = new wx() { vec = vec, inc = inc };
+            var sorter = new ShortDescWorker() { vec = vec, inc = inc };
             #endregion
             // Resets this thread's static stack.
             s_quickSortStackPos = -1;
             while (true) {
                 // Short parts are finished by insertion sort; the threshold scales with inc.
-                if (hi - lo < Settings.s_minimumQuicksortLength * ___wx.inc) {
+                if (hi - lo < Settings.s_minimumQuicksortLength * sorter.inc) {
                     // only few elements to sort
                     // use insertion sort and cycle
                     // if this was the last postponed sort: return
-                    for (i = lo + ___wx.inc; i <= hi; i += ___wx.inc) {
+                    for (i = lo + sorter.inc; i <= hi; i += sorter.inc) {
                         // Insertion pass: smaller elements in front of v shift up one stride.
-                        v = ___wx.vec[i];
+                        v = sorter.vec[i];
                         // If the loop runs past lo, l ends at lo - inc and v is written to lo.
-                        for (l = i - ___wx.inc; l >= lo; l -= ___wx.inc) {
+                        for (l = i - sorter.inc; l >= lo; l -= sorter.inc) {
                             // Strict less than: equal neighbours are not moved.
-                            u = ___wx.vec[l];
+                            u = sorter.vec[l];
                             // Strict test keeps equal elements in place.
                             if (u < v) { // test: NaN !
-                                *(___wx.vec + l + ___wx.inc) = u;
+                                *(sorter.vec + l + sorter.inc) = u;
                             } else
                                 break;
                         }
-                        *(___wx.vec + l + ___wx.inc) = v;
+                        *(sorter.vec + l + sorter.inc) = v;
                     }
                     // stack empty
                     if (s_quickSortStackPos < 0)
@@ -324,18 +324,18 @@ namespace ILNumerics.Misc {
                 } else {
                     // more than minimum elements:
                     // Quicksort again
-                    i = lo + (int)((hi - lo) / ___wx.inc / 2) * ___wx.inc;
+                    i = lo + (int)((hi - lo) / sorter.inc / 2) * sorter.inc;
                     // Median of three in reverse order: vec[lo] >= pivot >= vec[hi] afterwards,
                     // pivot at lo + inc.
-                    s = ___wx.vec[lo];
+                    s = sorter.vec[lo];
                     // Middle element, rounded down to a multiple of inc.
-                    t = ___wx.vec[i];
+                    t = sorter.vec[i];
                     // Originals are saved before the slots are rewritten.
-                    u = ___wx.vec[hi];
+                    u = sorter.vec[hi];
                     // arrange the values at 'lo', 'mid' and 'high'
                     // by size. Ensuring good performance, especially 
                     // in the most frequent cases.
-                    ___wx.vec[i] = *(___wx.vec + lo + ___wx.inc);
+                    sorter.vec[i] = *(sorter.vec + lo + sorter.inc);
                     // The old value at lo + inc moves into the mid slot first.
                     if (s < t) { // test: NaN !
                         // s is the smallest here and goes to hi.
@@ -343,43 +343,43 @@ namespace ILNumerics.Misc {
                             // Picks the median out of u and t.
                             if (u < t) { // test: NaN !
                                 // s < u < t
-                                ___wx.vec[hi] = s;
+                                sorter.vec[hi] = s;
                                 // The largest value goes to lo as the sentinel of the downward
                                 // scan.
-                                ___wx.vec[lo] = t;
-                                *(___wx.vec + lo + ___wx.inc) = u;
+                                sorter.vec[lo] = t;
+                                *(sorter.vec + lo + sorter.inc) = u;
                             } else {
                                 // s < t < u
-                                ___wx.vec[hi] = s;
+                                sorter.vec[hi] = s;
                                 // u is the largest and goes to lo.
-                                ___wx.vec[lo] = u;
-                                *(___wx.vec + lo + ___wx.inc) = t;
+                                sorter.vec[lo] = u;
+                                *(sorter.vec + lo + sorter.inc) = t;
                             }
                         } else {
                             // u < s < t
-                            ___wx.vec[lo] = t;
-                            *(___wx.vec + lo + ___wx.inc) = s;
+                            sorter.vec[lo] = t;
+                            *(sorter.vec + lo + sorter.inc) = s;
                         }
                     } else if (t < u) { // test: NaN !
                         // t is the smallest here and becomes the hi sentinel.
-                        ___wx.vec[hi] = t;
+                        sorter.vec[hi] = t;
                         // If u is below s, s stays at lo and u is the median.
                         if (u < s) { // test: NaN !
-                            *(___wx.vec + lo + ___wx.inc) = u;
+                            *(sorter.vec + lo + sorter.inc) = u;
                         } else {
                             // u >= s
-                            *(___wx.vec + lo + ___wx.inc) = s;
+                            *(sorter.vec + lo + sorter.inc) = s;
                             // u is not below s, so u becomes the lo sentinel and s the median.
-                            ___wx.vec[lo] = u;
+                            sorter.vec[lo] = u;
                         }
                     } else { // u <= t
-                        *(___wx.vec + lo + ___wx.inc) = t;
+                        *(sorter.vec + lo + sorter.inc) = t;
                     } // v_o is ready
 
                     // Both scans move before their first comparison.
-                    p = ___wx.vec + lo + ___wx.inc;
+                    p = sorter.vec + lo + sorter.inc;
                     // vec[hi] is at most the pivot, so the upward scan stops there.
-                    q = ___wx.vec + hi;
+                    q = sorter.vec + hi;
                     // Pivot is kept in m; its slot is overwritten at the end.
                     m = *p; // pivot
                     // Partition: larger elements below p, smaller above q; equal values stop both
@@ -387,11 +387,11 @@ namespace ILNumerics.Misc {
                     while (true) {
                         // vec[hi] bounds this scan.
                         do
-                            p += ___wx.inc;
+                            p += sorter.inc;
                         while (*p > m); // test: NaN!
                         // The pivot at lo + inc bounds this scan.
                         do
-                            q -= ___wx.inc;
+                            q -= sorter.inc;
                         while (*q < m); // test: NaN!
                         // The scans have crossed; q is the end of the lower part.
                         if ((long)q < (long)p)
@@ -401,26 +401,26 @@ namespace ILNumerics.Misc {
                         *p = *q;
                         *q = s;
                     }
-                    *(___wx.vec + lo + ___wx.inc) = *q;
+                    *(sorter.vec + lo + sorter.inc) = *q;
                     *q = m;
 
                     // push the smaller part to stack
-                    l = (int)(p - ___wx.vec);
+                    l = (int)(p - sorter.vec);
                     // Lower part lo .. r - inc, upper part l .. hi.
-                    r = (int)(q - ___wx.vec);
+                    r = (int)(q - sorter.vec);
                     // now check which part is smaller and which is larger
-                    if (hi - l + ___wx.inc < r - lo) {
+                    if (hi - l + sorter.inc < r - lo) {
                         // lower part is bigger than upper part:
                         // may push upper part to stack
                         if (s_threadCount < 100 &&
-                            (r-lo)/___wx.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
+                            (r-lo)/sorter.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
                                 // Counted before queueing; the limit of 100 is read without a
                                 // lock.
                                 Interlocked.Increment(ref s_threadCount);
                             // The struct is copied when boxed, so reusing w is harmless.
                             w.lo = l; w.hi = hi;
                             // Delegate is cached for this call.
-                            if (pWC1 == null) pWC1 = new WaitCallback(___wx.bno);
+                            if (pWC1 == null) pWC1 = new WaitCallback(sorter.SortUpperPart);
                             // Queues the smaller upper part.
                             ThreadPool.QueueUserWorkItem(pWC1, w);
                         } else { // push it, big hammer style (stack may fail, sorry)
@@ -434,18 +434,18 @@ namespace ILNumerics.Misc {
                             s_quickSortStackMT[++s_quickSortStackPos] = l;
                         }
                         // iterate with the lower part now
-                        hi = r - ___wx.inc;
+                        hi = r - sorter.inc;
                     } else {
                         // upper part is not smaller than lower part:
                         // may push lower part to stack
                         if (s_threadCount < 100 &&
-                            (hi-l+___wx.inc)/___wx.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
+                            (hi-l+sorter.inc)/sorter.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
                                 // Counted before queueing.
                                 Interlocked.Increment(ref s_threadCount);
                             // Lower part lo .. r - inc goes to a pool thread.
-                            w.lo = lo; w.hi = r - ___wx.inc;
+                            w.lo = lo; w.hi = r - sorter.inc;
                             // Second cached delegate.
-                            if (pWC2 == null) pWC2 = new WaitCallback(___wx.bnp);
+                            if (pWC2 == null) pWC2 = new WaitCallback(sorter.SortLowerPart);
                             // Queued with a boxed copy of w.
                             ThreadPool.QueueUserWorkItem(pWC2, w);
                         } else {
@@ -453,7 +453,7 @@ namespace ILNumerics.Misc {
                             if (s_quickSortStackMT == null)
                                 s_quickSortStackMT = new int[100]; 
                             // Push order hi, then lo.
-                            s_quickSortStackMT[++s_quickSortStackPos] = r - ___wx.inc;
+                            s_quickSortStackMT[++s_quickSortStackPos] = r - sorter.inc;
                             // Lower part pushed; the loop keeps the upper part.
                             s_quickSortStackMT[++s_quickSortStackPos] = lo;
                         }
@@ -476,36 +476,36 @@ namespace ILNumerics.Misc {
             short* p, q;
             ILQuickSortQueueItemData w;
             WaitCallback pWC1 = null, pWC2 = null;
-            #region wy wrapper
+            #region ShortAscIdxWorker wrapper
             // The wrapper carries the index pointer too, for the pool callbacks.
-            var ___wy = new wy() { vec = vec, inc = inc, vecIdx = vecIdx };
+            var sorter = new ShortAscIdxWorker() { vec = vec, inc = inc, vecIdx = vecIdx };
             #endregion
             // Resets the shared static stack.
             s_quickSortStackPos = -1;
             while (true) {
                 // Short parts go to insertion sort.
-                if (hi - lo < Settings.s_minimumQuicksortLength * ___wy.inc) {
+                if (hi - lo < Settings.s_minimumQuicksortLength * sorter.inc) {
                     // only few elements to sort
                     // use insertion sort and cycle
                     // if this was the last postponed sort: return
-                    for (i = lo + ___wy.inc; i <= hi; i += ___wy.inc) {
+                    for (i = lo + sorter.inc; i <= hi; i += sorter.inc) {
                         // v and its index d are lifted out together.
-                        v = ___wy.vec[i];
+                        v = sorter.vec[i];
                         // d is put back next to v after the shifting.
-                        d = ___wy.vecIdx[i];
+                        d = sorter.vecIdx[i];
                         // Shifting a value also shifts its index, so pairs stay matched.
-                        for (l = i - ___wy.inc; l >= lo; l -= ___wy.inc) {
+                        for (l = i - sorter.inc; l >= lo; l -= sorter.inc) {
                             // If the loop runs past lo, the pair is written to lo.
-                            u = ___wy.vec[l];
+                            u = sorter.vec[l];
                             // Strict comparison: equal elements keep their order in this pass.
                             if (u > v) { // test: NaN !
-                                *(___wy.vec + l + ___wy.inc) = u;
-                                *(___wy.vecIdx + l + ___wy.inc) = ___wy.vecIdx[l];
+                                *(sorter.vec + l + sorter.inc) = u;
+                                *(sorter.vecIdx + l + sorter.inc) = sorter.vecIdx[l];
                             } else
                                 break;
                         }
-                        *(___wy.vec + l + ___wy.inc) = v;
-                        *(___wy.vecIdx + l + ___wy.inc) = d;
+                        *(sorter.vec + l + sorter.inc) = v;
+                        *(sorter.vecIdx + l + sorter.inc) = d;
                     }
                     // stack empty
                     if (s_quickSortStackPos < 0)
@@ -517,26 +517,26 @@ namespace ILNumerics.Misc {
                 } else {
                     // more than minimum elements:
                     // Quicksort again
-                    i = lo + (int)((hi - lo) / ___wy.inc / 2) * ___wy.inc;
+                    i = lo + (int)((hi - lo) / sorter.inc / 2) * sorter.inc;
                     // Median of three on values; d, e, f hold the matching indices so each value's
                     // index moves to the same slot.
-                    s = ___wy.vec[lo];
+                    s = sorter.vec[lo];
                     // Middle element rounded down to a multiple of inc.
-                    t = ___wy.vec[i];
+                    t = sorter.vec[i];
                     // Value at hi.
-                    u = ___wy.vec[hi];
+                    u = sorter.vec[hi];
                     // Index of s.
-                    d = ___wy.vecIdx[lo];
+                    d = sorter.vecIdx[lo];
                     // Index of t.
-                    e = ___wy.vecIdx[i];
+                    e = sorter.vecIdx[i];
                     // Index of u.
-                    f = ___wy.vecIdx[hi];
+                    f = sorter.vecIdx[hi];
                     // arrange the values at 'lo', 'mid' and 'high'
                     // by size. Ensuring good performance, especially 
                     // in the most frequent cases.
-                    ___wy.vec[i] = *(___wy.vec + lo + ___wy.inc);
+                    sorter.vec[i] = *(sorter.vec + lo + sorter.inc);
                     // Index at lo + inc moves with its value into the mid slot.
-                    ___wy.vecIdx[i] = *(___wy.vecIdx + lo + ___wy.inc);
+                    sorter.vecIdx[i] = *(sorter.vecIdx + lo + sorter.inc);
                     // Same decision tree as the plain sort; each vec write has an index write of
                     // the matching letter.
                     if (s > t) { // test: NaN !
@@ -545,77 +545,77 @@ namespace ILNumerics.Misc {
                             // Choose between u and t as median.
                             if (u > t) { // test: NaN !
                                 // s > u > t
-                                ___wy.vec[hi] = s;
+                                sorter.vec[hi] = s;
                                 // t goes to lo as sentinel.
-                                ___wy.vec[lo] = t;
-                                *(___wy.vec + lo + ___wy.inc) = u;
+                                sorter.vec[lo] = t;
+                                *(sorter.vec + lo + sorter.inc) = u;
                                 // d belongs to s.
-                                ___wy.vecIdx[hi] = d;
+                                sorter.vecIdx[hi] = d;
                                 // e belongs to t.
-                                ___wy.vecIdx[lo] = e;
-                                *(___wy.vecIdx + lo + ___wy.inc) = f;
+                                sorter.vecIdx[lo] = e;
+                                *(sorter.vecIdx + lo + sorter.inc) = f;
                             } else {
                                 // s > t > u
-                                ___wy.vec[hi] = s;
+                                sorter.vec[hi] = s;
                                 // u is smallest and goes to lo.
-                                ___wy.vec[lo] = u;
-                                *(___wy.vec + lo + ___wy.inc) = t;
+                                sorter.vec[lo] = u;
+                                *(sorter.vec + lo + sorter.inc) = t;
                                 // d belongs to s.
-                                ___wy.vecIdx[hi] = d;
+                                sorter.vecIdx[hi] = d;
                                 // f belongs to u.
-                                ___wy.vecIdx[lo] = f;
-                                *(___wy.vecIdx + lo + ___wy.inc) = e;
+                                sorter.vecIdx[lo] = f;
+                                *(sorter.vecIdx + lo + sorter.inc) = e;
                             }
                         } else {
                             // u > s > t
-                            ___wy.vec[lo] = t;
-                            *(___wy.vec + lo + ___wy.inc) = s;
+                            sorter.vec[lo] = t;
+                            *(sorter.vec + lo + sorter.inc) = s;
                             // e for t at lo, d for s at lo + inc.
-                            ___wy.vecIdx[lo] = e;
-                            *(___wy.vecIdx + lo + ___wy.inc) = d;
+                            sorter.vecIdx[lo] = e;
+                            *(sorter.vecIdx + lo + sorter.inc) = d;
                         }
                     } else if (t > u) { // test: NaN !
                         // t is largest and goes to hi.
-                        ___wy.vec[hi] = t;
+                        sorter.vec[hi] = t;
                         // e goes with t.
-                        ___wy.vecIdx[hi] = e;
+                        sorter.vecIdx[hi] = e;
                         // If u is above s, s and d stay at lo.
                         if (u > s) { // test: NaN !
-                            *(___wy.vec + lo + ___wy.inc) = u;
-                            *(___wy.vecIdx + lo + ___wy.inc) = f;
+                            *(sorter.vec + lo + sorter.inc) = u;
+                            *(sorter.vecIdx + lo + sorter.inc) = f;
                         } else {
                             // u <= s
-                            *(___wy.vec + lo + ___wy.inc) = s;
-                            *(___wy.vecIdx + lo + ___wy.inc) = d;
+                            *(sorter.vec + lo + sorter.inc) = s;
+                            *(sorter.vecIdx + lo + sorter.inc) = d;
                             // u becomes the lo sentinel.
-                            ___wy.vec[lo] = u;
+                            sorter.vec[lo] = u;
                             // f goes with u.
-                            ___wy.vecIdx[lo] = f;
+                            sorter.vecIdx[lo] = f;
                         }
                     } else { // u >= t
                         // s <= t <= u
-                        *(___wy.vec + lo + ___wy.inc) = t;
-                        *(___wy.vecIdx + lo + ___wy.inc) = e;
+                        *(sorter.vec + lo + sorter.inc) = t;
+                        *(sorter.vecIdx + lo + sorter.inc) = e;
                     } // v_o is ready
                     // pivot is at Lo+Inc
 
-                    p = ___wy.vec + lo + ___wy.inc;
+                    p = sorter.vec + lo + sorter.inc;
                     // vec[hi] bounds the upward scan.
-                    q = ___wy.vec + hi;
+                    q = sorter.vec + hi;
                     // Pivot value.
                     m = *p; // pivot
                     // f is reused for the pivot's index, since the pivot slot is overwritten at
                     // the end.
-                    f = *(___wy.vecIdx + lo + ___wy.inc);
+                    f = *(sorter.vecIdx + lo + sorter.inc);
                     // Partition loop; equal values stop both scans.
                     while (true) {
                         // Bounded by vec[hi].
                         do
-                            p += ___wy.inc;
+                            p += sorter.inc;
                         while (*p < m); // test: NaN!
                         // Bounded by the pivot at lo + inc.
                         do
-                            q -= ___wy.inc;
+                            q -= sorter.inc;
                         while (*q > m); // test: NaN!
                         // The scans have crossed.
                         if ((long)q < (long)p)
@@ -623,34 +623,34 @@ namespace ILNumerics.Misc {
                         // p - vec is the element offset, used on both arrays.
                         s = *p;
                         // Index saved before the swap.
-                        e = *(___wy.vecIdx + (p - ___wy.vec));
+                        e = *(sorter.vecIdx + (p - sorter.vec));
                         *p = *q;
                         *q = s;
-                        *(___wy.vecIdx + (p - ___wy.vec)) =
-                            *(___wy.vecIdx + (q - ___wy.vec));
-                        *(___wy.vecIdx + (q - ___wy.vec)) = e;
+                        *(sorter.vecIdx + (p - sorter.vec)) =
+                            *(sorter.vecIdx + (q - sorter.vec));
+                        *(sorter.vecIdx + (q - sorter.vec)) = e;
                     }
-                    *(___wy.vec + lo + ___wy.inc) = *q;
-                    *(___wy.vecIdx + lo + ___wy.inc) = *(___wy.vecIdx + (q - ___wy.vec));
+                    *(sorter.vec + lo + sorter.inc) = *q;
+                    *(sorter.vecIdx + lo + sorter.inc) = *(sorter.vecIdx + (q - sorter.vec));
                     *q = m;
-                    *(___wy.vecIdx + (q - ___wy.vec)) = f;
+                    *(sorter.vecIdx + (q - sorter.vec)) = f;
 
                     // push the smaller part to stack
-                    l = (int)(p - ___wy.vec);
+                    l = (int)(p - sorter.vec);
                     // Lower part lo .. r - inc, upper part l .. hi.
-                    r = (int)(q - ___wy.vec);
+                    r = (int)(q - sorter.vec);
                     // now check which part is smaller and which is larger
-                    if (hi - l + ___wy.inc < r - lo) {
+                    if (hi - l + sorter.inc < r - lo) {
                         // lower part is bigger than upper part:
                         // may push upper part to stack
                         if (s_threadCount < 100 &&
-                            (r-lo)/___wy.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
+                            (r-lo)/sorter.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
                                 // Counted before queueing.
                                 Interlocked.Increment(ref s_threadCount);
                             // Boxed copy of w goes to the pool.
                             w.lo = l; w.hi = hi;
                             // Cached delegate.
-                            if (pWC1 == null) pWC1 = new WaitCallback(___wy.bnq);
+                            if (pWC1 == null) pWC1 = new WaitCallback(sorter.SortUpperPart);
                             // Smaller upper part queued.
                             ThreadPool.QueueUserWorkItem(pWC1, w);
                         } else { // push it, big hammer style (stack may fail, sorry)
@@ -663,18 +663,18 @@ namespace ILNumerics.Misc {
                             s_quickSortStackMT[++s_quickSortStackPos] = l;
                         }
                         // iterate with the lower part now
-                        hi = r - ___wy.inc;
+                        hi = r - sorter.inc;
                     } else {
                         // upper part is not smaller than lower part:
                         // may push lower part to stack
                         if (s_threadCount < 100 &&
-                            (hi-l+___wy.inc)/___wy.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
+                            (hi-l+sorter.inc)/sorter.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
                             // Counted before queueing.
                             Interlocked.Increment(ref s_threadCount);
                             // Lower part handed off.
-                            w.lo = lo; w.hi = r - ___wy.inc;
+                            w.lo = lo; w.hi = r - sorter.inc;
                             // Second cached delegate.
-                            if (pWC2 == null) pWC2 = new WaitCallback(___wy.bnr);
+                            if (pWC2 == null) pWC2 = new WaitCallback(sorter.SortLowerPart);
                             // Queued with a boxed copy of w.
                             ThreadPool.QueueUserWorkItem(pWC2, w);
                         } else {
@@ -682,7 +682,7 @@ namespace ILNumerics.Misc {
                             if (s_quickSortStackMT == null)
                                 s_quickSortStackMT = new int[100]; 
                             // Push order hi, then lo.
-                            s_quickSortStackMT[++s_quickSortStackPos] = r - ___wy.inc;
+                            s_quickSortStackMT[++s_quickSortStackPos] = r - sorter.inc;
                             // lo of the pushed lower part.
                             s_quickSortStackMT[++s_quickSortStackPos] = lo;
                         }
@@ -704,36 +704,36 @@ namespace ILNumerics.Misc {
             short* p, q;
             ILQuickSortQueueItemData w;
             WaitCallback pWC1 = null, pWC2 = null;
-            #region wz wrapper
+            #region ShortDescIdxWorker wrapper
             // The wrapper holds vec, inc and the index pointer.
-            var ___wz = new wz() { vec = vec, inc = inc, vecIdx = vecIdx };
+            var sorter = new ShortDescIdxWorker() { vec = vec, inc = inc, vecIdx = vecIdx };
             #endregion
             // Resets the shared static stack.
             s_quickSortStackPos = -1;
             while (true) {
                 // Short parts go to insertion sort.
-                if (hi - lo < Settings.s_minimumQuicksortLength * ___wz.inc) {
+                if (hi - lo < Settings.s_minimumQuicksortLength * sorter.inc) {
                     // only few elements to sort
                     // use insertion sort and cycle
                     // if this was the last postponed sort: return
-                    for (i = lo + ___wz.inc; i <= hi; i += ___wz.inc) {
+                    for (i = lo + sorter.inc; i <= hi; i += sorter.inc) {
                         // Value to place.
-                        v = ___wz.vec[i];
+                        v = sorter.vec[i];
                         // Its index.
-                        d = ___wz.vecIdx[i];
+                        d = sorter.vecIdx[i];
                         // Smaller values shift up with their indices.
-                        for (l = i - ___wz.inc; l >= lo; l -= ___wz.inc) {
+                        for (l = i - sorter.inc; l >= lo; l -= sorter.inc) {
                             // Value compared against v.
-                            u = ___wz.vec[l];
+                            u = sorter.vec[l];
                             // Strict test keeps equal elements in place.
                             if (u < v) { // test: NaN !
-                                *(___wz.vec + l + ___wz.inc) = u;
-                                *(___wz.vecIdx + l + ___wz.inc) = ___wz.vecIdx[l];
+                                *(sorter.vec + l + sorter.inc) = u;
+                                *(sorter.vecIdx + l + sorter.inc) = sorter.vecIdx[l];
                             } else
                                 break;
                         }
-                        *(___wz.vec + l + ___wz.inc) = v;
-                        *(___wz.vecIdx + l + ___wz.inc) = d;
+                        *(sorter.vec + l + sorter.inc) = v;
+                        *(sorter.vecIdx + l + sorter.inc) = d;
                     }
                     // stack empty
                     if (s_quickSortStackPos < 0)
@@ -745,25 +745,25 @@ namespace ILNumerics.Misc {
                 } else {
                     // more than minimum elements:
                     // Quicksort again
-                    i = lo + (int)((hi - lo) / ___wz.inc / 2) * ___wz.inc;
+                    i = lo + (int)((hi - lo) / sorter.inc / 2) * sorter.inc;
                     // Median of three, reversed order.
-                    s = ___wz.vec[lo];
+                    s = sorter.vec[lo];
                     // Middle element.
-                    t = ___wz.vec[i];
+                    t = sorter.vec[i];
                     // Value at hi.
-                    u = ___wz.vec[hi];
+                    u = sorter.vec[hi];
                     // Index for s.
-                    d = ___wz.vecIdx[lo];
+                    d = sorter.vecIdx[lo];
                     // Index for t.
-                    e = ___wz.vecIdx[i];
+                    e = sorter.vecIdx[i];
                     // Index for u.
-                    f = ___wz.vecIdx[hi];
+                    f = sorter.vecIdx[hi];
                     // arrange the values at 'lo', 'mid' and 'high'
                     // by size. Ensuring good performance, especially 
                     // in the most frequent cases.
-                    ___wz.vec[i] = *(___wz.vec + lo + ___wz.inc);
+                    sorter.vec[i] = *(sorter.vec + lo + sorter.inc);
                     // Index at lo + inc moves with its value.
-                    ___wz.vecIdx[i] = *(___wz.vecIdx + lo + ___wz.inc);
+                    sorter.vecIdx[i] = *(sorter.vecIdx + lo + sorter.inc);
                     // s is smaller than t.
                     if (s < t) { // test: NaN !
                         // s is smallest and goes to hi.
@@ -771,76 +771,76 @@ namespace ILNumerics.Misc {
                             // Median choice.
                             if (u < t) { // test: NaN !
                                 // s < u < t
-                                ___wz.vec[hi] = s;
+                                sorter.vec[hi] = s;
                                 // t is largest and goes to lo.
-                                ___wz.vec[lo] = t;
-                                *(___wz.vec + lo + ___wz.inc) = u;
+                                sorter.vec[lo] = t;
+                                *(sorter.vec + lo + sorter.inc) = u;
                                 // d with s.
-                                ___wz.vecIdx[hi] = d;
+                                sorter.vecIdx[hi] = d;
                                 // e with t.
-                                ___wz.vecIdx[lo] = e;
-                                *(___wz.vecIdx + lo + ___wz.inc) = f;
+                                sorter.vecIdx[lo] = e;
+                                *(sorter.vecIdx + lo + sorter.inc) = f;
                             } else {
                                 // s < t < u
-                                ___wz.vec[hi] = s;
+                                sorter.vec[hi] = s;
                                 // u is largest and goes to lo.
-                                ___wz.vec[lo] = u;
-                                *(___wz.vec + lo + ___wz.inc) = t;
+                                sorter.vec[lo] = u;
+                                *(sorter.vec + lo + sorter.inc) = t;
                                 // d with s.
-                                ___wz.vecIdx[hi] = d;
+                                sorter.vecIdx[hi] = d;
                                 // f with u.
-                                ___wz.vecIdx[lo] = f;
-                                *(___wz.vecIdx + lo + ___wz.inc) = e;
+                                sorter.vecIdx[lo] = f;
+                                *(sorter.vecIdx + lo + sorter.inc) = e;
                             }
                         } else {
                             // u < s < t
-                            ___wz.vec[lo] = t;
-                            *(___wz.vec + lo + ___wz.inc) = s;
+                            sorter.vec[lo] = t;
+                            *(sorter.vec + lo + sorter.inc) = s;
                             // e with t.
-                            ___wz.vecIdx[lo] = e;
-                            *(___wz.vecIdx + lo + ___wz.inc) = d;
+                            sorter.vecIdx[lo] = e;
+                            *(sorter.vecIdx + lo + sorter.inc) = d;
                         }
                     } else if (t < u) { // test: NaN !
                         // t is smallest and goes to hi.
-                        ___wz.vec[hi] = t;
+                        sorter.vec[hi] = t;
                         // e with t.
-                        ___wz.vecIdx[hi] = e;
+                        sorter.vecIdx[hi] = e;
                         // If u is below s, s stays at lo.
                         if (u < s) { // test: NaN !
-                            *(___wz.vec + lo + ___wz.inc) = u;
-                            *(___wz.vecIdx + lo + ___wz.inc) = f;
+                            *(sorter.vec + lo + sorter.inc) = u;
+                            *(sorter.vecIdx + lo + sorter.inc) = f;
                         } else {
                             // u >= s
-                            *(___wz.vec + lo + ___wz.inc) = s;
-                            *(___wz.vecIdx + lo + ___wz.inc) = d;
+                            *(sorter.vec + lo + sorter.inc) = s;
+                            *(sorter.vecIdx + lo + sorter.inc) = d;
                             // u becomes the lo sentinel.
-                            ___wz.vec[lo] = u;
+                            sorter.vec[lo] = u;
                             // f with u.
-                            ___wz.vecIdx[lo] = f;
+                            sorter.vecIdx[lo] = f;
                         }
                     } else { // u <= t
                         // s >= t >= u
-                        *(___wz.vec + lo + ___wz.inc) = t;
-                        *(___wz.vecIdx + lo + ___wz.inc) = e;
+                        *(sorter.vec + lo + sorter.inc) = t;
+                        *(sorter.vecIdx + lo + sorter.inc) = e;
                     } // v_o is ready
                     // pivot is at Lo+Inc
 
-                    p = ___wz.vec + lo + ___wz.inc;
+                    p = sorter.vec + lo + sorter.inc;
                     // vec[hi] bounds the upward scan.
-                    q = ___wz.vec + hi;
+                    q = sorter.vec + hi;
                     // Pivot value.
                     m = *p; // pivot
                     // Pivot index, kept in f.
-                    f = *(___wz.vecIdx + lo + ___wz.inc);
+                    f = *(sorter.vecIdx + lo + sorter.inc);
                     // Partition loop.
                     while (true) {
                         // Bounded by vec[hi].
                         do
-                            p += ___wz.inc;
+                            p += sorter.inc;
                         while (*p > m); // test: NaN!
                         // Bounded by the pivot.
                         do
-                            q -= ___wz.inc;
+                            q -= sorter.inc;
                         while (*q < m); // test: NaN!
                         // The scans have crossed.
                         if ((long)q < (long)p)
@@ -848,34 +848,34 @@ namespace ILNumerics.Misc {
                         // Swap the values.
                         s = *p;
                         // Save the index before the swap.
-                        e = *(___wz.vecIdx + (p - ___wz.vec));
+                        e = *(sorter.vecIdx + (p - sorter.vec));
                         *p = *q;
                         *q = s;
-                        *(___wz.vecIdx + (p - ___wz.vec)) =
-                            *(___wz.vecIdx + (q - ___wz.vec));
-                        *(___wz.vecIdx + (q - ___wz.vec)) = e;
+                        *(sorter.vecIdx + (p - sorter.vec)) =
+                            *(sorter.vecIdx + (q - sorter.vec));
+                        *(sorter.vecIdx + (q - sorter.vec)) = e;
                     }
-                    *(___wz.vec + lo + ___wz.inc) = *q;
-                    *(___wz.vecIdx + lo + ___wz.inc) = *(___wz.vecIdx + (q - ___wz.vec));
+                    *(sorter.vec + lo + sorter.inc) = *q;
+                    *(sorter.vecIdx + lo + sorter.inc) = *(sorter.vecIdx + (q - sorter.vec));
                     *q = m;
-                    *(___wz.vecIdx + (q - ___wz.vec)) = f;
+                    *(sorter.vecIdx + (q - sorter.vec)) = f;
 
                     // push the smaller part to stack
-                    l = (int)(p - ___wz.vec);
+                    l = (int)(p - sorter.vec);
                     // Lower part lo .. r - inc, upper part l .. hi.
-                    r = (int)(q - ___wz.vec);
+                    r = (int)(q - sorter.vec);
                     // now check which part is smaller and which is larger
-                    if (hi - l + ___wz.inc < r - lo) {
+                    if (hi - l + sorter.inc < r - lo) {
                         // lower part is bigger than upper part:
                         // may push upper part to stack
                         if (s_threadCount < 100 &&
-                            (r-lo)/___wz.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
+                            (r-lo)/sorter.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
                             // Counted before queueing.
                             Interlocked.Increment(ref s_threadCount);
                             // Upper part queued.
                             w.lo = l; w.hi = hi;
                             // Cached delegate.
-                            if (pWC1 == null) pWC1 = new WaitCallback(___wz.bns);
+                            if (pWC1 == null) pWC1 = new WaitCallback(sorter.SortUpperPart);
                             // Boxed copy of w.
                             ThreadPool.QueueUserWorkItem(pWC1, w);
                         } else { // push it
@@ -888,18 +888,18 @@ namespace ILNumerics.Misc {
                             s_quickSortStackMT[++s_quickSortStackPos] = l;
                         }
                         // iterate with the lower part now
-                        hi = r - ___wz.inc;
+                        hi = r - sorter.inc;
                     } else {
                         // upper part is not smaller than lower part:
                         // may push lower part to stack
                         if (s_threadCount < 100 &&
-                            (hi-l+___wz.inc)/___wz.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
+                            (hi-l+sorter.inc)/sorter.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
                             // Counted before queueing.
                             Interlocked.Increment(ref s_threadCount);
                             // Lower part queued.
-                            w.lo = lo; w.hi = r - ___wz.inc;
+                            w.lo = lo; w.hi = r - sorter.inc;
                             // Second cached delegate.
-                            if (pWC2 == null) pWC2 = new WaitCallback(___wz.bnt);
+                            if (pWC2 == null) pWC2 = new WaitCallback(sorter.SortLowerPart);
                             // Boxed copy of w.
                             ThreadPool.QueueUserWorkItem(pWC2, w);
                         } else {
@@ -907,7 +907,7 @@ namespace ILNumerics.Misc {
                             if (s_quickSortStackMT == null)
                                 s_quickSortStackMT = new int[100]; 
                             // Push hi, then lo.
-                            s_quickSortStackMT[++s_quickSortStackPos] = r - ___wz.inc;
+                            s_quickSortStackMT[++s_quickSortStackPos] = r - sorter.inc;
                             // lo.
                             s_quickSortStackMT[++s_quickSortStackPos] = lo;
                         }
@@ -1094,32 +1094,32 @@ namespace ILNumerics.Misc {
             float* p, q;
             ILQuickSortQueueItemData w;
             WaitCallback pWC1 = null, pWC2 = null;
-            #region xa wrapper
+            #region FloatAscWorker wrapper
             // The wrapper holds vec and inc for the callbacks.
-            var ___xa = new xa() { vec = vec, inc = inc };
+            var sorter = new FloatAscWorker() { vec = vec, inc = inc };
             #endregion
             // Resets the shared static stack.
             s_quickSortStackPos = -1;
             while (true) {
                 // Short parts go to insertion sort.
-                if (hi - lo < Settings.s_minimumQuicksortLength * ___xa.inc) {
+                if (hi - lo < Settings.s_minimumQuicksortLength * sorter.inc) {
                     // only few elements to sort
                     // use insertion sort and cycle
                     // if this was the last postponed sort: return
-                    for (i = lo + ___xa.inc; i <= hi; i += ___xa.inc) {
+                    for (i = lo + sorter.inc; i <= hi; i += sorter.inc) {
                         // Value to place.
-                        v = ___xa.vec[i];
+                        v = sorter.vec[i];
                         // Larger elements shift up.
-                        for (l = i - ___xa.inc; l >= lo; l -= ___xa.inc) {
+                        for (l = i - sorter.inc; l >= lo; l -= sorter.inc) {
                             // Compared value.
-                            u = ___xa.vec[l];
+                            u = sorter.vec[l];
                             // Written as u <= v then break, the same order as the strict shift in
                             // the short version.
                             if (u <= v) // test: NaN !
                                 break;
-                            *(___xa.vec + l + ___xa.inc) = u;
+                            *(sorter.vec + l + sorter.inc) = u;
                         }
-                        *(___xa.vec + l + ___xa.inc) = v;
+                        *(sorter.vec + l + sorter.inc) = v;
                     }
                     // stack empty
                     if (s_quickSortStackPos < 0)
@@ -1131,17 +1131,17 @@ namespace ILNumerics.Misc {
                 } else {
                     // more than minimum elements:
                     // Quicksort again
-                    i = lo + (int)((hi - lo) / ___xa.inc / 2) * ___xa.inc;
+                    i = lo + (int)((hi - lo) / sorter.inc / 2) * sorter.inc;
                     // Median of three.
-                    s = ___xa.vec[lo];
+                    s = sorter.vec[lo];
                     // Middle element.
-                    t = ___xa.vec[i];
+                    t = sorter.vec[i];
                     // Value at hi.
-                    u = ___xa.vec[hi];
+                    u = sorter.vec[hi];
                     // arrange the values at 'lo', 'mid' and 'high'
                     // by size. Ensuring good performance, especially 
                     // in the most frequent cases.
-                    ___xa.vec[i] = *(___xa.vec + lo + ___xa.inc);
+                    sorter.vec[i] = *(sorter.vec + lo + sorter.inc);
                     // s is larger than t.
                     if (s > t) { // test: NaN !
                         // s is largest and goes to hi.
@@ -1149,53 +1149,53 @@ namespace ILNumerics.Misc {
                             // Median choice.
                             if (u > t) { // test: NaN !
                                 // s > u > t
-                                ___xa.vec[hi] = s;
+                                sorter.vec[hi] = s;
                                 // t to lo.
-                                ___xa.vec[lo] = t;
-                                *(___xa.vec + lo + ___xa.inc) = u;
+                                sorter.vec[lo] = t;
+                                *(sorter.vec + lo + sorter.inc) = u;
                             } else {
                                 // s > t > u
-                                ___xa.vec[hi] = s;
+                                sorter.vec[hi] = s;
                                 // u to lo.
-                                ___xa.vec[lo] = u;
-                                *(___xa.vec + lo + ___xa.inc) = t;
+                                sorter.vec[lo] = u;
+                                *(sorter.vec + lo + sorter.inc) = t;
                             }
                         } else {
                             // u > s > t
-                            ___xa.vec[lo] = t;
-                            *(___xa.vec + lo + ___xa.inc) = s;
+                            sorter.vec[lo] = t;
+                            *(sorter.vec + lo + sorter.inc) = s;
                         }
                     } else if (t > u) { // test: NaN !
                         // t is largest and goes to hi.
-                        ___xa.vec[hi] = t;
+                        sorter.vec[hi] = t;
                         // If u is above s, s stays at lo.
                         if (u > s) { // test: NaN !
-                            *(___xa.vec + lo + ___xa.inc) = u;
+                            *(sorter.vec + lo + sorter.inc) = u;
                         } else {
                             // u <= s
-                            *(___xa.vec + lo + ___xa.inc) = s;
+                            *(sorter.vec + lo + sorter.inc) = s;
                             // u is the lo sentinel.
-                            ___xa.vec[lo] = u;
+                            sorter.vec[lo] = u;
                         }
                     } else { // u >= t
-                        *(___xa.vec + lo + ___xa.inc) = t;
+                        *(sorter.vec + lo + sorter.inc) = t;
                     } // v_o is ready
 
                     // Scans start here.
-                    p = ___xa.vec + lo + ___xa.inc; 
+                    p = sorter.vec + lo + sorter.inc; 
                     // vec[hi] is the bound.
-                    q = ___xa.vec + hi; 
+                    q = sorter.vec + hi; 
                     // Pivot.
                     m = *p; // pivot
                     // Partition loop.
                     while (true) {
                         // Bounded by vec[hi].
                         do
-                            p += ___xa.inc;
+                            p += sorter.inc;
                         while (*p < m); // test: NaN!
                         // Bounded by the pivot.
                         do
-                            q -= ___xa.inc;
+                            q -= sorter.inc;
                         while (*q > m); // test: NaN!
                         // The scans have crossed.
                         if ((long)q < (long)p)
@@ -1205,25 +1205,25 @@ namespace ILNumerics.Misc {
                         *p = *q;
                         *q = s;
                     }
-                    *(___xa.vec + lo + ___xa.inc) = *q;
+                    *(sorter.vec + lo + sorter.inc) = *q;
                     *q = m;
 
                     // push the smaller part to stack
-                    l = (int)(p - ___xa.vec);
+                    l = (int)(p - sorter.vec);
                     // Part bounds.
-                    r = (int)(q - ___xa.vec);
+                    r = (int)(q - sorter.vec);
                     // now check which part is smaller and which is larger
-                    if (hi - l + ___xa.inc < r - lo) {
+                    if (hi - l + sorter.inc < r - lo) {
                         // lower part is bigger than upper part:
                         // may push upper part to stack
                         if (s_threadCount < 100 &&
-                            (r-lo)/___xa.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
+                            (r-lo)/sorter.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
                                 // Counted before queueing.
                                 Interlocked.Increment(ref s_threadCount);
                             // Boxed copy of w.
                             w.lo = l; w.hi = hi;
                             // Cached delegate.
-                            if (pWC1 == null) pWC1 = new WaitCallback(___xa.bnu);
+                            if (pWC1 == null) pWC1 = new WaitCallback(sorter.SortUpperPart);
                             // Smaller upper part queued.
                             ThreadPool.QueueUserWorkItem(pWC1, w);
                         } else { // push it, big hammer style (stack may fail, sorry)
@@ -1236,18 +1236,18 @@ namespace ILNumerics.Misc {
                             s_quickSortStackMT[++s_quickSortStackPos] = l;
                         }
                         // iterate with the lower part now
-                        hi = r - ___xa.inc;
+                        hi = r - sorter.inc;
                     } else {
                         // upper part is not smaller than lower part:
                         // may push lower part to stack
                         if (s_threadCount < 100 &&
-                            (hi-l+___xa.inc)/___xa.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
+                            (hi-l+sorter.inc)/sorter.inc > Settings.s_minParallelElement2Count) { // ok  to cycle
                                 // Counted before queueing.
                                 Interlocked.Increment(ref s_threadCount);
                             // Lower part queued.
-                            w.lo = lo; w.hi = r - ___xa.inc;
+                            w.lo = lo; w.hi = r - sorter.inc;
                             // Second delegate.
-                            if (pWC2 == null) pWC2 = new WaitCallback(___xa.bnv);
+                            if (pWC2 == null) pWC2 = new WaitCallback(sorter.SortLowerPart);
                             // Boxed copy of w.
                             ThreadPool.QueueUserWorkItem(pWC2, w);
                         } else {
@@ -1255,7 +1255,7 @@ namespace ILNumerics.Misc {
                             if (s_quickSortStackMT == null)
                                 s_quickSortStackMT = new int[100]; 
                             // Push hi, then lo.
-                            s_quickSortStackMT[++s_quickSortStackPos] = r - ___xa.inc;
+                            s_quickSortStackMT[++s_quickSortStackPos] = r - sorter.inc;
                             // lo.
                             s_quickSortStackMT[++s_quickSortStackPos] = lo;
                         }

@@ -27,9 +27,9 @@ namespace ILNumerics.Misc {
             ILQuickSortQueueItemData itData;
             WaitCallback quickSortACallbackWrapper = null;
             WaitCallback quickSortBCallbackWrapper = null;
-            // Pointers and stride are held in this instance so its callback members (bms, bmt) can
+            // Pointers and stride are held in this instance so its callback members (SortUpperPart, SortLowerPart) can
             // hand the same buffers to pool threads.
-            wk wkHolder = new wk { vec = vec, vecIdx = vecIdx, inc = inc };
+            UShortAscIdxWorker sorter = new UShortAscIdxWorker { vec = vec, vecIdx = vecIdx, inc = inc };
             // The pending-range stack is static, so it is reset on every entry. An empty stack
             // (position -1) is what ends the loop.
             s_quickSortStackPos = -1;
@@ -37,28 +37,28 @@ namespace ILNumerics.Misc {
                 // The threshold is measured as a distance in memory, so it is scaled by inc. With
                 // a threshold of 10 and inc 3, ranges spanning fewer than 30 slots, about 10
                 // elements, are insertion sorted.
-                if ((hi - lo) < Settings.s_minimumQuicksortLength * wkHolder.inc) {
+                if ((hi - lo) < Settings.s_minimumQuicksortLength * sorter.inc) {
                     // Insertion sort over the strided range. Elements before k are already in
                     // order and are shifted up one stride until the slot for vP is found.
-                    for (k = lo + wkHolder.inc; k <= hi; k += wkHolder.inc) {
-                        vP = wkHolder.vec[k];
-                        vIL = wkHolder.vecIdx[k];
-                        j = k - wkHolder.inc;
+                    for (k = lo + sorter.inc; k <= hi; k += sorter.inc) {
+                        vP = sorter.vec[k];
+                        vIL = sorter.vecIdx[k];
+                        j = k - sorter.inc;
                         while (j >= lo) {
-                            a = wkHolder.vec[j];
+                            a = sorter.vec[j];
                             // The test uses <=, so equal values are not moved past each other and
                             // their order is kept.
                             if (a <= vP) {
                                 break;
                             }
-                            (wkHolder.vec + j)[wkHolder.inc] = a;
-                            (wkHolder.vecIdx + j)[wkHolder.inc] = wkHolder.vecIdx[j];
+                            (sorter.vec + j)[sorter.inc] = a;
+                            (sorter.vecIdx + j)[sorter.inc] = sorter.vecIdx[j];
                             // j can drop to lo - inc. The write below then goes to (vec + j)[inc],
                             // which is lo, so it never reaches before the range.
-                            j -= wkHolder.inc;
+                            j -= sorter.inc;
                         }
-                        (wkHolder.vec + j)[wkHolder.inc] = vP;
-                        (wkHolder.vecIdx + j)[wkHolder.inc] = vIL;
+                        (sorter.vec + j)[sorter.inc] = vP;
+                        (sorter.vecIdx + j)[sorter.inc] = vIL;
                     }
                     // This range is done. Pop the next deferred one, or finish if none is left.
                     if (s_quickSortStackPos < 0) return;
@@ -68,102 +68,102 @@ namespace ILNumerics.Misc {
                 } else {
                     // The midpoint is rounded down to the stride so it lands on an element of the
                     // range. For example, lo=1, hi=11, inc=2 gives 10/2/2*2 = 4, so k=5.
-                    k = (lo + ((hi - lo) / wkHolder.inc / 2 * wkHolder.inc));
+                    k = (lo + ((hi - lo) / sorter.inc / 2 * sorter.inc));
                     // Median of three. lo, mid and hi are read before any write so they can be
                     // placed in sorted order. The median goes to lo+inc as the pivot, and the old
                     // lo+inc value moves into the mid slot.
-                    vL = wkHolder.vec[lo];
-                    vM = wkHolder.vec[k];
-                    vH = wkHolder.vec[hi];
-                    vD = wkHolder.vecIdx[lo];
-                    vF = wkHolder.vecIdx[k];
-                    vIL = wkHolder.vecIdx[hi];
+                    vL = sorter.vec[lo];
+                    vM = sorter.vec[k];
+                    vH = sorter.vec[hi];
+                    vD = sorter.vecIdx[lo];
+                    vF = sorter.vecIdx[k];
+                    vIL = sorter.vecIdx[hi];
                     // Saves the value at lo+inc into the vacated mid slot before that position
                     // takes the pivot.
-                    wkHolder.vec[k] = (wkHolder.vec + lo)[wkHolder.inc];
-                    wkHolder.vecIdx[k] = (wkHolder.vecIdx + lo)[wkHolder.inc];
+                    sorter.vec[k] = (sorter.vec + lo)[sorter.inc];
+                    sorter.vecIdx[k] = (sorter.vecIdx + lo)[sorter.inc];
                     // After this block vec[lo] <= pivot <= vec[hi]. These two serve as sentinels,
                     // which is what lets the unguarded do-while scans below stop inside the range.
                     if (vL > vM) {
                         if (vL > vH) {
                             if (vH > vM) {
-                                wkHolder.vec[hi] = vL;
-                                wkHolder.vec[lo] = vM;
-                                (wkHolder.vec + lo)[wkHolder.inc] = vH;
-                                wkHolder.vecIdx[hi] = vD;
-                                wkHolder.vecIdx[lo] = vF;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vIL;
+                                sorter.vec[hi] = vL;
+                                sorter.vec[lo] = vM;
+                                (sorter.vec + lo)[sorter.inc] = vH;
+                                sorter.vecIdx[hi] = vD;
+                                sorter.vecIdx[lo] = vF;
+                                (sorter.vecIdx + lo)[sorter.inc] = vIL;
                             } else {
-                                wkHolder.vec[hi] = vL;
-                                wkHolder.vec[lo] = vH;
-                                (wkHolder.vec + lo)[wkHolder.inc] = vM;
-                                wkHolder.vecIdx[hi] = vD;
-                                wkHolder.vecIdx[lo] = vIL;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vF;
+                                sorter.vec[hi] = vL;
+                                sorter.vec[lo] = vH;
+                                (sorter.vec + lo)[sorter.inc] = vM;
+                                sorter.vecIdx[hi] = vD;
+                                sorter.vecIdx[lo] = vIL;
+                                (sorter.vecIdx + lo)[sorter.inc] = vF;
                             }
                         } else {
-                            wkHolder.vec[lo] = vM;
-                            (wkHolder.vec + lo)[wkHolder.inc] = vL;
-                            wkHolder.vecIdx[lo] = vF;
-                            (wkHolder.vecIdx + lo)[wkHolder.inc] = vD;
+                            sorter.vec[lo] = vM;
+                            (sorter.vec + lo)[sorter.inc] = vL;
+                            sorter.vecIdx[lo] = vF;
+                            (sorter.vecIdx + lo)[sorter.inc] = vD;
                         }
                     } else {
                         if (vM > vH) {
-                            wkHolder.vec[hi] = vM;
-                            wkHolder.vecIdx[hi] = vF;
+                            sorter.vec[hi] = vM;
+                            sorter.vecIdx[hi] = vF;
                             if (vH > vL) {
-                                (wkHolder.vec + lo)[wkHolder.inc] = vH;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vIL;
+                                (sorter.vec + lo)[sorter.inc] = vH;
+                                (sorter.vecIdx + lo)[sorter.inc] = vIL;
                             } else {
-                                (wkHolder.vec + lo)[wkHolder.inc] = vL;
-                                wkHolder.vec[lo] = vH;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vD;
-                                wkHolder.vecIdx[lo] = vIL;
+                                (sorter.vec + lo)[sorter.inc] = vL;
+                                sorter.vec[lo] = vH;
+                                (sorter.vecIdx + lo)[sorter.inc] = vD;
+                                sorter.vecIdx[lo] = vIL;
                             }
                         } else {
-                            (wkHolder.vec + lo)[wkHolder.inc] = vM;
-                            (wkHolder.vecIdx + lo)[wkHolder.inc] = vF;
+                            (sorter.vec + lo)[sorter.inc] = vM;
+                            (sorter.vecIdx + lo)[sorter.inc] = vF;
 
                         }
                     }
 
                     // j starts at the pivot slot and k at hi. Both pre-step, so scanning covers
                     // lo+2*inc .. hi-inc, and lo and hi are already on the correct side.
-                    j = lo + wkHolder.inc;
+                    j = lo + sorter.inc;
                     k = hi;
-                    vP = (wkHolder.vec + lo)[wkHolder.inc];
-                    vIL = (wkHolder.vecIdx + lo)[wkHolder.inc];
+                    vP = (sorter.vec + lo)[sorter.inc];
+                    vIL = (sorter.vecIdx + lo)[sorter.inc];
                     while (true) {
                         // Both scans stop on values equal to the pivot. Runs of duplicates
                         // therefore get swapped and split near the middle, so they do not pile
                         // onto one side.
-                        do j += wkHolder.inc; while (wkHolder.vec[j] < vP);
-                        do k -= wkHolder.inc; while (wkHolder.vec[k] > vP);
+                        do j += sorter.inc; while (sorter.vec[j] < vP);
+                        do k -= sorter.inc; while (sorter.vec[k] > vP);
                         // Once the scans have crossed, k is the last slot of the left part and j
                         // the first slot of the right part.
                         if (k < j)
                             break;
                         // Each value swap is mirrored in vecIdx so the pairs stay aligned.
-                        a = wkHolder.vec[j];
-                        vF = wkHolder.vecIdx[j];
-                        wkHolder.vec[j] = wkHolder.vec[k];
-                        wkHolder.vec[k] = a;
-                        wkHolder.vecIdx[j] = wkHolder.vecIdx[k];
-                        wkHolder.vecIdx[k] = vF;
+                        a = sorter.vec[j];
+                        vF = sorter.vecIdx[j];
+                        sorter.vec[j] = sorter.vec[k];
+                        sorter.vec[k] = a;
+                        sorter.vecIdx[j] = sorter.vecIdx[k];
+                        sorter.vecIdx[k] = vF;
                     }
-                    (wkHolder.vec + lo)[wkHolder.inc] = wkHolder.vec[k];
-                    wkHolder.vec[k] = vP;
-                    (wkHolder.vecIdx + lo)[wkHolder.inc] = wkHolder.vecIdx[k];
-                    wkHolder.vecIdx[k] = vIL;
+                    (sorter.vec + lo)[sorter.inc] = sorter.vec[k];
+                    sorter.vec[k] = vP;
+                    (sorter.vecIdx + lo)[sorter.inc] = sorter.vecIdx[k];
+                    sorter.vecIdx[k] = vIL;
 
 
                     // sort the smaller partition in another thread (if its big enough). 
                     // continue with other part.
-                    if ((hi - j + wkHolder.inc) < (k - lo)) {
+                    if ((hi - j + sorter.inc) < (k - lo)) {
                         // The extra pool work is capped by the shared counter at 100. Small parts
                         // are never queued, so tiny ranges do not pay thread overhead.
                         if (s_threadCount < 100 &&
-                            (k - lo) / wkHolder.inc > Settings.s_minParallelElement2Count) {
+                            (k - lo) / sorter.inc > Settings.s_minParallelElement2Count) {
                             // new thread needed (copy) 
                             Interlocked.Increment(ref s_threadCount);
                             // itData is a struct and is boxed by QueueUserWorkItem. Each queued
@@ -172,7 +172,7 @@ namespace ILNumerics.Misc {
                             itData.lo = j; itData.hi = hi;
                             // The delegate is created once per call and reused for every later
                             // hand-off.
-                            if (quickSortACallbackWrapper == null) quickSortACallbackWrapper = wkHolder.bms;
+                            if (quickSortACallbackWrapper == null) quickSortACallbackWrapper = sorter.SortUpperPart;
                             // The counter was raised before queueing. Because of that ordering,
                             // the caller's wait cannot see zero while this item is still pending.
                             ThreadPool.QueueUserWorkItem(quickSortACallbackWrapper, itData);
@@ -185,19 +185,19 @@ namespace ILNumerics.Misc {
                         }
                         // Continue with the left part. k also moves off the pivot slot, which is
                         // already final.
-                        hi = k -= wkHolder.inc;
+                        hi = k -= sorter.inc;
                     } else {
                         if (s_threadCount < 100 &&
-                            (hi - j + wkHolder.inc) / wkHolder.inc > Settings.s_minParallelElement2Count) {
+                            (hi - j + sorter.inc) / sorter.inc > Settings.s_minParallelElement2Count) {
                             // new thread needed (copy) 
                             Interlocked.Increment(ref s_threadCount);
                             // The left part ends one stride below the pivot slot k.
-                            itData.lo = lo; itData.hi = k - wkHolder.inc;
-                            if (quickSortBCallbackWrapper == null) quickSortBCallbackWrapper = wkHolder.bmt;
+                            itData.lo = lo; itData.hi = k - sorter.inc;
+                            if (quickSortBCallbackWrapper == null) quickSortBCallbackWrapper = sorter.SortLowerPart;
                             ThreadPool.QueueUserWorkItem(quickSortBCallbackWrapper, itData);
                         } else {
                             if (s_quickSortStackMT == null) s_quickSortStackMT = new int[100];
-                            s_quickSortStackMT[++s_quickSortStackPos] = k - wkHolder.inc;
+                            s_quickSortStackMT[++s_quickSortStackPos] = k - sorter.inc;
                             s_quickSortStackMT[++s_quickSortStackPos] = lo;
                         }
                         // The right part starts at j. The pivot at k stays outside both parts.
@@ -222,122 +222,122 @@ namespace ILNumerics.Misc {
             ILQuickSortQueueItemData itData;
             WaitCallback quickSortACallbackWrapper = null;
             WaitCallback quickSortBCallbackWrapper = null;
-            wl wkHolder = new wl { vec = vec, vecIdx = vecIdx, inc = inc };
+            UShortDescIdxWorker sorter = new UShortDescIdxWorker { vec = vec, vecIdx = vecIdx, inc = inc };
             s_quickSortStackPos = -1;
             while (true) {
-                if ((hi - lo) < Settings.s_minimumQuicksortLength * wkHolder.inc) {
-                    for (k = lo + wkHolder.inc; k <= hi; k += wkHolder.inc) {
-                        vP = wkHolder.vec[k];
-                        vIL = wkHolder.vecIdx[k];
-                        j = k - wkHolder.inc;
+                if ((hi - lo) < Settings.s_minimumQuicksortLength * sorter.inc) {
+                    for (k = lo + sorter.inc; k <= hi; k += sorter.inc) {
+                        vP = sorter.vec[k];
+                        vIL = sorter.vecIdx[k];
+                        j = k - sorter.inc;
                         while (j >= lo) {
-                            a = wkHolder.vec[j];
+                            a = sorter.vec[j];
                             // The test uses >=, so equal values keep their order, as in the
                             // ascending routine.
                             if (a >= vP) {
                                 break;
                             }
-                            (wkHolder.vec + j)[wkHolder.inc] = a;
-                            (wkHolder.vecIdx + j)[wkHolder.inc] = wkHolder.vecIdx[j];
-                            j -= wkHolder.inc;
+                            (sorter.vec + j)[sorter.inc] = a;
+                            (sorter.vecIdx + j)[sorter.inc] = sorter.vecIdx[j];
+                            j -= sorter.inc;
                         }
-                        (wkHolder.vec + j)[wkHolder.inc] = vP;
-                        (wkHolder.vecIdx + j)[wkHolder.inc] = vIL;
+                        (sorter.vec + j)[sorter.inc] = vP;
+                        (sorter.vecIdx + j)[sorter.inc] = vIL;
                     }
                     if (s_quickSortStackPos < 0) return;
                     lo = s_quickSortStackMT[s_quickSortStackPos--];
                     hi = s_quickSortStackMT[s_quickSortStackPos--];
                 } else {
                     // The midpoint is rounded down to the stride, as in the ascending version.
-                    k = (lo + ((hi - lo) / wkHolder.inc / 2 * wkHolder.inc));
-                    vL = wkHolder.vec[lo];
-                    vM = wkHolder.vec[k];
-                    vH = wkHolder.vec[hi];
-                    vD = wkHolder.vecIdx[lo];
-                    vF = wkHolder.vecIdx[k];
-                    vIL = wkHolder.vecIdx[hi];
-                    wkHolder.vec[k] = (wkHolder.vec + lo)[wkHolder.inc];
-                    wkHolder.vecIdx[k] = (wkHolder.vecIdx + lo)[wkHolder.inc];
+                    k = (lo + ((hi - lo) / sorter.inc / 2 * sorter.inc));
+                    vL = sorter.vec[lo];
+                    vM = sorter.vec[k];
+                    vH = sorter.vec[hi];
+                    vD = sorter.vecIdx[lo];
+                    vF = sorter.vecIdx[k];
+                    vIL = sorter.vecIdx[hi];
+                    sorter.vec[k] = (sorter.vec + lo)[sorter.inc];
+                    sorter.vecIdx[k] = (sorter.vecIdx + lo)[sorter.inc];
                     // After placement vec[lo] >= pivot >= vec[hi]. These are the sentinels that
                     // bound the scans below.
                     if (vL < vM) {
                         if (vL < vH) {
                             if (vH < vM) {
-                                wkHolder.vec[hi] = vL;
-                                wkHolder.vec[lo] = vM;
-                                (wkHolder.vec + lo)[wkHolder.inc] = vH;
-                                wkHolder.vecIdx[hi] = vD;
-                                wkHolder.vecIdx[lo] = vF;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vIL;
+                                sorter.vec[hi] = vL;
+                                sorter.vec[lo] = vM;
+                                (sorter.vec + lo)[sorter.inc] = vH;
+                                sorter.vecIdx[hi] = vD;
+                                sorter.vecIdx[lo] = vF;
+                                (sorter.vecIdx + lo)[sorter.inc] = vIL;
                             } else {
-                                wkHolder.vec[hi] = vL;
-                                wkHolder.vec[lo] = vH;
-                                (wkHolder.vec + lo)[wkHolder.inc] = vM;
-                                wkHolder.vecIdx[hi] = vD;
-                                wkHolder.vecIdx[lo] = vIL;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vF;
+                                sorter.vec[hi] = vL;
+                                sorter.vec[lo] = vH;
+                                (sorter.vec + lo)[sorter.inc] = vM;
+                                sorter.vecIdx[hi] = vD;
+                                sorter.vecIdx[lo] = vIL;
+                                (sorter.vecIdx + lo)[sorter.inc] = vF;
                             }
                         } else {
-                            wkHolder.vec[lo] = vM;
-                            (wkHolder.vec + lo)[wkHolder.inc] = vL;
-                            wkHolder.vecIdx[lo] = vF;
-                            (wkHolder.vecIdx + lo)[wkHolder.inc] = vD;
+                            sorter.vec[lo] = vM;
+                            (sorter.vec + lo)[sorter.inc] = vL;
+                            sorter.vecIdx[lo] = vF;
+                            (sorter.vecIdx + lo)[sorter.inc] = vD;
                         }
                     } else {
                         if (vM < vH) {
-                            wkHolder.vec[hi] = vM;
-                            wkHolder.vecIdx[hi] = vF;
+                            sorter.vec[hi] = vM;
+                            sorter.vecIdx[hi] = vF;
                             if (vH < vL) {
-                                (wkHolder.vec + lo)[wkHolder.inc] = vH;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vIL;
+                                (sorter.vec + lo)[sorter.inc] = vH;
+                                (sorter.vecIdx + lo)[sorter.inc] = vIL;
                             } else {
-                                (wkHolder.vec + lo)[wkHolder.inc] = vL;
-                                wkHolder.vec[lo] = vH;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vD;
-                                wkHolder.vecIdx[lo] = vIL;
+                                (sorter.vec + lo)[sorter.inc] = vL;
+                                sorter.vec[lo] = vH;
+                                (sorter.vecIdx + lo)[sorter.inc] = vD;
+                                sorter.vecIdx[lo] = vIL;
                             }
                         } else {
-                            (wkHolder.vec + lo)[wkHolder.inc] = vM;
-                            (wkHolder.vecIdx + lo)[wkHolder.inc] = vF;
+                            (sorter.vec + lo)[sorter.inc] = vM;
+                            (sorter.vecIdx + lo)[sorter.inc] = vF;
 
                         }
                     }
 
-                    j = lo + wkHolder.inc;
+                    j = lo + sorter.inc;
                     k = hi;
-                    vP = (wkHolder.vec + lo)[wkHolder.inc];
-                    vIL = (wkHolder.vecIdx + lo)[wkHolder.inc];
+                    vP = (sorter.vec + lo)[sorter.inc];
+                    vIL = (sorter.vecIdx + lo)[sorter.inc];
                     while (true) {
                         // The scan conditions are reversed relative to ascending. Both scans still
                         // stop on equal values.
-                        do j += wkHolder.inc; while (wkHolder.vec[j] > vP);
-                        do k -= wkHolder.inc; while (wkHolder.vec[k] < vP);
+                        do j += sorter.inc; while (sorter.vec[j] > vP);
+                        do k -= sorter.inc; while (sorter.vec[k] < vP);
                         if (k < j)
                             break;
-                        a = wkHolder.vec[j];
-                        vF = wkHolder.vecIdx[j];
-                        wkHolder.vec[j] = wkHolder.vec[k];
-                        wkHolder.vec[k] = a;
-                        wkHolder.vecIdx[j] = wkHolder.vecIdx[k];
-                        wkHolder.vecIdx[k] = vF;
+                        a = sorter.vec[j];
+                        vF = sorter.vecIdx[j];
+                        sorter.vec[j] = sorter.vec[k];
+                        sorter.vec[k] = a;
+                        sorter.vecIdx[j] = sorter.vecIdx[k];
+                        sorter.vecIdx[k] = vF;
                     }
-                    (wkHolder.vec + lo)[wkHolder.inc] = wkHolder.vec[k];
-                    wkHolder.vec[k] = vP;
-                    (wkHolder.vecIdx + lo)[wkHolder.inc] = wkHolder.vecIdx[k];
-                    wkHolder.vecIdx[k] = vIL;
+                    (sorter.vec + lo)[sorter.inc] = sorter.vec[k];
+                    sorter.vec[k] = vP;
+                    (sorter.vecIdx + lo)[sorter.inc] = sorter.vecIdx[k];
+                    sorter.vecIdx[k] = vIL;
 
 
                     // sort the smaller partition in another thread (if its big enough). 
                     // continue with other part.
-                    if ((hi - j + wkHolder.inc) < (k - lo)) {
+                    if ((hi - j + sorter.inc) < (k - lo)) {
                         // Same cap of 100 on the shared counter and the same minimum size for
                         // queueing.
                         if (s_threadCount < 100 &&
-                            (k - lo) / wkHolder.inc > Settings.s_minParallelElement2Count) {
+                            (k - lo) / sorter.inc > Settings.s_minParallelElement2Count) {
                             // new thread needed (copy) 
                             Interlocked.Increment(ref s_threadCount);
                             itData.lo = j; itData.hi = hi;
-                            if (quickSortACallbackWrapper == null) quickSortACallbackWrapper = wkHolder.bmu;
+                            if (quickSortACallbackWrapper == null) quickSortACallbackWrapper = sorter.SortUpperPart;
                             ThreadPool.QueueUserWorkItem(quickSortACallbackWrapper, itData);
                         } else {
                             if (s_quickSortStackMT == null) s_quickSortStackMT = new int[100];
@@ -345,18 +345,18 @@ namespace ILNumerics.Misc {
                             s_quickSortStackMT[++s_quickSortStackPos] = j;
                         }
                         // Continue with the left part, which ends just below the pivot.
-                        hi = k -= wkHolder.inc;
+                        hi = k -= sorter.inc;
                     } else {
                         if (s_threadCount < 100 &&
-                            (hi - j + wkHolder.inc) / wkHolder.inc > Settings.s_minParallelElement2Count) {
+                            (hi - j + sorter.inc) / sorter.inc > Settings.s_minParallelElement2Count) {
                             // new thread needed (copy) 
                             Interlocked.Increment(ref s_threadCount);
-                            itData.lo = lo; itData.hi = k - wkHolder.inc;
-                            if (quickSortBCallbackWrapper == null) quickSortBCallbackWrapper = wkHolder.bmv;
+                            itData.lo = lo; itData.hi = k - sorter.inc;
+                            if (quickSortBCallbackWrapper == null) quickSortBCallbackWrapper = sorter.SortLowerPart;
                             ThreadPool.QueueUserWorkItem(quickSortBCallbackWrapper, itData);
                         } else {
                             if (s_quickSortStackMT == null) s_quickSortStackMT = new int[100];
-                            s_quickSortStackMT[++s_quickSortStackPos] = k - wkHolder.inc;
+                            s_quickSortStackMT[++s_quickSortStackPos] = k - sorter.inc;
                             s_quickSortStackMT[++s_quickSortStackPos] = lo;
                         }
                         lo = j;
@@ -405,26 +405,26 @@ namespace ILNumerics.Misc {
             ILQuickSortQueueItemData itData;
             WaitCallback quickSortACallbackWrapper = null;
             WaitCallback quickSortBCallbackWrapper = null;
-            // Holds the pointer and stride for the callback members bmw and bmx, which receive the
+            // Holds the pointer and stride for the callback members SortUpperPart and SortLowerPart, which receive the
             // pool items.
-            wm wkHolder = new wm { vec = vec, inc = inc };
+            LongAscWorker sorter = new LongAscWorker { vec = vec, inc = inc };
             s_quickSortStackPos = -1;
             while (true) {
                 // The same stride-scaled threshold decides when to switch to insertion sort.
-                if ((hi - lo) < Settings.s_minimumQuicksortLength * wkHolder.inc) {
-                    for (k = lo + wkHolder.inc; k <= hi; k += wkHolder.inc) {
-                        vP = wkHolder.vec[k];
-                        j = k - wkHolder.inc;
+                if ((hi - lo) < Settings.s_minimumQuicksortLength * sorter.inc) {
+                    for (k = lo + sorter.inc; k <= hi; k += sorter.inc) {
+                        vP = sorter.vec[k];
+                        j = k - sorter.inc;
                         while (j >= lo) {
-                            b = wkHolder.vec[j];
+                            b = sorter.vec[j];
                             // The test uses <=, so equal values keep their order.
                             if (b <= vP) {
                                 break;
                             }
-                            (wkHolder.vec + j)[wkHolder.inc] = b;
-                            j -= wkHolder.inc;
+                            (sorter.vec + j)[sorter.inc] = b;
+                            j -= sorter.inc;
                         }
-                        (wkHolder.vec + j)[wkHolder.inc] = vP;
+                        (sorter.vec + j)[sorter.inc] = vP;
                     }
                     if (s_quickSortStackPos < 0) return;
                     lo = s_quickSortStackMT[s_quickSortStackPos--];
@@ -432,69 +432,69 @@ namespace ILNumerics.Misc {
                 } else {
                     // The midpoint is aligned to the stride. For lo=0, hi=12, inc=3, it gives
                     // 12/3=4, then /2=2, then *3=6, so k=6.
-                    k = (lo + ((hi - lo) / wkHolder.inc / 2 * wkHolder.inc));
-                    vL = wkHolder.vec[lo];
-                    vM = wkHolder.vec[k];
+                    k = (lo + ((hi - lo) / sorter.inc / 2 * sorter.inc));
+                    vL = sorter.vec[lo];
+                    vM = sorter.vec[k];
                     // vP first holds the hi sample here and is reused as the pivot below.
-                    vP = wkHolder.vec[hi];
-                    wkHolder.vec[k] = (wkHolder.vec + lo)[wkHolder.inc];
+                    vP = sorter.vec[hi];
+                    sorter.vec[k] = (sorter.vec + lo)[sorter.inc];
                     // Sorts the three samples so that vec[lo] <= pivot <= vec[hi]. These bounds
                     // let the scans run without index checks.
                     if (vL > vM) {
                         if (vL > vP) {
                             if (vP > vM) {
-                                wkHolder.vec[hi] = vL;
-                                wkHolder.vec[lo] = vM;
-                                (wkHolder.vec + lo)[wkHolder.inc] = vP;
+                                sorter.vec[hi] = vL;
+                                sorter.vec[lo] = vM;
+                                (sorter.vec + lo)[sorter.inc] = vP;
                             } else {
-                                wkHolder.vec[hi] = vL;
-                                wkHolder.vec[lo] = vP;
-                                (wkHolder.vec + lo)[wkHolder.inc] = vM;
+                                sorter.vec[hi] = vL;
+                                sorter.vec[lo] = vP;
+                                (sorter.vec + lo)[sorter.inc] = vM;
                             }
                         } else {
-                            wkHolder.vec[lo] = vM;
-                            (wkHolder.vec + lo)[wkHolder.inc] = vL;
+                            sorter.vec[lo] = vM;
+                            (sorter.vec + lo)[sorter.inc] = vL;
                         }
                     } else {
                         if (vM > vP) {
-                            wkHolder.vec[hi] = vM;
+                            sorter.vec[hi] = vM;
                             if (vP > vL) {
-                                (wkHolder.vec + lo)[wkHolder.inc] = vP;
+                                (sorter.vec + lo)[sorter.inc] = vP;
                             } else {
-                                (wkHolder.vec + lo)[wkHolder.inc] = vL;
-                                wkHolder.vec[lo] = vP;
+                                (sorter.vec + lo)[sorter.inc] = vL;
+                                sorter.vec[lo] = vP;
                             }
                         } else {
-                            (wkHolder.vec + lo)[wkHolder.inc] = vM;
+                            (sorter.vec + lo)[sorter.inc] = vM;
                         }
                     }
 
-                    j = lo + wkHolder.inc;
+                    j = lo + sorter.inc;
                     k = hi;
-                    vP = (wkHolder.vec + lo)[wkHolder.inc];
+                    vP = (sorter.vec + lo)[sorter.inc];
                     while (true) {
                         // Both scans stop on equal values.
-                        do j += wkHolder.inc; while (wkHolder.vec[j] < vP);
-                        do k -= wkHolder.inc; while (wkHolder.vec[k] > vP);
+                        do j += sorter.inc; while (sorter.vec[j] < vP);
+                        do k -= sorter.inc; while (sorter.vec[k] > vP);
                         if (k < j)
                             break;
-                        b = wkHolder.vec[j];
-                        wkHolder.vec[j] = wkHolder.vec[k];
-                        wkHolder.vec[k] = b;
+                        b = sorter.vec[j];
+                        sorter.vec[j] = sorter.vec[k];
+                        sorter.vec[k] = b;
                     }
-                    (wkHolder.vec + lo)[wkHolder.inc] = wkHolder.vec[k];
-                    wkHolder.vec[k] = vP;
+                    (sorter.vec + lo)[sorter.inc] = sorter.vec[k];
+                    sorter.vec[k] = vP;
 
 
                     // sort the smaller partition in another thread (if its big enough). 
                     // continue with other part.
-                    if ((hi - j + wkHolder.inc) < (k - lo)) {
+                    if ((hi - j + sorter.inc) < (k - lo)) {
                         if (s_threadCount < 100 &&
-                            (k - lo) / wkHolder.inc > Settings.s_minParallelElement2Count) {
+                            (k - lo) / sorter.inc > Settings.s_minParallelElement2Count) {
                             // new thread needed (copy) 
                             Interlocked.Increment(ref s_threadCount);
                             itData.lo = j; itData.hi = hi;
-                            if (quickSortACallbackWrapper == null) quickSortACallbackWrapper = wkHolder.bmw;
+                            if (quickSortACallbackWrapper == null) quickSortACallbackWrapper = sorter.SortUpperPart;
                             ThreadPool.QueueUserWorkItem(quickSortACallbackWrapper, itData);
                         } else {
                             if (s_quickSortStackMT == null) s_quickSortStackMT = new int[100];
@@ -502,18 +502,18 @@ namespace ILNumerics.Misc {
                             s_quickSortStackMT[++s_quickSortStackPos] = j;
                         }
                         // Continue with the left part, leaving the pivot slot out.
-                        hi = k -= wkHolder.inc;
+                        hi = k -= sorter.inc;
                     } else {
                         if (s_threadCount < 100 &&
-                            (hi - j + wkHolder.inc) / wkHolder.inc > Settings.s_minParallelElement2Count) {
+                            (hi - j + sorter.inc) / sorter.inc > Settings.s_minParallelElement2Count) {
                             // new thread needed (copy) 
                             Interlocked.Increment(ref s_threadCount);
-                            itData.lo = lo; itData.hi = k - wkHolder.inc;
-                            if (quickSortBCallbackWrapper == null) quickSortBCallbackWrapper = wkHolder.bmx;
+                            itData.lo = lo; itData.hi = k - sorter.inc;
+                            if (quickSortBCallbackWrapper == null) quickSortBCallbackWrapper = sorter.SortLowerPart;
                             ThreadPool.QueueUserWorkItem(quickSortBCallbackWrapper, itData);
                         } else {
                             if (s_quickSortStackMT == null) s_quickSortStackMT = new int[100];
-                            s_quickSortStackMT[++s_quickSortStackPos] = k - wkHolder.inc;
+                            s_quickSortStackMT[++s_quickSortStackPos] = k - sorter.inc;
                             s_quickSortStackMT[++s_quickSortStackPos] = lo;
                         }
                         lo = j;
@@ -554,107 +554,107 @@ namespace ILNumerics.Misc {
             ILQuickSortQueueItemData itData;
             WaitCallback quickSortACallbackWrapper = null;
             WaitCallback quickSortBCallbackWrapper = null;
-            wn wkHolder = new wn { vec = vec, inc = inc };
+            LongDescWorker sorter = new LongDescWorker { vec = vec, inc = inc };
             s_quickSortStackPos = -1;
             while (true) {
-                if ((hi - lo) < Settings.s_minimumQuicksortLength * wkHolder.inc) {
-                    for (k = lo + wkHolder.inc; k <= hi; k += wkHolder.inc) {
-                        vP = wkHolder.vec[k];
-                        j = k - wkHolder.inc;
+                if ((hi - lo) < Settings.s_minimumQuicksortLength * sorter.inc) {
+                    for (k = lo + sorter.inc; k <= hi; k += sorter.inc) {
+                        vP = sorter.vec[k];
+                        j = k - sorter.inc;
                         while (j >= lo) {
-                            b = wkHolder.vec[j];
+                            b = sorter.vec[j];
                             if (b >= vP) {
                                 break;
                             }
-                            (wkHolder.vec + j)[wkHolder.inc] = b;
-                            j -= wkHolder.inc;
+                            (sorter.vec + j)[sorter.inc] = b;
+                            j -= sorter.inc;
                         }
-                        (wkHolder.vec + j)[wkHolder.inc] = vP;
+                        (sorter.vec + j)[sorter.inc] = vP;
                     }
                     if (s_quickSortStackPos < 0) return;
                     lo = s_quickSortStackMT[s_quickSortStackPos--];
                     hi = s_quickSortStackMT[s_quickSortStackPos--];
                 } else {
-                    k = (lo + ((hi - lo) / wkHolder.inc / 2 * wkHolder.inc));
-                    vL = wkHolder.vec[lo];
-                    vM = wkHolder.vec[k];
-                    vP = wkHolder.vec[hi];
-                    wkHolder.vec[k] = (wkHolder.vec + lo)[wkHolder.inc];
+                    k = (lo + ((hi - lo) / sorter.inc / 2 * sorter.inc));
+                    vL = sorter.vec[lo];
+                    vM = sorter.vec[k];
+                    vP = sorter.vec[hi];
+                    sorter.vec[k] = (sorter.vec + lo)[sorter.inc];
                     // Orders the samples so that vec[lo] >= pivot >= vec[hi], which gives the
                     // scans their stops.
                     if (vL < vM) {
                         if (vL < vP) {
                             if (vP < vM) {
-                                wkHolder.vec[hi] = vL;
-                                wkHolder.vec[lo] = vM;
-                                (wkHolder.vec + lo)[wkHolder.inc] = vP;
+                                sorter.vec[hi] = vL;
+                                sorter.vec[lo] = vM;
+                                (sorter.vec + lo)[sorter.inc] = vP;
                             } else {
-                                wkHolder.vec[hi] = vL;
-                                wkHolder.vec[lo] = vP;
-                                (wkHolder.vec + lo)[wkHolder.inc] = vM;
+                                sorter.vec[hi] = vL;
+                                sorter.vec[lo] = vP;
+                                (sorter.vec + lo)[sorter.inc] = vM;
                             }
                         } else {
-                            wkHolder.vec[lo] = vM;
-                            (wkHolder.vec + lo)[wkHolder.inc] = vL;
+                            sorter.vec[lo] = vM;
+                            (sorter.vec + lo)[sorter.inc] = vL;
                         }
                     } else {
                         if (vM < vP) {
-                            wkHolder.vec[hi] = vM;
+                            sorter.vec[hi] = vM;
                             if (vP < vL) {
-                                (wkHolder.vec + lo)[wkHolder.inc] = vP;
+                                (sorter.vec + lo)[sorter.inc] = vP;
                             } else {
-                                (wkHolder.vec + lo)[wkHolder.inc] = vL;
-                                wkHolder.vec[lo] = vP;
+                                (sorter.vec + lo)[sorter.inc] = vL;
+                                sorter.vec[lo] = vP;
                             }
                         } else {
-                            (wkHolder.vec + lo)[wkHolder.inc] = vM;
+                            (sorter.vec + lo)[sorter.inc] = vM;
                         }
                     }
 
-                    j = lo + wkHolder.inc;
+                    j = lo + sorter.inc;
                     k = hi;
-                    vP = (wkHolder.vec + lo)[wkHolder.inc];
+                    vP = (sorter.vec + lo)[sorter.inc];
                     while (true) {
                         // Scans stop on values equal to the pivot, as in the ascending version.
-                        do j += wkHolder.inc; while (wkHolder.vec[j] > vP);
-                        do k -= wkHolder.inc; while (wkHolder.vec[k] < vP);
+                        do j += sorter.inc; while (sorter.vec[j] > vP);
+                        do k -= sorter.inc; while (sorter.vec[k] < vP);
                         if (k < j)
                             break;
-                        b = wkHolder.vec[j];
-                        wkHolder.vec[j] = wkHolder.vec[k];
-                        wkHolder.vec[k] = b;
+                        b = sorter.vec[j];
+                        sorter.vec[j] = sorter.vec[k];
+                        sorter.vec[k] = b;
                     }
-                    (wkHolder.vec + lo)[wkHolder.inc] = wkHolder.vec[k];
-                    wkHolder.vec[k] = vP;
+                    (sorter.vec + lo)[sorter.inc] = sorter.vec[k];
+                    sorter.vec[k] = vP;
 
 
                     // sort the smaller partition in another thread (if its big enough). 
                     // continue with other part.
-                    if ((hi - j + wkHolder.inc) < (k - lo)) {
+                    if ((hi - j + sorter.inc) < (k - lo)) {
                         if (s_threadCount < 100 &&
-                            (k - lo) / wkHolder.inc > Settings.s_minParallelElement2Count) {
+                            (k - lo) / sorter.inc > Settings.s_minParallelElement2Count) {
                             // new thread needed (copy) 
                             Interlocked.Increment(ref s_threadCount);
                             itData.lo = j; itData.hi = hi;
-                            if (quickSortACallbackWrapper == null) quickSortACallbackWrapper = wkHolder.bmy;
+                            if (quickSortACallbackWrapper == null) quickSortACallbackWrapper = sorter.SortUpperPart;
                             ThreadPool.QueueUserWorkItem(quickSortACallbackWrapper, itData);
                         } else {
                             if (s_quickSortStackMT == null) s_quickSortStackMT = new int[100];
                             s_quickSortStackMT[++s_quickSortStackPos] = hi;
                             s_quickSortStackMT[++s_quickSortStackPos] = j;
                         }
-                        hi = k -= wkHolder.inc;
+                        hi = k -= sorter.inc;
                     } else {
                         if (s_threadCount < 100 &&
-                            (hi - j + wkHolder.inc) / wkHolder.inc > Settings.s_minParallelElement2Count) {
+                            (hi - j + sorter.inc) / sorter.inc > Settings.s_minParallelElement2Count) {
                             // new thread needed (copy) 
                             Interlocked.Increment(ref s_threadCount);
-                            itData.lo = lo; itData.hi = k - wkHolder.inc;
-                            if (quickSortBCallbackWrapper == null) quickSortBCallbackWrapper = wkHolder.bmz;
+                            itData.lo = lo; itData.hi = k - sorter.inc;
+                            if (quickSortBCallbackWrapper == null) quickSortBCallbackWrapper = sorter.SortLowerPart;
                             ThreadPool.QueueUserWorkItem(quickSortBCallbackWrapper, itData);
                         } else {
                             if (s_quickSortStackMT == null) s_quickSortStackMT = new int[100];
-                            s_quickSortStackMT[++s_quickSortStackPos] = k - wkHolder.inc;
+                            s_quickSortStackMT[++s_quickSortStackPos] = k - sorter.inc;
                             s_quickSortStackMT[++s_quickSortStackPos] = lo;
                         }
                         lo = j;
@@ -706,135 +706,135 @@ namespace ILNumerics.Misc {
             ILQuickSortQueueItemData itData;
             WaitCallback quickSortACallbackWrapper = null;
             WaitCallback quickSortBCallbackWrapper = null;
-            wo wkHolder = new wo { vec = vec, vecIdx = vecIdx, inc = inc };
+            LongAscIdxWorker sorter = new LongAscIdxWorker { vec = vec, vecIdx = vecIdx, inc = inc };
             s_quickSortStackPos = -1;
             while (true) {
-                if ((hi - lo) < Settings.s_minimumQuicksortLength * wkHolder.inc) {
-                    for (k = lo + wkHolder.inc; k <= hi; k += wkHolder.inc) {
-                        vP = wkHolder.vec[k];
-                        vIL = wkHolder.vecIdx[k];
-                        j = k - wkHolder.inc;
+                if ((hi - lo) < Settings.s_minimumQuicksortLength * sorter.inc) {
+                    for (k = lo + sorter.inc; k <= hi; k += sorter.inc) {
+                        vP = sorter.vec[k];
+                        vIL = sorter.vecIdx[k];
+                        j = k - sorter.inc;
                         while (j >= lo) {
-                            a = wkHolder.vec[j];
+                            a = sorter.vec[j];
                             if (a <= vP) {
                                 break;
                             }
-                            (wkHolder.vec + j)[wkHolder.inc] = a;
-                            (wkHolder.vecIdx + j)[wkHolder.inc] = wkHolder.vecIdx[j];
-                            j -= wkHolder.inc;
+                            (sorter.vec + j)[sorter.inc] = a;
+                            (sorter.vecIdx + j)[sorter.inc] = sorter.vecIdx[j];
+                            j -= sorter.inc;
                         }
-                        (wkHolder.vec + j)[wkHolder.inc] = vP;
-                        (wkHolder.vecIdx + j)[wkHolder.inc] = vIL;
+                        (sorter.vec + j)[sorter.inc] = vP;
+                        (sorter.vecIdx + j)[sorter.inc] = vIL;
                     }
                     if (s_quickSortStackPos < 0) return;
                     lo = s_quickSortStackMT[s_quickSortStackPos--];
                     hi = s_quickSortStackMT[s_quickSortStackPos--];
                 } else {
                     // The midpoint is rounded down to the stride.
-                    k = (lo + ((hi - lo) / wkHolder.inc / 2 * wkHolder.inc));
-                    vL = wkHolder.vec[lo];
-                    vM = wkHolder.vec[k];
-                    vH = wkHolder.vec[hi];
-                    vD = wkHolder.vecIdx[lo];
-                    vF = wkHolder.vecIdx[k];
-                    vIL = wkHolder.vecIdx[hi];
-                    wkHolder.vec[k] = (wkHolder.vec + lo)[wkHolder.inc];
-                    wkHolder.vecIdx[k] = (wkHolder.vecIdx + lo)[wkHolder.inc];
+                    k = (lo + ((hi - lo) / sorter.inc / 2 * sorter.inc));
+                    vL = sorter.vec[lo];
+                    vM = sorter.vec[k];
+                    vH = sorter.vec[hi];
+                    vD = sorter.vecIdx[lo];
+                    vF = sorter.vecIdx[k];
+                    vIL = sorter.vecIdx[hi];
+                    sorter.vec[k] = (sorter.vec + lo)[sorter.inc];
+                    sorter.vecIdx[k] = (sorter.vecIdx + lo)[sorter.inc];
                     // The median of lo, mid and hi becomes the pivot at lo+inc. The smaller sample
                     // goes to lo and the larger to hi, and each carries its index.
                     if (vL > vM) {
                         if (vL > vH) {
                             if (vH > vM) {
-                                wkHolder.vec[hi] = vL;
-                                wkHolder.vec[lo] = vM;
-                                (wkHolder.vec + lo)[wkHolder.inc] = vH;
-                                wkHolder.vecIdx[hi] = vD;
-                                wkHolder.vecIdx[lo] = vF;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vIL;
+                                sorter.vec[hi] = vL;
+                                sorter.vec[lo] = vM;
+                                (sorter.vec + lo)[sorter.inc] = vH;
+                                sorter.vecIdx[hi] = vD;
+                                sorter.vecIdx[lo] = vF;
+                                (sorter.vecIdx + lo)[sorter.inc] = vIL;
                             } else {
-                                wkHolder.vec[hi] = vL;
-                                wkHolder.vec[lo] = vH;
-                                (wkHolder.vec + lo)[wkHolder.inc] = vM;
-                                wkHolder.vecIdx[hi] = vD;
-                                wkHolder.vecIdx[lo] = vIL;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vF;
+                                sorter.vec[hi] = vL;
+                                sorter.vec[lo] = vH;
+                                (sorter.vec + lo)[sorter.inc] = vM;
+                                sorter.vecIdx[hi] = vD;
+                                sorter.vecIdx[lo] = vIL;
+                                (sorter.vecIdx + lo)[sorter.inc] = vF;
                             }
                         } else {
-                            wkHolder.vec[lo] = vM;
-                            (wkHolder.vec + lo)[wkHolder.inc] = vL;
-                            wkHolder.vecIdx[lo] = vF;
-                            (wkHolder.vecIdx + lo)[wkHolder.inc] = vD;
+                            sorter.vec[lo] = vM;
+                            (sorter.vec + lo)[sorter.inc] = vL;
+                            sorter.vecIdx[lo] = vF;
+                            (sorter.vecIdx + lo)[sorter.inc] = vD;
                         }
                     } else {
                         if (vM > vH) {
-                            wkHolder.vec[hi] = vM;
-                            wkHolder.vecIdx[hi] = vF;
+                            sorter.vec[hi] = vM;
+                            sorter.vecIdx[hi] = vF;
                             if (vH > vL) {
-                                (wkHolder.vec + lo)[wkHolder.inc] = vH;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vIL;
+                                (sorter.vec + lo)[sorter.inc] = vH;
+                                (sorter.vecIdx + lo)[sorter.inc] = vIL;
                             } else {
-                                (wkHolder.vec + lo)[wkHolder.inc] = vL;
-                                wkHolder.vec[lo] = vH;
-                                (wkHolder.vecIdx + lo)[wkHolder.inc] = vD;
-                                wkHolder.vecIdx[lo] = vIL;
+                                (sorter.vec + lo)[sorter.inc] = vL;
+                                sorter.vec[lo] = vH;
+                                (sorter.vecIdx + lo)[sorter.inc] = vD;
+                                sorter.vecIdx[lo] = vIL;
                             }
                         } else {
-                            (wkHolder.vec + lo)[wkHolder.inc] = vM;
-                            (wkHolder.vecIdx + lo)[wkHolder.inc] = vF;
+                            (sorter.vec + lo)[sorter.inc] = vM;
+                            (sorter.vecIdx + lo)[sorter.inc] = vF;
 
                         }
                     }
 
-                    j = lo + wkHolder.inc;
+                    j = lo + sorter.inc;
                     k = hi;
-                    vP = (wkHolder.vec + lo)[wkHolder.inc];
-                    vIL = (wkHolder.vecIdx + lo)[wkHolder.inc];
+                    vP = (sorter.vec + lo)[sorter.inc];
+                    vIL = (sorter.vecIdx + lo)[sorter.inc];
                     while (true) {
                         // Both scans stop on equal values. lo and hi bound them.
-                        do j += wkHolder.inc; while (wkHolder.vec[j] < vP);
-                        do k -= wkHolder.inc; while (wkHolder.vec[k] > vP);
+                        do j += sorter.inc; while (sorter.vec[j] < vP);
+                        do k -= sorter.inc; while (sorter.vec[k] > vP);
                         if (k < j)
                             break;
-                        a = wkHolder.vec[j];
-                        vF = wkHolder.vecIdx[j];
-                        wkHolder.vec[j] = wkHolder.vec[k];
-                        wkHolder.vec[k] = a;
-                        wkHolder.vecIdx[j] = wkHolder.vecIdx[k];
-                        wkHolder.vecIdx[k] = vF;
+                        a = sorter.vec[j];
+                        vF = sorter.vecIdx[j];
+                        sorter.vec[j] = sorter.vec[k];
+                        sorter.vec[k] = a;
+                        sorter.vecIdx[j] = sorter.vecIdx[k];
+                        sorter.vecIdx[k] = vF;
                     }
-                    (wkHolder.vec + lo)[wkHolder.inc] = wkHolder.vec[k];
-                    wkHolder.vec[k] = vP;
-                    (wkHolder.vecIdx + lo)[wkHolder.inc] = wkHolder.vecIdx[k];
-                    wkHolder.vecIdx[k] = vIL;
+                    (sorter.vec + lo)[sorter.inc] = sorter.vec[k];
+                    sorter.vec[k] = vP;
+                    (sorter.vecIdx + lo)[sorter.inc] = sorter.vecIdx[k];
+                    sorter.vecIdx[k] = vIL;
 
 
                     // sort the smaller partition in another thread (if its big enough). 
                     // continue with other part.
-                    if ((hi - j + wkHolder.inc) < (k - lo)) {
+                    if ((hi - j + sorter.inc) < (k - lo)) {
                         if (s_threadCount < 100 &&
-                            (k - lo) / wkHolder.inc > Settings.s_minParallelElement2Count) {
+                            (k - lo) / sorter.inc > Settings.s_minParallelElement2Count) {
                             // new thread needed (copy) 
                             Interlocked.Increment(ref s_threadCount);
                             itData.lo = j; itData.hi = hi;
-                            if (quickSortACallbackWrapper == null) quickSortACallbackWrapper = wkHolder.bna;
+                            if (quickSortACallbackWrapper == null) quickSortACallbackWrapper = sorter.SortUpperPart;
                             ThreadPool.QueueUserWorkItem(quickSortACallbackWrapper, itData);
                         } else {
                             if (s_quickSortStackMT == null) s_quickSortStackMT = new int[100];
                             s_quickSortStackMT[++s_quickSortStackPos] = hi;
                             s_quickSortStackMT[++s_quickSortStackPos] = j;
                         }
-                        hi = k -= wkHolder.inc;
+                        hi = k -= sorter.inc;
                     } else {
                         if (s_threadCount < 100 &&
-                            (hi - j + wkHolder.inc) / wkHolder.inc > Settings.s_minParallelElement2Count) {
+                            (hi - j + sorter.inc) / sorter.inc > Settings.s_minParallelElement2Count) {
                             // new thread needed (copy) 
                             Interlocked.Increment(ref s_threadCount);
-                            itData.lo = lo; itData.hi = k - wkHolder.inc;
-                            if (quickSortBCallbackWrapper == null) quickSortBCallbackWrapper = wkHolder.bnb;
+                            itData.lo = lo; itData.hi = k - sorter.inc;
+                            if (quickSortBCallbackWrapper == null) quickSortBCallbackWrapper = sorter.SortLowerPart;
                             ThreadPool.QueueUserWorkItem(quickSortBCallbackWrapper, itData);
                         } else {
                             if (s_quickSortStackMT == null) s_quickSortStackMT = new int[100];
-                            s_quickSortStackMT[++s_quickSortStackPos] = k - wkHolder.inc;
+                            s_quickSortStackMT[++s_quickSortStackPos] = k - sorter.inc;
                             s_quickSortStackMT[++s_quickSortStackPos] = lo;
                         }
                         lo = j;

@@ -30,55 +30,55 @@ namespace ILNumerics.Misc {
             return data => run(data, sort);
         }
 
-        class ww {
+        class ShortAscWorker {
             public short* vec; public int inc;
-            public void bnm(object data) { run(data, (l, h) => QuickSortAsc_ITMT_noNaN(vec, l, h, inc)); }
-            public void bnn(object data) { bnm(data); }
+            public void SortUpperPart(object data) { run(data, (l, h) => QuickSortAsc_ITMT_noNaN(vec, l, h, inc)); }
+            public void SortLowerPart(object data) { SortUpperPart(data); }
         }
-        class wx {
+        class ShortDescWorker {
             public short* vec; public int inc;
-            public void bno(object data) { run(data, (l, h) => QuickSortDesc_ITMT_noNaN(vec, l, h, inc)); }
-            public void bnp(object data) { bno(data); }
+            public void SortUpperPart(object data) { run(data, (l, h) => QuickSortDesc_ITMT_noNaN(vec, l, h, inc)); }
+            public void SortLowerPart(object data) { SortUpperPart(data); }
         }
-        class wy {
+        class ShortAscIdxWorker {
             public short* vec; public int* vecIdx; public int inc;
-            public void bnq(object data) { run(data, (l, h) => QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, l, h, inc)); }
-            public void bnr(object data) { bnq(data); }
+            public void SortUpperPart(object data) { run(data, (l, h) => QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, l, h, inc)); }
+            public void SortLowerPart(object data) { SortUpperPart(data); }
         }
-        class wz {
+        class ShortDescIdxWorker {
             public short* vec; public int* vecIdx; public int inc;
-            public void bns(object data) { run(data, (l, h) => QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, l, h, inc)); }
-            public void bnt(object data) { bns(data); }
+            public void SortUpperPart(object data) { run(data, (l, h) => QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, l, h, inc)); }
+            public void SortLowerPart(object data) { SortUpperPart(data); }
         }
-        class xa {
+        class FloatAscWorker {
             public float* vec; public int inc;
-            public void bnu(object data) { run(data, (l, h) => QuickSortAsc_ITMT_noNaN(vec, l, h, inc)); }
-            public void bnv(object data) { bnu(data); }
+            public void SortUpperPart(object data) { run(data, (l, h) => QuickSortAsc_ITMT_noNaN(vec, l, h, inc)); }
+            public void SortLowerPart(object data) { SortUpperPart(data); }
         }
-        class wk {
+        class UShortAscIdxWorker {
             public ushort* vec; public int* vecIdx; public int inc;
-            public void bms(object data) { run(data, (l, h) => QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, l, h, inc)); }
-            public void bmt(object data) { bms(data); }
+            public void SortUpperPart(object data) { run(data, (l, h) => QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, l, h, inc)); }
+            public void SortLowerPart(object data) { SortUpperPart(data); }
         }
-        class wl {
+        class UShortDescIdxWorker {
             public ushort* vec; public int* vecIdx; public int inc;
-            public void bmu(object data) { run(data, (l, h) => QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, l, h, inc)); }
-            public void bmv(object data) { bmu(data); }
+            public void SortUpperPart(object data) { run(data, (l, h) => QuickSortDescIDX_ITMT_noNaN(vec, vecIdx, l, h, inc)); }
+            public void SortLowerPart(object data) { SortUpperPart(data); }
         }
-        class wm {
+        class LongAscWorker {
             public long* vec; public int inc;
-            public void bmw(object data) { run(data, (l, h) => QuickSortAsc_ITMT_noNaN(vec, l, h, inc)); }
-            public void bmx(object data) { bmw(data); }
+            public void SortUpperPart(object data) { run(data, (l, h) => QuickSortAsc_ITMT_noNaN(vec, l, h, inc)); }
+            public void SortLowerPart(object data) { SortUpperPart(data); }
         }
-        class wn {
+        class LongDescWorker {
             public long* vec; public int inc;
-            public void bmy(object data) { run(data, (l, h) => QuickSortDesc_ITMT_noNaN(vec, l, h, inc)); }
-            public void bmz(object data) { bmy(data); }
+            public void SortUpperPart(object data) { run(data, (l, h) => QuickSortDesc_ITMT_noNaN(vec, l, h, inc)); }
+            public void SortLowerPart(object data) { SortUpperPart(data); }
         }
-        class wo {
+        class LongAscIdxWorker {
             public long* vec; public int* vecIdx; public int inc;
-            public void bna(object data) { run(data, (l, h) => QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, l, h, inc)); }
-            public void bnb(object data) { bna(data); }
+            public void SortUpperPart(object data) { run(data, (l, h) => QuickSortAscIDX_ITMT_noNaN(vec, vecIdx, l, h, inc)); }
+            public void SortLowerPart(object data) { SortUpperPart(data); }
         }
     }
 }
