@@ -140,7 +140,6 @@ namespace Params {
                         end = this.Lines.ElementAt(i).p2;
                     }
                     this.Points.AddRange(line);
-                    temp = this.Lines.ElementAt(i);
                 }
             } catch { }
         }
@@ -165,7 +164,6 @@ namespace Params {
                         end = this.Lines.ElementAt(i).p2;
                     }
                     this.Points.AddRange(line);
-                    temp = this.Lines.ElementAt(i);
                 }
             } catch { }
         }

@@ -36,8 +36,8 @@ namespace MCTRAN.Controls
             var tbie = sender as TextBox;
 
 
-            // Shift state is tracked by hand because KeyDown reports the digit key, not the
-            // shifted character.
+            // Shift state is read from the keyboard on each key, because KeyDown reports the digit
+            // key, not the shifted character.
             this.IsShift = (Keyboard.Modifiers & ModifierKeys.Shift) != 0 || e.Key == Key.LeftShift || e.Key == Key.RightShift;
 
             // When IsMinus is false, a leading minus is refused; a minus elsewhere is still judged
