@@ -158,7 +158,7 @@ namespace MCTRAN.Pages {
 					EditingMaterial.Index = i;
 					EditingMaterial.Name = (this.lsvMateial.SelectedItem as Params.Material).Name + "_D";
 					EditingMaterial.MaterialColor = new System.Windows.Media.SolidColorBrush() { Color = Params.Material.PickRandomColor(Params.General.Materials) };
-					General.IsSaved = true;
+					General.IsSaved = false;
 					if (OnMaterialEditing != null) {
 						OnMaterialEditing();
 					}
