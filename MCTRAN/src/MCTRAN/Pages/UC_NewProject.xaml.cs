@@ -47,13 +47,13 @@ namespace MCTRAN.Pages
       private void btnOk_Click(object sender, RoutedEventArgs e)
       {
         try{
-          // A project already exists when the chosen folder holds a file named as the trimmed project
-          // name plus ".mct", ignoring case. If the folder can't be listed, the catch skips this check and
-          // continues.
-          string[] Files = Directory.GetFiles(txtLocation.Text, "*.mct");
+          // A project already exists when its own folder (the chosen folder plus the trimmed project name)
+          // holds a file named as the trimmed name plus ".mct", ignoring case. If that folder can't be
+          // listed, e.g. it does not exist yet, the catch skips this check and continues.
+          string[] Files = Directory.GetFiles(txtLocation.Text + @"\" + txtName.Text.Trim(), "*.mct");
           if (Files.Any(m => string.Equals(Path.GetFileName(m), txtName.Text.Trim() + ".mct", StringComparison.OrdinalIgnoreCase)))
           {
-            Xceed.Wpf.Toolkit.MessageBox.Show("Project can not be created because another project already exist in\n" + txtLocation.Text + @"\" + txtName.Text + ".mct", Params.General.Project, MessageBoxButton.OK, MessageBoxImage.Error);
+            Xceed.Wpf.Toolkit.MessageBox.Show("Project can not be created because another project already exist in\n" + txtLocation.Text + @"\" + txtName.Text.Trim() + @"\" + txtName.Text.Trim() + ".mct", Params.General.Project, MessageBoxButton.OK, MessageBoxImage.Error);
             return;
           }
         }catch{}
