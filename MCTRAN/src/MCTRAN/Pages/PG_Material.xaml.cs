@@ -241,7 +241,7 @@ namespace MCTRAN.Pages {
 			}
 		}
 		/// <summary>
-		/// Only counts from 1 to 100 are accepted. An empty box or 0 gives "groupError".
+		/// Only counts from 1 to 100 are accepted. An empty box or a count below 1 gives "groupError".
 		/// </summary>
 		private bool CheckGroupAndegendre(ref string message) {
 			if (this.txtGroup.Text.Length == 0) {
@@ -249,7 +249,7 @@ namespace MCTRAN.Pages {
 				return false;
 			}
 			int tmp = Convert.ToInt32(this.txtGroup.Text.Trim());
-			if (tmp == 0 || tmp > 100) {
+			if (tmp <= 0 || tmp > 100) {
 				message = "groupError";
 				return false;
 			}
