@@ -423,8 +423,8 @@ namespace Params
         }
         /// <summary>
         /// Builds the plane as a 4x4 quadric matrix Q and returns M^T·Q·M using the transform
-        /// matrix. Matrix indexing is 1-based. Returns this unchanged for transform 0 or on any
-        /// error.
+        /// matrix. Matrix indexing is 1-based. Returns this unchanged when the surface has no
+        /// transform or transform 0, or on any error.
         /// </summary>
         public SRF_P TS
         {
@@ -441,7 +441,7 @@ namespace Params
                     S[3, 2] = c / 2;
                     S[3, 3] = -1 * d;
                     var Q = new Matrix(S);
-                    if (TransformIndex == 0)
+                    if (Transform == null || Transform.Index == 0)
                         return this;
 
                     var M = Transform.TRFM;
