@@ -46,16 +46,14 @@ namespace MCTRAN.Pages
 
       private void btnOk_Click(object sender, RoutedEventArgs e)
       {
-        // The project's own folder, where MainWindow saves it.
-        string folder = txtLocation.Text + @"\" + txtName.Text.Trim();
         try{
           // A project already exists when its own folder (the chosen folder plus the trimmed project name)
           // holds a file named as the trimmed name plus ".mct", ignoring case. If that folder can't be
           // listed, e.g. it does not exist yet, the catch skips this check and continues.
-          string[] Files = Directory.GetFiles(folder, "*.mct");
+          string[] Files = Directory.GetFiles(txtLocation.Text + @"\" + txtName.Text.Trim(), "*.mct");
           if (Files.Any(m => string.Equals(Path.GetFileName(m), txtName.Text.Trim() + ".mct", StringComparison.OrdinalIgnoreCase)))
           {
-            Xceed.Wpf.Toolkit.MessageBox.Show("Project can not be created because another project already exist in\n" + folder + @"\" + txtName.Text.Trim() + ".mct", Params.General.Project, MessageBoxButton.OK, MessageBoxImage.Error);
+            Xceed.Wpf.Toolkit.MessageBox.Show("Project can not be created because another project already exist in\n" + txtLocation.Text + @"\" + txtName.Text.Trim() + @"\" + txtName.Text.Trim() + ".mct", Params.General.Project, MessageBoxButton.OK, MessageBoxImage.Error);
             return;
           }
         }catch{}
@@ -97,7 +95,7 @@ namespace MCTRAN.Pages
         // The file name gets the ".mct" extension. The project folder below is the chosen location
         // plus the bare name, e.g. "D:\P" and "CC-Project3" give "D:\P\CC-Project3".
         ProjectName = txtName.Text.Trim() + ".mct";
-        ProjectLocation = folder;
+        ProjectLocation = (txtLocation.Text + @"\" + txtName.Text.Trim());
         this.Height = 0;
         // The event is raised while the panel is still visible, and after Height is collapsed.
         RaiseEvent(new RoutedEventArgs(ProjectCreatedEvent));
