@@ -164,6 +164,9 @@ namespace MCTRAN.Pages
 
         private void btnApply_Click_1(object sender, RoutedEventArgs e)
         {
+            // An empty or non-numeric index leaves the mesh and its table untouched.
+            int meshIndex;
+            if (!int.TryParse(txtIndex.Text, out meshIndex)) return;
             // Committing the table first makes the edits the new baseline, so a later Refresh
             // (RejectChanges) restores these values rather than the ones from before this Apply.
             EditingMesh.Tally.AcceptChanges();
@@ -178,9 +181,7 @@ namespace MCTRAN.Pages
             EditingMesh.Dim[3] = chbDim4.IsChecked.Value;
 
             EditingMesh.Name = txtTitle.Text;
-            // int.Parse throws on empty or non-numeric text; the dimension flags set above are
-            // already written to the mesh when that happens.
-            EditingMesh.Index = int.Parse(txtIndex.Text);
+            EditingMesh.Index = meshIndex;
             EditingMesh.Transform = cmbTransform.SelectedItem as Params.Transform;
             EditingMesh.MeshType = (Params.MeshType)(cmbMeshTallyType.SelectedIndex);
             EditingMesh.MeshTallyType = (Params.MeshTallyType)cmbTallyType.SelectedIndex;
