@@ -45,11 +45,11 @@ namespace MCTRAN.Pages
                         // positions. The redo entry captures the grid's current value before it is
                         // overwritten, so redo can restore it.
                         int legrow = int.Parse(data[0]), row = int.Parse(data[1]), col = int.Parse(data[2]);
-                        RedoList.Push(new Params.Action("LEGS", undo.Index, grdLegendre.GetCellValue(row, col)));
                         // The matching tab must be selected first, so that grdLegendre and
                         // SelectedLegendre point at the table the action was recorded on before
-                        // the cell is written.
+                        // the cell is read and written.
                         LegendreSelect(stpLegList.Children[legrow], null);
+                        RedoList.Push(new Params.Action("LEGS", undo.Index, grdLegendre.GetCellValue(row, col)));
                         grdLegendre.SetCellValue(row, col, undo.Value.ToString());
                         // The grid cell and the underlying DataTable are both written, so the
                         // visible value and the stored value stay in step.
@@ -93,8 +93,8 @@ namespace MCTRAN.Pages
                     case "LEGS":
                         String[] data = redo.Index.ToString().Split(',');
                         int legrow = int.Parse(data[0]), row = int.Parse(data[1]), col = int.Parse(data[2]);
-                        UndoList.Push(new Params.Action("LEGS", redo.Index, grdLegendre.GetCellValue(row, col)));
                         LegendreSelect(stpLegList.Children[legrow], null);
+                        UndoList.Push(new Params.Action("LEGS", redo.Index, grdLegendre.GetCellValue(row, col)));
                         grdLegendre.SetCellValue(row, col, redo.Value.ToString());
                         this.SelectedLegendre.Rows[row][col] = redo.Value.ToString();
                         break;
