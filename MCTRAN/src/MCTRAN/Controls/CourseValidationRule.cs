@@ -9,7 +9,6 @@ namespace MCTRAN.Controls
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
             double result = 0;
-            ((value as System.Windows.Data.BindingGroup).Items[0] as System.Data.DataRowView).Row.AcceptChanges();
 
             try
             {
@@ -25,6 +24,8 @@ namespace MCTRAN.Controls
             catch (Exception) {
                 return new ValidationResult(false, "ddd");
             }
+            // Only a valid row is accepted, so a refused edit can still be cancelled.
+            ((value as System.Windows.Data.BindingGroup).Items[0] as System.Data.DataRowView).Row.AcceptChanges();
             return ValidationResult.ValidResult;
         }
     }
