@@ -479,6 +479,8 @@ namespace MCTRAN
                     if (result == System.Windows.MessageBoxResult.Yes)
                     {
                         mnuSaveProject_Click(null, null);
+                        // A cancelled Save As or a failed save aborts the open, as Cancel does.
+                        if (!General.IsSaved) return false;
                     }
                     else if (result==System.Windows.MessageBoxResult.Cancel)
                     {
@@ -672,6 +674,8 @@ namespace MCTRAN
                 else if (result == System.Windows.MessageBoxResult.Yes)
                 {
                     mnuSaveProject_Click(null, null);
+                    // A cancelled Save As or a failed save keeps the unsaved project.
+                    if (!General.IsSaved) return;
                 }
             }
             // Reset clears the loaded data, and InitialProject("") then rebuilds every page empty
@@ -698,6 +702,8 @@ namespace MCTRAN
                 else if (result == System.Windows.MessageBoxResult.Yes)
                 {
                     mnuSaveProject_Click(null, null);
+                    // A cancelled Save As or a failed save keeps the unsaved project.
+                    if (!General.IsSaved) return;
                 }
             }
 
