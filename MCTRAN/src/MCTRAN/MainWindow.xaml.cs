@@ -845,7 +845,7 @@ namespace MCTRAN
             }
             else if (e.Key == Key.Escape && grdDialog2.Visibility == System.Windows.Visibility.Visible)
             {
-                if (ucMesh.Visibility == Visibility.Visible) Dialog2Closed(ucMesh); else ucLattice.Cancel();
+                if (ucMesh.Visibility == Visibility.Visible) { ucMesh.Cancel(); Dialog2Closed(ucMesh); } else ucLattice.Cancel();
             }
             else if (e.Key == Key.Escape && grdDialog1.Visibility == System.Windows.Visibility.Visible)
             {

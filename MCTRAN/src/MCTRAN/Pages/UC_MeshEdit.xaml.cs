@@ -206,8 +206,9 @@ namespace MCTRAN.Pages
 
         private void btnCancel_Click_1(object sender, RoutedEventArgs e)
         {
-            // Closed listeners are told before the panel hides itself; the mesh is left as it is,
-            // and unsaved row edits stay pending until the next Refresh or reload.
+            // Closed listeners are told before the panel hides itself; the mesh fields are left
+            // as they are, and the row edits made since the last Apply are discarded.
+            Cancel();
             if (ex != null)
             {
                 ex(this);
@@ -229,7 +230,7 @@ namespace MCTRAN.Pages
 
         public void Cancel()
         {
-            
+            EditingMesh.Tally.RejectChanges();
         }
         Closed ex;
         public event Closed OnClosed
