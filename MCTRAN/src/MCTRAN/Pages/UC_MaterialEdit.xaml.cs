@@ -325,7 +325,7 @@ namespace MCTRAN.Pages
                             if (chbFission.IsChecked == false) continue;
                         }
                     }
-                    for (int col = Math.Min(c1, c2), colindx = 0; col <= Math.Max(c1, c2); col++)
+                    for (int col = Math.Min(c1, c2), colindx = 0; col < Math.Min(c1, c2) + colm; col++)
                     {
                         coldata = dataPaste.ElementAt(rowindx)[colindx++];
                         // Each cell gets its own undo entry, so undoing a paste takes one undo
