@@ -61,13 +61,13 @@ namespace MCTRAN.Pages
                         // the popped snapshot.
                         RedoList.Push(new Params.Action("LEG_OR", null, txtLegendre.Text + "!" + EditingMaterial.ToString()));
                         data = undo.Value.ToString().Split('!');
-                        // Reload replaces the tables, so the tab strip is rebuilt and the grid is
-                        // rebound to the new sigma table. After an order undo the selection always
-                        // returns to tab 0.
+                        // Reload replaces the tables, so the tab strip is rebuilt and tab 0 is
+                        // selected as a click would: the grid, SelectedLegendreIndex and the sigma
+                        // table's row check all return to the sigma table.
                         EditingMaterial.Reload(data[1]);
                         txtLegendre.Text = data[0];
                         this.EditLegendreList(EditingMaterial);
-                        this.SelectedLegendre = EditingMaterial.LegOrder.SigmaLeg;
+                        LegendreSelect(stpLegList.Children[0], null);
                         break;
                 }
                 return true;
@@ -104,7 +104,7 @@ namespace MCTRAN.Pages
                         EditingMaterial.Reload(data[1]);
                         txtLegendre.Text = data[0];
                         this.EditLegendreList(EditingMaterial);
-                        this.SelectedLegendre = EditingMaterial.LegOrder.SigmaLeg;
+                        LegendreSelect(stpLegList.Children[0], null);
                         break;
                 }
                 return true;
