@@ -41,14 +41,14 @@ namespace Params
                     // NaN here instead of throwing.
                     bool IsValid1 = S1.a / S2.a == S1.b / S2.b || S1.a - S2.a == 0 || S1.b - S2.b == 0;
 
-                    IsValid1 = IsValid1 && S1.a / S2.a == S1.c / S2.c || S1.a - S2.a == 0 || S1.c - S2.c == 0;
+                    IsValid1 = IsValid1 && (S1.a / S2.a == S1.c / S2.c || S1.a - S2.a == 0 || S1.c - S2.c == 0);
 
                     IsValid = IsValid && IsValid1;
 
 
                     IsValid1 = S3.a / S4.a == S3.b / S4.b || S3.a - S4.a == 0 || S3.b - S4.b == 0;
 
-                    IsValid1 = IsValid1 && S3.a / S4.a == S3.c / S4.c || S3.a - S4.a == 0 || S3.c - S4.c == 0;
+                    IsValid1 = IsValid1 && (S3.a / S4.a == S3.c / S4.c || S3.a - S4.a == 0 || S3.c - S4.c == 0);
 
                     // Set before the result is known, so ErrorCode reads "invalidframe" even when
                     // the frame passes.
@@ -93,20 +93,20 @@ namespace Params
 
                     bool IsValid1 = S1.a / S2.a == S1.b / S2.b || S1.a - S2.a == 0 || S1.b - S2.b == 0;
 
-                    IsValid1 = IsValid1 && S1.a / S2.a == S1.c / S2.c || S1.a - S2.a == 0 || S1.c - S2.c == 0;
+                    IsValid1 = IsValid1 && (S1.a / S2.a == S1.c / S2.c || S1.a - S2.a == 0 || S1.c - S2.c == 0);
 
                     IsValid = IsValid && IsValid1;
 
 
                     IsValid1 = S3.a / S4.a == S3.b / S4.b || (S3.a - S4.a == 0 && S3.b - S4.b == 0);
 
-                    IsValid1 = IsValid1 && S3.a / S4.a == S3.c / S4.c || S3.a - S4.a == 0 || S3.c - S4.c == 0;
+                    IsValid1 = IsValid1 && (S3.a / S4.a == S3.c / S4.c || S3.a - S4.a == 0 || S3.c - S4.c == 0);
 
                     IsValid = IsValid && IsValid1;
 
                     IsValid1 = S5.a / S6.a == S5.b / S6.b || (S5.a - S6.a == 0 && S5.b - S6.b == 0);
 
-                    IsValid1 = IsValid1 && S5.a / S6.a == S5.c / S6.c || S5.c - S6.c == 0 || S5.c - S6.c == 0;
+                    IsValid1 = IsValid1 && (S5.a / S6.a == S5.c / S6.c || S5.c - S6.c == 0 || S5.c - S6.c == 0);
 
                     ErrorCode = "invalidframe";
 
