@@ -930,7 +930,7 @@ namespace MCTRAN.Pages
                 // leading lists.
                 for (int i = 0; i < items.Count() && (i < 5 || csi >= Params.General.KCODE.INACTIVE_CYCLE + 2); i++)
                 {
-                    Keff[i].Add(double.Parse(items[i]));
+                    Keff[i].Add(double.Parse(items[i], cultureInfo));
                 }
                 pltKeff.UpdatePlot(Keff);
                 // A row that carries the averaged values adds its weighted k(c/a/t) and deviation
@@ -940,14 +940,14 @@ namespace MCTRAN.Pages
                 // The row for the grid is built up step by step. If a later field is missing or
                 // cannot be parsed, the inner catch keeps the last anonymous object that did
                 // build, so inactive cycles still show cycle, histories and the three k values.
-                dynamic item = new { CYCLE = items[0], History = items[1], K_C = double.Parse(items[2]).ToString("E05", cultureInfo), K_A = double.Parse(items[3]).ToString("E05", cultureInfo), K_T = double.Parse(items[4]).ToString("E05", cultureInfo) };
+                dynamic item = new { CYCLE = items[0], History = items[1], K_C = double.Parse(items[2], cultureInfo).ToString("E05", cultureInfo), K_A = double.Parse(items[3], cultureInfo).ToString("E05", cultureInfo), K_T = double.Parse(items[4], cultureInfo).ToString("E05", cultureInfo) };
                 tbKeff.IsEnabled =tbOnline.IsEnabled= true;
                 try
                 {
-                    item = new { CYCLE = items[0], History = items[1], K_C = double.Parse(items[2]).ToString("E05", cultureInfo), K_A = double.Parse(items[3]).ToString("E05", cultureInfo), K_T = double.Parse(items[4]).ToString("E05", cultureInfo), K_CE1 = double.Parse(items[5]).ToString("E05", cultureInfo), K_CE2 = double.Parse(items[6]).ToString("E05", cultureInfo), K_AE1 = double.Parse(items[7]).ToString("E05", cultureInfo), K_AE2 = double.Parse(items[8]).ToString("E05", cultureInfo), K_TE1 = double.Parse(items[9]).ToString("E05", cultureInfo), K_TE2 = double.Parse(items[10]).ToString("E05", cultureInfo) };
+                    item = new { CYCLE = items[0], History = items[1], K_C = double.Parse(items[2], cultureInfo).ToString("E05", cultureInfo), K_A = double.Parse(items[3], cultureInfo).ToString("E05", cultureInfo), K_T = double.Parse(items[4], cultureInfo).ToString("E05", cultureInfo), K_CE1 = double.Parse(items[5], cultureInfo).ToString("E05", cultureInfo), K_CE2 = double.Parse(items[6], cultureInfo).ToString("E05", cultureInfo), K_AE1 = double.Parse(items[7], cultureInfo).ToString("E05", cultureInfo), K_AE2 = double.Parse(items[8], cultureInfo).ToString("E05", cultureInfo), K_TE1 = double.Parse(items[9], cultureInfo).ToString("E05", cultureInfo), K_TE2 = double.Parse(items[10], cultureInfo).ToString("E05", cultureInfo) };
                     try
                     {
-                        item = new { CYCLE = items[0], History = items[1], K_C = double.Parse(items[2]).ToString("E05", cultureInfo), K_A = double.Parse(items[3]).ToString("E05", cultureInfo), K_T = double.Parse(items[4]).ToString("E05", cultureInfo), K_CE1 = double.Parse(items[5]).ToString("E05", cultureInfo), K_CE2 = double.Parse(items[6]).ToString("E05", cultureInfo), K_AE1 = double.Parse(items[7]).ToString("E05", cultureInfo), K_AE2 = double.Parse(items[8]).ToString("E05", cultureInfo), K_TE1 = double.Parse(items[9]).ToString("E05", cultureInfo), K_TE2 = double.Parse(items[10]).ToString("E05", cultureInfo), SIM_AVE1 = double.Parse(items[11]).ToString("E05", cultureInfo), SIM_AVE2 = double.Parse(items[12]).ToString("E05", cultureInfo), WIE_AVE1 = double.Parse(items[13]).ToString("E05", cultureInfo), WIE_AVE2 = double.Parse(items[14]).ToString("E05", cultureInfo) };
+                        item = new { CYCLE = items[0], History = items[1], K_C = double.Parse(items[2], cultureInfo).ToString("E05", cultureInfo), K_A = double.Parse(items[3], cultureInfo).ToString("E05", cultureInfo), K_T = double.Parse(items[4], cultureInfo).ToString("E05", cultureInfo), K_CE1 = double.Parse(items[5], cultureInfo).ToString("E05", cultureInfo), K_CE2 = double.Parse(items[6], cultureInfo).ToString("E05", cultureInfo), K_AE1 = double.Parse(items[7], cultureInfo).ToString("E05", cultureInfo), K_AE2 = double.Parse(items[8], cultureInfo).ToString("E05", cultureInfo), K_TE1 = double.Parse(items[9], cultureInfo).ToString("E05", cultureInfo), K_TE2 = double.Parse(items[10], cultureInfo).ToString("E05", cultureInfo), SIM_AVE1 = double.Parse(items[11], cultureInfo).ToString("E05", cultureInfo), SIM_AVE2 = double.Parse(items[12], cultureInfo).ToString("E05", cultureInfo), WIE_AVE1 = double.Parse(items[13], cultureInfo).ToString("E05", cultureInfo), WIE_AVE2 = double.Parse(items[14], cultureInfo).ToString("E05", cultureInfo) };
                     }
                     catch
                     {
