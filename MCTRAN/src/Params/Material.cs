@@ -409,9 +409,10 @@ namespace Params
         }
 
         /// <summary>
-        /// Export list of materials to an Excel file.
+        /// Export list of materials to an Excel file. Returns false when the file could not be
+        /// written.
         /// </summary>
-        public static void ExportToExcel(List<Material> MaterialList, string path)
+        public static bool ExportToExcel(List<Material> MaterialList, string path)
         {
 
             try
@@ -427,7 +428,7 @@ namespace Params
                     // workbook with no parts.
                     if (MaterialList.Count == 1)
                     {
-                        return;
+                        return true;
                     }
 
                     // Add a WorkbookPart to the document.
@@ -509,7 +510,7 @@ namespace Params
                 catch
                 {
                     spreadsheetDocument.Close();
-
+                    return false;
                 }
 
 
@@ -517,7 +518,9 @@ namespace Params
             }
             catch (Exception)
             {
+                return false;
             }
+            return true;
 
 
 

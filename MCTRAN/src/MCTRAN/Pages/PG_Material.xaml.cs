@@ -77,7 +77,8 @@ namespace MCTRAN.Pages {
 			}
 			else
 			{
-				Params.Material.ExportToExcel(Params.General.Materials, sfd.FileName.Trim());
+				if (!Params.Material.ExportToExcel(Params.General.Materials, sfd.FileName.Trim()))
+					Xceed.Wpf.Toolkit.MessageBox.Show(General.GetMessage("export_error"), Params.General.Project, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
 			}
 		}
 		public void btnImport_Click(object sender, RoutedEventArgs e)
