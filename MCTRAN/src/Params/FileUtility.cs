@@ -960,9 +960,14 @@ namespace Params
             }
         }
 
+        /// <summary>
+        /// The same layout as ExportTally_csv, with tab-separated columns.
+        /// </summary>
         internal static void ExportTally_txt(string p, float[,] phi)
         {
-
+            using (StreamWriter sw = new StreamWriter(p, false, Encoding.Default))
+                for (int i = 0; i < phi.GetLength(0); i++)
+                    sw.WriteLine(string.Join("\t", Enumerable.Range(0, phi.GetLength(1)).Select(j => phi[i, j])));
         }
 
         /// <summary>
